@@ -155,7 +155,7 @@ public class AdsManager : MonoBehaviour
                 {
                     case "loaded":
                         // The banner stays hidden on the landing, in-game and result screens.
-                        if (new[] { Quiz.instance.landingScreen, Quiz.instance.ingameScreen, Quiz.instance.resultScreen }.Contains(Quiz.instance.currScreen)) HideAd();
+                        if (new BaseScreen[] { Quiz.instance.landingScreen, Quiz.instance.ingameScreen, Quiz.instance.resultScreen }.Contains(Quiz.instance.currScreen)) HideAd();
                         else ShowAd();
                         break;
                     case "error":

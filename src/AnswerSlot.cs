@@ -95,7 +95,7 @@ public class AnswerSlot : MonoBehaviour {
         if (letterSlot == null || isHint)
             return;
 
-        letterSlot.GetComponent<SlotFlipper>().FlipIn();
+        letterSlot.GetComponent<SlotFlipper>().FlipIn(0);
         // Clear the source first, then drop the reference, so the returned letter is not still
         // shown in two places.
         letterSlot.letter = null;

@@ -17,6 +17,7 @@ public class BaseScreen : MonoBehaviour
   }
 
 	public bool isComingFromPopUp;
+	protected static void SafeInvoke(Action action) { action.SafeInvoke(); }
 
 	public virtual void Initiate()
 	{

@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using UnityEngine.Networking;
 
 /// <summary>
 /// Tile for one quiz category; tapping it records the choice on Quiz and either opens prep or

@@ -279,7 +279,7 @@ public class ConnectionManager : MonoBehaviour
     {
         popUpText.text = text;
         popUp.transform.SetAsLastSibling();
-        popUp.ShowPopUp(text, true);
+        popUp.ShowPopUp(text, true, false);
     }
 
     public void ShowPopUp()
@@ -303,7 +303,7 @@ public class ConnectionManager : MonoBehaviour
 
     public void ClosePopUp()
     {
-        popUp.ClosePopUp();
+        popUp.ClosePopup();
         busy = false;
     }
 

@@ -43,7 +43,7 @@ public class DailyLogin : MonoBehaviour
 
             for (int i = 0; i < value.Count; i++)
             {
-                slot = slotPool.Get(PrepareSlot);
+                slot = slotPool.Get<DailyRewardSlot>(PrepareSlot);
                 var dict = value[i] as Dictionary<string, object>;
                 // Day numbers start at 1, so entry i is day i + 1.
                 slot.Set(dict.Field<string>("prize_type"), dict.Field<string>("value"), dayClaimed >= i + 1,

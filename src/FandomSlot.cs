@@ -86,7 +86,7 @@ public class FandomSlot : MonoBehaviour
         Quiz.instance.prepScreen.xp = xp;
         Quiz.instance.prepScreen.maxXp = maxXp;
         Quiz.instance.prepScreen.level = rank;
-        Quiz.instance.prepScreen.ShowFandom();
+        Quiz.instance.prepScreen.ShowFandom(true);
 
         // The rival is whoever owns the profile being viewed; on one's own profile the prep screen
         // opens instead of creating a match.

@@ -125,7 +125,7 @@ public class NavBar : MonoBehaviour {
                 Quiz.instance.playerData.Coin = rst.Field<int>("coin");
                 Quiz.instance.playerData.Gems = rst.Field<int>("gold");
                 _RefreshInfo();
-            }, null, notify);
+            }, null, notify, Misc.SuperFanAPI.CACHE_EXPIRE);
         }
         else
         {

@@ -140,6 +140,7 @@ public class PullDownMenu : MonoBehaviour {
 		}
 	}
 
+	public void CloseMenu() { CloseMenu(null, null); }
 	/// <summary>
 	/// A null code closes the menu without changing the selection or calling OnClose.
 	/// </summary>

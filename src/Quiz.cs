@@ -935,8 +935,8 @@ public class Quiz : MonoBehaviour
 
 	public void ChangeScreen(BaseScreen destScreen, bool fromRight = true, bool isFromPopUp = false, bool pop = false)
 	{
-		// Requests made during a transition are dropped, not queued. Only the transition's own
-		// completion handler clears inTransition.
+		// Requests made during a transition are dropped, not queued. The transition's completion
+		// handler clears inTransition, or the change itself when it ends early.
 		if (inTransition)
 			return;
 
@@ -951,6 +951,7 @@ public class Quiz : MonoBehaviour
 				instance.playerData.Birthday == default(DateTime))
 			{
 				ConnectionManager.instance.ShowPopUp(LeanLocalization.GetTranslationText("CountryNotSet"), null, instance.ProfileEdit, "EDIT", ConnectionManager.instance.ClosePopUp, LeanLocalization.GetTranslationText("CloseButton"), false);
+				inTransition = false;
 				return;
 			}
 		}
@@ -983,6 +984,7 @@ public class Quiz : MonoBehaviour
         {
             this.RefreshScreen(destScreen);
             Time.maximumDeltaTime = 0.33f;
+            inTransition = false;
             return;
         }
 

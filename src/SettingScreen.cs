@@ -127,7 +127,7 @@ public class SettingScreen : BaseScreen {
         Quiz.instance.playerID = null;
         Utility.StringCache.Delete("playerData");
         PlayerPrefs.DeleteKey("LastPlayerDetail");
-        PlayerPrefs.DeleteKey("LastGetDetail");
+        PlayerPrefs.DeleteKey("LastGetDetails");
         PlayerPrefs.DeleteKey("nextDailyLoginCheck");
         PlayerPrefs.DeleteKey("nextStoreListCheck");
 

@@ -408,7 +408,7 @@ public class StoreScreen : BaseScreen
 	{
 		Quiz.instance.mainMenu.RefreshInfo (() => {
 			navbar.RefreshInfo (false, true);
-		});
+		}, true);
 	}
 
 	private void consumePurchaseFailedEvent (string error)

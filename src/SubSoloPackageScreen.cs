@@ -44,7 +44,7 @@ public class SubSoloPackageScreen : BaseScreen
 		Quiz.instance.mainMenu.RefreshInfo (() => {
 			navBar.RefreshInfo (true, true);
 			GetPackageList (currentPackageCode);
-		});
+		}, true);
 
 		if (Quiz.instance.playerData != null) {
 			Quiz.GAV4LogEvent ("LOADING_TIMES", "PACKAGE_LIST_LOADING", Quiz.instance.playerData.Name, delay, true);

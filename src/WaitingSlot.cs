@@ -1,12 +1,10 @@
 using UnityEngine;
 using UnityEngine.UI;
-using UnityEngine.Sprites;
 using Lean;
 using System.Collections.Generic;
 using System.Linq;
 using Data;
 using MiniJSON;
-using Spine.Unity;
 using Facebook.Unity;
 using Utility;
 

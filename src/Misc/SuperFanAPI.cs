@@ -11,6 +11,7 @@ namespace Misc
 		private const string REQUEST_FIELD = "request";
 		// Hold value of API host
 		public static string Host = string.Empty;
+		public const int CACHE_EXPIRE = -1, SHORT_EXPIRE = 300, MEDIUM_EXPIRE = 1800, LONG_EXPIRE = 10800; // cache spans of Hatetepe: -1 reads no cache, others are max ages in seconds
 
 		#region Main Method
 

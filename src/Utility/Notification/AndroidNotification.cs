@@ -1,0 +1,83 @@
+using System;
+using System.Collections.Generic;
+using MiniJSON;
+using PushService;
+using UnityEngine;
+
+namespace Utility.Notification
+{
+	// Push notifications through the push service: match pushes are queued for Quiz to read, an inbox
+	// gift's template code is sent to Quiz's OnInboxCodeReceived (kept in PlayerPrefs "PushInbox" when no Quiz is there).
+	public class AndroidNotification : INotification
+	{
+		// Pushes go to the notification of the latest Initiate (one per running game).
+		static AndroidNotification current;
+		static bool listening;
+		readonly List<string> received = new List<string>();
+		bool hasFocus = true;
+
+		public void Initiate(string senderId, Action<string> onRegistered, Action<string> onError)
+		{
+			if (string.IsNullOrEmpty(senderId))
+			{
+				onError.SafeInvoke("No push sender id");
+				return;
+			}
+			current = this;
+			if (!listening)
+			{
+				Push.OnMessage += json => current.OnMessage(json);
+				listening = true;
+			}
+			try
+			{
+				// The push service runs beside the game server.
+				Push.Register(Misc.SuperFanAPI.Host, onRegistered);
+			}
+			catch (Exception e)
+			{
+				onError.SafeInvoke(e.Message);
+			}
+		}
+
+		public void SetApplicationFocus(bool focus)
+		{
+			hasFocus = focus;
+		}
+
+		public int NotificationCount { get { return received.Count; } }
+
+		public string GetNotification(int index)
+		{
+			return received[index];
+		}
+
+		public void ClearAllNotifications()
+		{
+			received.Clear();
+		}
+
+		void OnMessage(string json)
+		{
+			var message = Json.Deserialize(json) as Dictionary<string, object>;
+			if (message == null) return;
+			// Out of focus the device shows the push in its notification tray.
+			if (!hasFocus && !string.IsNullOrEmpty(message.Field<string>("message")))
+				Debug.Log("[Notification] " + message.Field<string>("message"));
+			if (message.Field<string>("type") == "inbox")
+			{
+				var code = message.Field<string>("template_code");
+				if (string.IsNullOrEmpty(code)) return;
+				if (Quiz.instance)
+					EngineLoop.SendMessageTo(Quiz.instance.name, "OnInboxCodeReceived", code);
+				else
+				{
+					PlayerPrefs.SetString("PushInbox", code);
+					PlayerPrefs.Save();
+				}
+			}
+			else
+				received.Add(json);
+		}
+	}
+}

@@ -161,7 +161,7 @@ namespace Host
 			return n < hits.Count ? hits[n] : null;
 		}
 
-		// Taps a Button or Toggle by path, a GUI control by index or label, or calls `Component.Method [arg] [#n]` on an active object.
+		// Taps a Button (by path or label) or Toggle by path, a GUI control by index or label, or calls `Component.Method [arg] [#n]` on an active object.
 		public void Tap(string what)
 		{
 			what = what.Trim();
@@ -171,7 +171,9 @@ namespace Host
 				if (words.Length > 1) GUI.Select(gi, int.Parse(words[1])); else GUI.Click(gi);
 				return;
 			}
-			if (Pick<Button>(what) is Button b)
+			var b = Pick<Button>(what) ?? ActiveObjects.Select(g => g.GetComponent<Button>())
+				.FirstOrDefault(x => x && string.Equals(LabelOf(x.gameObject)?.text, what, StringComparison.OrdinalIgnoreCase));
+			if (b)
 			{
 				EventSystem.current.currentSelectedGameObject = b.gameObject;
 				if (!b.IsInteractable()) throw new InvalidOperationException(what + " is not interactable");

@@ -51,7 +51,7 @@ public class TitleScreen : BaseScreen
 		if (resuming && !Quiz.instance.signedIn && !Quiz.busy && !ConnectionManager.instance.popupIsVisible)
 			ShowLoginButtons();
 		// The back key asks whether to quit, as on the main menu.
-		if (Input.GetKeyDown(KeyCode.Escape) && !Quiz.busy && !ConnectionManager.instance.popupIsVisible)
+		if (Input.GetKeyDown(KeyCode.Escape) && !Quiz.inTransition && !ConnectionManager.instance.popupIsVisible)
 			ConnectionManager.instance.ShowPopUp("quityesno".L(), null, ConnectionManager.instance.ClosePopUp, "no".L(), Application.Quit, "yes".L());
 	}
 
@@ -70,9 +70,10 @@ public class TitleScreen : BaseScreen
 		loginButtons.SetActive(true);
 	}
 
+	// Taps are taken only while no message or loading popup covers the buttons.
 	public void LoginFacebook()
 	{
-		if (Quiz.busy) return;
+		if (ConnectionManager.instance.popupIsVisible) return;
 		var fb = Quiz.instance.GetComponent<FBHelper>();
 		fb.onLoggedIn = OnLoggedIn;
 		fb.LoginFacebook();
@@ -80,9 +81,13 @@ public class TitleScreen : BaseScreen
 
 	public void PlayAsGuest()
 	{
-		if (Quiz.busy) return;
+		if (!ConnectionManager.instance.popupIsVisible) GuestSignIn();
+	}
+
+	void GuestSignIn()
+	{
 		ConnectionManager.instance.GuestSignIn(OnGuestSignIn, error =>
-			ConnectionManager.instance.ShowPopUp(error, null, PlayAsGuest, "RetryButton".L(), ConnectionManager.instance.ClosePopUp, "CloseButton".L()));
+			ConnectionManager.instance.ShowPopUp(error, null, GuestSignIn, "RetryButton".L(), ConnectionManager.instance.ClosePopUp, "CloseButton".L()));
 	}
 
 	// The answer is the player's data plus "guest_code", the token that resumes this guest next time.

@@ -87,7 +87,8 @@ namespace GameServer
 			}
 			p.Token = Str(r.Body, "access_token");
 			Bind(p, reg, fb + "-" + reg);
-			if (p.Gifts.Count > 0) foreach (var g in p.Gifts.ToList()) { p.Gifts.Remove(g); Gift(p, g); }
+			// Gifts not yet claimed are pushed again to the install that just signed in.
+			foreach (var g in p.Gifts.ToList()) { p.Gifts.Remove(g); Gift(p, g); }
 			return Profile(p);
 		}
 
@@ -118,7 +119,7 @@ namespace GameServer
 			var today = Day();
 			var cycle = Arr(data, "daily_login").ToList();
 			if (p.Guest || p.LoginDay == today || cycle.Count == 0) return Ok();
-			p.Streak = p.LoginDay == DateTime.UtcNow.AddDays(-1).ToString("yyyy-MM-dd") ? p.Streak + 1 : 1;
+			p.Streak = p.LoginDay == Time(DateTime.UtcNow.AddDays(-1), "yyyy-MM-dd") ? p.Streak + 1 : 1;
 			p.LoginDay = today;
 			int day = (p.Streak - 1) % cycle.Count + 1;
 			var prize = cycle[day - 1];
@@ -180,7 +181,7 @@ namespace GameServer
 			p.Birthday = Str(d, "birthday");
 			p.Gender = gender;
 			p.Country = Str(country, "code");
-			p.Region = region;
+			p.Region = Arr(country, "regions").Any() ? region : "";
 			return Ok("core_player_data", Core(p));
 		}
 

@@ -244,7 +244,9 @@ namespace GameServer
 			RunBots(m);
 			int n = m.No(me);
 			var info = m.Status != "end" ? (m.Active ? "" : m.Status) : m.Score[n - 1] > m.Score[2 - n] ? "win" : m.Score[n - 1] < m.Score[2 - n] ? "lose" : "draw";
-			return Ok("result", m.Result, "info", info, "badges", D("1", badge));
+			var d = Ok("result", m.Result, "info", info);
+			if (badge != null) d["badges"] = D("1", badge);
+			return d;
 		}
 
 		Dictionary<string, object> PlayRound(Match m, Player p, List<JsonNode> answers)
@@ -287,7 +289,6 @@ namespace GameServer
 				m.P1.AddStat(c > 0 ? "win" : c < 0 ? "lose" : "draw");
 				m.P2.AddStat(c < 0 ? "win" : c > 0 ? "lose" : "draw");
 				Notify(m, m.P1, 5);
-				Notify(m, m.P2, 5);
 			}
 			return badge;
 		}
@@ -416,7 +417,7 @@ namespace GameServer
 
 		Dictionary<string, object> Row(Player p, int rank, int points, int exp)
 		{
-			return D("player_id", p.Id, "name", p.Name, "facebook_id", p.Fb, "last_update", p.LastUpdate.ToString("yyyy-MM-ddTHH:mm:ssZ"),
+			return D("player_id", p.Id, "name", p.Name, "facebook_id", p.Fb, "last_update", Time(p.LastUpdate, "yyyy-MM-ddTHH:mm:ssZ"),
 				"country_code", p.Country, "country_name", CountryName(p.Country), "region_code", p.Region, "region_name", RegionName(p.Country, p.Region),
 				"exp", exp, "level", Level(exp), "points", points, "rank", rank, "gender", p.Gender);
 		}

@@ -43,6 +43,8 @@ namespace GameServer
 			var b = WebApplication.CreateSlimBuilder(new WebApplicationOptions { Args = new string[0], ContentRootPath = AppContext.BaseDirectory });
 			b.Logging.ClearProviders().AddSimpleConsole().SetMinimumLevel(LogLevel.Warning);
 			b.WebHost.UseUrls("http://127.0.0.1:" + port);
+			// Embedded in the host or a test, the server must not take over Ctrl+C; Main handles it.
+			b.Services.AddSingleton<IHostLifetime, Lifetime>();
 			s.app = b.Build();
 			s.app.MapGet("/push/{id}", (string id) => Results.Text(s.TakePushes(id), "application/json"));
 			s.app.MapGet("/img/{name}", (string name) => Results.Bytes(Png, "image/png"));
@@ -74,7 +76,16 @@ namespace GameServer
 			if (port < 0) port = (int?)JsonNode.Parse(File.ReadAllText(data))["port"] ?? 5080;
 			var s = Start(port, data);
 			Console.WriteLine("Game server stand-in listening on " + s.Url);
-			s.app.WaitForShutdownAsync().GetAwaiter().GetResult();
+			var quit = new System.Threading.ManualResetEventSlim();
+			Console.CancelKeyPress += (o, e) => { e.Cancel = true; quit.Set(); };
+			quit.Wait();
+			s.Stop();
+		}
+
+		class Lifetime : IHostLifetime
+		{
+			public Task WaitForStartAsync(System.Threading.CancellationToken t) { return Task.CompletedTask; }
+			public Task StopAsync(System.Threading.CancellationToken t) { return Task.CompletedTask; }
 		}
 
 		// One request: its path segments after the field, the decrypted JSON body and the plain `param` field.

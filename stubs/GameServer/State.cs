@@ -2,6 +2,7 @@
 // content read from serverdata.json (categories, questions, packages, news, inbox gifts, store, countries, bots).
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text.Json.Nodes;
@@ -99,12 +100,12 @@ namespace GameServer
 			}
 		}
 
-		public static string Day() { return DateTime.UtcNow.ToString("yyyy-MM-dd"); }
-		static string Time(DateTime t) { return t.ToString("yyyy-MM-dd HH:mm:ss"); }
+		public static string Day() { return DateTime.UtcNow.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture); }
+		static string Time(DateTime t, string format = "yyyy-MM-dd HH:mm:ss") { return t.ToString(format, CultureInfo.InvariantCulture); }
 
 		static IEnumerable<JsonNode> Arr(JsonNode n, string k) { return (n?[k] as JsonArray) ?? new JsonArray(); }
 		static string Str(JsonNode n, string k) { var v = n?[k]; return v is JsonValue ? v.ToString() : null; }
-		static int Int(JsonNode n, string k, int def = 0) { int i; return int.TryParse(Str(n, k), out i) ? i : def; }
+		static int Int(JsonNode n, string k, int def = 0) { double d; return double.TryParse(Str(n, k), NumberStyles.Float, CultureInfo.InvariantCulture, out d) ? (int)d : def; }
 		// A text in the data file is either a plain string or {"en":..,"id":..}.
 		static string Tr(JsonNode n, string lang)
 		{
@@ -170,8 +171,8 @@ namespace GameServer
 		// Adds XP to a category badge and answers the badge-progress entry the client shows after play.
 		Dictionary<string, object> Gain(Player p, JsonNode cat, string lang, int points)
 		{
-			if (cat == null) return null;
 			int old = p.XpOf(Str(cat, "code"), lang);
+			if (cat == null || old + points <= 0) return null;
 			p.Xp[Str(cat, "code") + "|" + lang] = old + Math.Max(0, points);
 			var b = Badge(cat, lang, old + Math.Max(0, points));
 			b["point"] = Math.Max(0, points);

@@ -12,16 +12,18 @@ namespace MiniJSON
 {
 	public static class Json
 	{
-		static readonly JsonDocumentOptions ReadOptions = new JsonDocumentOptions { AllowTrailingCommas = true, CommentHandling = JsonCommentHandling.Skip };
+		static readonly JsonReaderOptions ReadOptions = new JsonReaderOptions { AllowTrailingCommas = true, CommentHandling = JsonCommentHandling.Skip };
 		static readonly JsonWriterOptions WriteOptions = new JsonWriterOptions { Encoder = JavaScriptEncoder.UnsafeRelaxedJsonEscaping };
 
-		// Invalid or empty text gives null.
+		// Invalid or empty text gives null. Only the first value is read: trailing characters (e.g. the protocol's
+		// decrypted padding bytes) are ignored, as the library does.
 		public static object Deserialize(string json)
 		{
 			if (string.IsNullOrWhiteSpace(json)) return null;
 			try
 			{
-				using (var doc = JsonDocument.Parse(json, ReadOptions)) return ToObject(doc.RootElement);
+				var reader = new Utf8JsonReader(Encoding.UTF8.GetBytes(json), ReadOptions);
+				using (var doc = JsonDocument.ParseValue(ref reader)) return ToObject(doc.RootElement);
 			}
 			catch (Exception) { return null; }
 		}

@@ -27,7 +27,8 @@ namespace Host
 			settingsPath = SettingsPath(settingsPath);
 			var settings = LoadSettings(settingsPath);
 			EngineLoop.Reset();
-			Application.DataFolder = Path.GetFullPath(dataFolder ?? Path.Combine(Path.GetDirectoryName(settingsPath), settings.GetProperty("dataFolder").GetString()));
+			FreshStatics();
+			Application.DataFolder = Path.GetFullPath(dataFolder ?? settings.GetProperty("dataFolder").GetString());
 			Directory.CreateDirectory(Application.DataFolder);
 			Facebook.Unity.FB.StandIn.Reset();
 			if (settings.TryGetProperty("facebook", out var fb))
@@ -40,6 +41,18 @@ namespace Host
 			SceneManager.SceneBuilder = builder.Build;
 			builder.Build(scene ?? settings.GetProperty("startScene").GetString());
 			return new Player { Settings = settings };
+		}
+
+		static List<(FieldInfo f, object v)> statics;
+
+		// A new start in the same process (tests) gets the game's static fields as a fresh process has them:
+		// taken at the first start, put back at every later one.
+		static void FreshStatics()
+		{
+			if (statics != null) { foreach (var (f, v) in statics) f.SetValue(null, v); return; }
+			statics = typeof(Quiz).Assembly.GetTypes().Where(t => !t.ContainsGenericParameters)
+				.SelectMany(t => t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+				.Where(f => !f.IsLiteral && !f.IsInitOnly).Select(f => (f, f.GetValue(null))).ToList();
 		}
 
 		public static string SettingsPath(string path) { return Path.GetFullPath(path ?? Path.Combine(AppContext.BaseDirectory, "settings.json")); }

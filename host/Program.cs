@@ -1,7 +1,7 @@
 // The host stands in for the Unity player: the console front. It starts the server stand-in (unless the port is
 // taken or --no-server), builds the loader scene (or the scene named on the command line), runs frames in real
 // time and executes player commands read from standard input between frames.
-// Usage: Host [SCENE] [--data DIR] [--settings FILE] [--no-server]
+// Usage: Host [SCENE] [--data DIR] [--settings FILE] [--port N] [--no-server]
 using System;
 using System.Collections.Concurrent;
 using System.Net.Sockets;
@@ -16,17 +16,19 @@ namespace Host
 		{
 			string scene = null, data = null, settings = null;
 			bool noServer = false;
+			int port = 0;
 			for (int i = 0; i < args.Length; i++)
 			{
 				if (args[i] == "--data") data = args[++i];
 				else if (args[i] == "--settings") settings = args[++i];
 				else if (args[i] == "--no-server") noServer = true;
+				else if (args[i] == "--port") port = int.Parse(args[++i]);
 				else scene = args[i];
 			}
-			int port = Player.LoadSettings(settings).GetProperty("server").GetProperty("port").GetInt32();
+			if (port == 0) port = Player.LoadSettings(settings).GetProperty("server").GetProperty("port").GetInt32();
 			GameServer.Server server = null;
 			if (!noServer && !PortTaken(port)) server = GameServer.Server.Start(port);
-			var player = Player.Start(settings, data, server?.Url, scene);
+			var player = Player.Start(settings, data, "http://127.0.0.1:" + port + "/", scene);
 
 			var lines = new BlockingCollection<string>();
 			new Thread(() =>

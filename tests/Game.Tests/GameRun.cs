@@ -1,0 +1,45 @@
+// Test helper: the server stand-in on a free loopback port and the game scene built as the host builds it.
+using System;
+using System.IO;
+using Host;
+using UnityEngine;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Game.Tests
+{
+	public sealed class GameRun : IDisposable
+	{
+		public readonly GameServer.Server Server;
+		public readonly Player Player;
+		public readonly string DataFolder;
+
+		public GameRun(string dataFolder = null, GameServer.Server server = null)
+		{
+			Server = server ?? GameServer.Server.Start(0);
+			DataFolder = dataFolder ?? Path.Combine(Path.GetTempPath(), "quiz-test-" + Guid.NewGuid().ToString("N"));
+			Player = Player.Start(null, DataFolder, Server.Url);
+		}
+
+		public string Show() { return Player.Show(); }
+
+		public void Wait(double seconds) { Player.RunFor(seconds); }
+
+		// Runs frames until the screen shows the text; fails with what it shows.
+		public void WaitFor(string text, double seconds = 15)
+		{
+			string shown = null;
+			if (!Player.RunUntil(() => (shown = Show()).Contains(text), seconds))
+				Assert.Fail("'" + text + "' not shown; screen:\n" + Show());
+		}
+
+		public void Tap(string what) { Player.Tap(what); Player.RunFor(0.1); }
+
+		public void Dispose()
+		{
+			EngineLoop.Reset();
+			Server.Stop();
+		}
+	}
+}

@@ -640,7 +640,7 @@ public class PackageScreen : BaseScreen
     {
         ConnectionManager.instance.ShowPopUp(err, null, () => 
         {
-            ConnectionManager.instance.CreateMatch(OnCreateMatch, OnCreateMatchFailed);
+            ConnectionManager.instance.CreateDailyMatch(selectedSlot.code, OnCreateMatch, OnCreateMatchFailed);
         }, Lean.LeanLocalization.GetTranslationText("RetryButton"), ConnectionManager.instance.ClosePopUp, Lean.LeanLocalization.GetTranslationText("CloseButton"));
     }
 

@@ -229,7 +229,7 @@ public class SubSoloPackageScreen : BaseScreen
 	void OnCreateMatchFailed (string err)
 	{
 		ConnectionManager.instance.ShowPopUp (err, null, () => {
-			ConnectionManager.instance.CreateMatch (OnCreateMatch, OnCreateMatchFailed);
+			ConnectionManager.instance.CreateSoloMatch (selectedSlot.code, OnCreateMatch, OnCreateMatchFailed);
 		}, "RetryButton".L (), ConnectionManager.instance.ClosePopUp, "CloseButton".L (), false);
 	}
 

@@ -124,6 +124,13 @@ namespace Host
 			return string.Join("/", parts);
 		}
 
+		// The path without a last segment that only names the widget's type ("refCode/InputField" -> "refCode").
+		static string Short(GameObject go)
+		{
+			var p = PathOf(go);
+			return go.transform.parent && SceneBuilder.NameOf(go.transform) != go.name ? p.Substring(0, p.LastIndexOf('/')) : p;
+		}
+
 		static string Q(string s) { return "\"" + (s ?? "").Replace("\n", "\\n") + "\""; }
 
 		// The current screen, then every active Text, InputField, Button, Toggle and the GUI controls of the last frame.
@@ -163,14 +170,21 @@ namespace Host
 			return p != null && (p.GetComponent<Button>() || p.GetComponent<Toggle>()) && LabelOf(p.gameObject) == go.GetComponent<Text>();
 		}
 
-		// "name" or "name #n": the active objects with T whose path is `name` or ends with "/name".
-		static T Pick<T>(string what) where T : Component
+		// A trailing " #n" picks the n-th of several matches.
+		static int Nth(ref string what)
 		{
 			int n = 0, hash = what.LastIndexOf(" #");
 			if (hash > 0 && int.TryParse(what.Substring(hash + 2), out n)) what = what.Substring(0, hash);
+			return n;
+		}
+
+		// "name" or "name #n": the active objects with T whose path is `name` or ends with "/name".
+		static T Pick<T>(string what) where T : Component
+		{
+			int n = Nth(ref what);
 			var all = ActiveObjects.Select(g => g.GetComponent<T>()).Where(c => c).ToList();
 			var hits = all.Where(c => PathOf(c.gameObject) == what).ToList();
-			if (hits.Count == 0) hits = all.Where(c => PathOf(c.gameObject).EndsWith("/" + what)).ToList();
+			if (hits.Count == 0) hits = all.Where(c => PathOf(c.gameObject).EndsWith("/" + what) || Short(c.gameObject).EndsWith("/" + what)).ToList();
 			return n < hits.Count ? hits[n] : null;
 		}
 
@@ -201,8 +215,7 @@ namespace Host
 
 		void CallHandler(string what)
 		{
-			int n = 0, hash = what.LastIndexOf(" #");
-			if (hash > 0 && int.TryParse(what.Substring(hash + 2), out n)) what = what.Substring(0, hash);
+			int n = Nth(ref what);
 			var parts = what.Split(' ', 2);
 			int dot = parts[0].LastIndexOf('.');
 			var type = dot > 0 ? SceneBuilder.FindType(parts[0].Substring(0, dot)) : null;

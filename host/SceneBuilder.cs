@@ -287,9 +287,9 @@ namespace Host
 					if (tr.GetComponent(t) is Component anc) return anc;
 			if (t.IsAbstract || depth >= MaxDepth) return null;
 			if (t == typeof(Transform) || t == typeof(RectTransform)) return Child(go, name, key, depth).transform;
-			// Engine widgets other than the clickable ones sit inside a panel named after the field,
-			// as a scene would hold them, so code that hides `x.transform.parent` hides only that panel.
-			if (t.Assembly != typeof(GameObject).Assembly || typeof(Selectable).IsAssignableFrom(t)) return Add(Child(go, name, key, depth), t, depth + 1);
+			// Engine widgets sit in a panel named after the field (the widget object is named after its type), as a
+			// scene would hold them, so code that hides `x.transform.parent` hides only that panel.
+			if (t.Assembly != typeof(GameObject).Assembly) return Add(Child(go, name, key, depth), t, depth + 1);
 			return Add(Child(NewObject(name, go.transform), t.Name, key, depth), t, depth + 1);
 		}
 
@@ -309,9 +309,16 @@ namespace Host
 			return null;
 		}
 
+		// An object named after a component it carries (a widget, or a button's "Text" label) is named by its parent.
+		public static string NameOf(Transform t)
+		{
+			while (t.parent != null && t.parent.parent != null && (t.name == "Text" || FindType(t.name) is Type ty && typeof(Component).IsAssignableFrom(ty) && t.GetComponent(ty))) t = t.parent;
+			return t.name;
+		}
+
 		static void Label(Text t)
 		{
-			if (string.IsNullOrEmpty(t.text)) t.text = t.name == "Text" && t.transform.parent ? t.transform.parent.name : t.name;
+			if (string.IsNullOrEmpty(t.text)) t.text = NameOf(t.transform);
 		}
 
 		// A prefab field is one the game's code passes to Object.Instantiate or to a ComponentPool (read from the IL).

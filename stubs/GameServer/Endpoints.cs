@@ -12,7 +12,7 @@ namespace GameServer
 	{
 		void Routes()
 		{
-			api["versionCheckUrl"] = r => Ok("version", int.Parse(Config.version), "description", "ok");
+			api["versionCheckUrl"] = r => Ok("version", Int(data, "version", int.Parse(Config.version)), "description", "ok");
 			api["loginUrl"] = Login;
 			api["subLoginUrl"] = GuestLogin;
 			api["dailyLoginUrl"] = DailyLogin;

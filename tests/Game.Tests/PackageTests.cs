@@ -1,0 +1,116 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Text.Json.Nodes;
+using System.Text.RegularExpressions;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+	// Daily and solo packages and their word puzzle (jobs J19-J22).
+	public class PackageTests
+	{
+		// A server whose content the test changes.
+		static GameServer.Server Server(Action<JsonNode> edit)
+		{
+			var data = JsonNode.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "serverdata.json")));
+			edit(data);
+			var file = Path.GetTempFileName();
+			File.WriteAllText(file, data.ToJsonString());
+			return GameServer.Server.Start(0, file);
+		}
+
+		static void Keep(JsonNode pkg, int questions)
+		{
+			var qs = pkg["questions"].AsArray();
+			while (qs.Count > questions) qs.RemoveAt(qs.Count - 1);
+		}
+
+		static GameRun LoggedIn(GameServer.Server server)
+		{
+			var run = new GameRun(server: server);
+			run.WaitFor("LOG IN WITH FACEBOOK");
+			run.Tap("loginButtons/Facebook");
+			run.WaitFor("dailyReward/closeButton");
+			run.Tap("dailyReward/closeButton");
+			run.Wait(1);
+			return run;
+		}
+
+		static string Text(GameRun run, string path)
+		{
+			var m = Regex.Match(run.Show(), Regex.Escape(path) + "\\S* \"([^\"]*)\"");
+			Assert.True(m.Success, path + " not shown\n" + run.Show());
+			return m.Groups[1].Value;
+		}
+
+		// Taps a free letter tile for each letter of the word.
+		static void Spell(GameRun run, string word)
+		{
+			foreach (var c in word.Where(char.IsLetterOrDigit))
+			{
+				var m = Regex.Match(run.Show(), "button (\\S+/LetterSlot\\(Clone\\)\\S*) \"" + c + "\"\n");
+				Assert.True(m.Success, "no tile " + c + "\n" + run.Show());
+				run.Tap(m.Groups[1].Value);
+			}
+			run.Wait(0.3);
+		}
+
+		// Solves the question shown, then goes on from the result popup; returns the points it showed.
+		static int Solve(GameRun run, string answer)
+		{
+			run.WaitFor("LetterSlot");
+			Spell(run, answer);
+			run.WaitFor("nextButton");
+			int points = int.Parse(Text(run, "result1/currentScoreText"));
+			run.Tap("nextButton");
+			run.Wait(1);
+			return points;
+		}
+
+		[Fact]
+		public void DailyPackage()
+		{
+			using (var run = LoggedIn(Server(d => { d["settings"]["start_coin"] = 150; d["daily"][1]["coin"] = 100; Keep(d["daily"][0], 1); Keep(d["daily"][2], 2); })))
+			{
+				run.Tap("MainMenu.PlayDaily");
+				run.WaitFor("Music Legends");
+				run.Wait(1.5);
+				var left = DateTime.UtcNow.Date.AddDays(1).AddMinutes(2) - DateTime.UtcNow;
+				Assert.InRange(TimeSpan.Parse(Text(run, "countDownText")).TotalSeconds, left.TotalSeconds - 5, left.TotalSeconds + 5);
+				int coin = int.Parse(Text(run, "navBar/coinButton"));
+
+				// A priced package: confirmed, paid in coins, played (a wrong answer, erased, then the right one).
+				run.Tap("packageGroup/Music Legends");
+				Assert.Equal("Open this package for 100 COINS?", Text(run, "dialog/message"));
+				run.Tap("YES");
+				run.WaitFor("Bamboo instrument");
+				run.WaitFor("SoloModeScreen/navbar/coinButton \"" + (coin - 100) + "\"");
+				Assert.InRange(int.Parse(Text(run, "timeLeftText")), 50, 60);
+				Spell(run, "GNULKGNA");
+				Assert.Equal("G", Text(run, "answerLine0/AnswerSlot(Clone)[0]"));
+				Assert.DoesNotContain("nextButton", run.Show());
+				for (int i = 0; i < 8; i++) run.Tap("eraseBtn");
+				Assert.Equal("", Text(run, "answerLine0/AnswerSlot(Clone)[0]"));
+				run.Tap("SoloModeScreen.ResetLetters");
+				Spell(run, "ANGKLUNG");
+				var time = Text(run, "result1/timeleftText").Split("\\n");
+				Assert.Equal(time[0] + " x 3", time[1]);
+				int points = int.Parse(Text(run, "result1/currentScoreText"));
+				Assert.InRange(points, 3 * int.Parse(time[0]), 3 * int.Parse(time[0]) + 2);
+				run.WaitFor("nextButton");
+				run.Tap("nextButton");
+				run.WaitFor("Instrument with 88 keys");
+				Spell(run, "PIANO");
+				points += int.Parse(Text(run, "result1/currentScoreText"));
+				run.WaitFor("nextButton");
+				Assert.Equal(points.ToString(), Text(run, "result2/totalScoreText"));
+				run.Tap("nextButton");
+				run.WaitFor("dailyEnd/close");
+				Console.WriteLine(run.Show());
+			}
+		}
+	}
+}

@@ -109,7 +109,43 @@ namespace Game.Tests
 				Assert.Equal(points.ToString(), Text(run, "result2/totalScoreText"));
 				run.Tap("nextButton");
 				run.WaitFor("dailyEnd/close");
-				Console.WriteLine(run.Show());
+				Assert.Equal(points.ToString(), Text(run, "dailyEnd/dailyFinalScoreText"));
+				run.Wait(2);
+				run.Tap("dailyEnd/close");
+				// Back on the list: the package is finished, its badge progress shows.
+				run.WaitFor("BadgeProgressSlot");
+				Assert.Equal("Music Fans", Text(run, "BadgeProgressSlot(Clone)/nameText"));
+				Assert.Equal("1", Text(run, "finishedPanel/finishedNumber"));
+				Assert.DoesNotContain("packageGroup/Music Legends", run.Show());
+				run.Wait(1);
+				run.Tap("BadgesPopUpScreen.Continue");
+				run.Wait(1);
+
+				// A free package, its answers sent in the plain form this time.
+				typeof(ConnectionManager).GetField("submitDailyMatchAnswerBinary", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(ConnectionManager.instance, "");
+				run.Tap("packageGroup/Movie Night");
+				run.WaitFor("A lion cub");
+				run.Wait(1);
+				Spell(run, "LION KING");
+				run.WaitFor("nextButton");
+				points = int.Parse(Text(run, "result1/currentScoreText"));
+				run.Tap("nextButton");
+				run.WaitFor("dailyEnd/close");
+				Assert.Equal(points.ToString(), Text(run, "dailyEnd/dailyFinalScoreText"));
+				run.Wait(1);
+				run.Tap("dailyEnd/close");
+				run.WaitFor("BadgeProgressSlot");
+				Assert.Equal("Movies Fans", Text(run, "BadgeProgressSlot(Clone)/nameText"));
+				Assert.Equal("2", Text(run, "finishedPanel/finishedNumber"));
+				run.Wait(1);
+				run.Tap("BadgesPopUpScreen.Continue");
+				run.Wait(1);
+
+				// Too few coins for a priced package offers the store.
+				run.Tap("packageGroup/Sports Day");
+				Assert.Equal("You need 100 COINS to open this package.", Text(run, "dialog/message"));
+				run.Tap("BUY COINS");
+				run.WaitFor("screen: StoreScreen");
 			}
 		}
 	}

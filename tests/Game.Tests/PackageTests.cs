@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -146,6 +147,57 @@ namespace Game.Tests
 				Assert.Equal("You need 100 COINS to open this package.", Text(run, "dialog/message"));
 				run.Tap("BUY COINS");
 				run.WaitFor("screen: StoreScreen");
+			}
+		}
+
+		[Fact]
+		public void FinishedDailyPackagesArePagedAsTheListScrollsToItsEnd()
+		{
+			var server = Server(d =>
+			{
+				var daily = d["daily"].AsArray();
+				var pkg = daily[0];
+				Keep(pkg, 1);
+				daily.Clear();
+				for (int i = 0; i < 11; i++)
+				{
+					var p = pkg.DeepClone();
+					p["code"] = "F" + i;
+					p["name"] = "Pack " + i;
+					daily.Add(p);
+				}
+			});
+			using (var run = LoggedIn(server))
+			{
+				var cm = ConnectionManager.instance;
+				for (int i = 0; i < 11; i++)
+				{
+					bool done = false;
+					cm.CreateDailyMatch("F" + i, res =>
+					{
+						var m = MiniJSON.Json.Deserialize(res) as Dictionary<string, object>;
+						var q = (m["questions"] as List<object>)[0] as Dictionary<string, object>;
+						Quiz.instance.matchID = m["match_id"].ToString();
+						var answer = new Dictionary<string, object> { { "id", q["quest_id"] }, { "answer", q["quest_answer"] }, { "score", 10 + i }, { "duration", "30000" } };
+						cm.SubmitDailyAnswer(new List<object> { answer }, r => done = true, Assert.Fail);
+					}, Assert.Fail);
+					Assert.True(run.Player.RunUntil(() => done));
+				}
+				run.Tap("MainMenu.PlayDaily");
+				run.WaitFor("finishedPanel/finishedNumber \"11\"");
+				run.Tap("finishedPanel/finishedButton");
+				run.WaitFor("finishedGroup/Pack 10");
+				run.Wait(0.5);
+				Assert.Equal(10, Regex.Matches(run.Show(), "button \\S+/finishedGroup/Pack").Count);
+				Assert.Contains("11", Text(run, "finishedNotif/finishedCountText"));
+				Assert.DoesNotContain("finishedGroup/Pack 0", run.Show());
+				Quiz.instance.dailyPackageScreen.GetComponentInChildren<ScrollListener>().GetComponent<UnityEngine.UI.ScrollRect>().verticalNormalizedPosition = 0;
+				run.WaitFor("finishedGroup/Pack 0");
+				Assert.Equal(11, Regex.Matches(run.Show(), "button \\S+/finishedGroup/Pack").Count);
+				run.Tap("finishedGroup/Pack 3");
+				run.WaitFor("dailyEnd/close");
+				Assert.Equal("13", Text(run, "dailyEnd/dailyFinalScoreText"));
+				Assert.Equal("Pack 3", Text(run, "dailyEnd/dailyCategoryText"));
 			}
 		}
 	}

@@ -333,7 +333,7 @@ public class SoloPackageScreen : BaseScreen
 				var cache = StringCache.Load (packages.Code);
 
 				var parsedResult = MiniJSON.Json.Deserialize (cache) as Dictionary<string, object>;
-				packages.Progress = (parsedResult == null ? null : parsedResult.Field<List<object>>("result"));
+				packages.Progress = (parsedResult == null ? null : parsedResult.Field<List<object>>("result") ?? parsedResult.Field<List<object>>("timeStamps"));
 				packages.Questions = (parsedResult == null ? null : parsedResult.Field<List<object>>("questions"));
 
 				var progress = (packages.Progress == null ? "0" : packages.Progress.Count.ToString()) + "/";

@@ -112,7 +112,7 @@ public class SubSoloPackageScreen : BaseScreen
 
 			var cacheSplit = cache.jsonDecode ();
 
-			packages.Progress = cacheSplit == null ? null : cacheSplit.Field<List<object>> ("result");
+			packages.Progress = cacheSplit == null ? null : (cacheSplit.Field<List<object>> ("result") ?? cacheSplit.Field<List<object>> ("timeStamps"));
 			packages.Questions = cacheSplit == null ? null : cacheSplit.Field<List<object>> ("questions");
 
 			string progress = (packages.Progress == null ? "0" : packages.Progress.Count.ToString ()) + "/";

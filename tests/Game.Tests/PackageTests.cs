@@ -200,5 +200,58 @@ namespace Game.Tests
 				Assert.Equal("Pack 3", Text(run, "dailyEnd/dailyCategoryText"));
 			}
 		}
+
+		// Waits for a solo tile, then taps one.
+		static void Open(GameRun run, string shown, string tile)
+		{
+			run.WaitFor("VerticalLayoutGroup/" + shown);
+			run.Wait(0.3);
+			run.Tap("VerticalLayoutGroup/" + tile);
+		}
+
+		[Fact]
+		public void SoloPackages()
+		{
+			using (var run = LoggedIn(Server(d => Keep(d["solo"][0]["contents"][0], 2))))
+			{
+				run.Tap("MainMenu.PlaySinglePlayer");
+				Open(run, "Heroes", "World Tour");
+				Open(run, "Landmarks", "Landmarks");
+				Assert.DoesNotContain("Heroes", run.Show());
+				Assert.Equal("Finish at least half of Capitals first to unlock this package.", Text(run, "dialog/message"));
+				run.Tap("CLOSE");
+
+				// A failed creation is retried as a solo match.
+				var url = typeof(ConnectionManager).GetField("createSoloMatch", BindingFlags.NonPublic | BindingFlags.Instance);
+				url.SetValue(ConnectionManager.instance, "api/none");
+				run.Tap("VerticalLayoutGroup/Capitals");
+				run.WaitFor("RETRY");
+				url.SetValue(ConnectionManager.instance, "api/createSoloMatch");
+				run.Tap("RETRY");
+				run.WaitFor("Capital of Indonesia");
+				run.Wait(1);
+				Solve(run, "JAKARTA");
+
+				// Half done: the progress is kept and the package that needs it opens.
+				run.WaitFor("Capital of Japan");
+				run.Wait(1);
+				run.Tap("SoloModeScreen/navbar/back/Button");
+				Open(run, "World Tour", "World Tour");
+				Open(run, "Landmarks", "Landmarks");
+				Assert.Equal("1/2", Text(run, "Capitals/progressText"));
+				run.WaitFor("Home of the Eiffel Tower");
+				run.Wait(1);
+				run.Tap("SoloModeScreen/navbar/back/Button");
+				Open(run, "World Tour", "World Tour");
+				Open(run, "Capitals", "Capitals");
+				run.WaitFor("Capital of Japan");
+				run.Wait(1);
+				Spell(run, "TOKYO");
+				run.WaitFor("nextButton");
+				run.Tap("nextButton");
+				run.WaitFor("soloEnd/close");
+				Assert.Equal("10", Text(run, "soloEnd/soloCoinPrizeText"));
+			}
+		}
 	}
 }

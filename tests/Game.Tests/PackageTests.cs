@@ -253,5 +253,29 @@ namespace Game.Tests
 				Assert.Equal("10", Text(run, "soloEnd/soloCoinPrizeText"));
 			}
 		}
+
+		[Fact]
+		public void HintTakesCoinsAndTooFewCoinsOfferTheStore()
+		{
+			using (var run = LoggedIn(Server(d => { d["settings"]["start_coin"] = 0; Keep(d["daily"][0], 1); })))
+			{
+				run.Tap("MainMenu.PlayDaily");
+				run.WaitFor("packageGroup/Movie Night");
+				int coin = int.Parse(Text(run, "navBar/coinButton"));
+				run.Wait(0.5);
+				run.Tap("packageGroup/Movie Night");
+				run.WaitFor("A lion cub");
+				run.Wait(1);
+				Assert.Equal("10", Text(run, "SoloModeScreen/hint"));
+				run.Tap("SoloModeScreen/hint");
+				run.WaitFor("SoloModeScreen/navbar/coinButton \"" + (coin - 10) + "\"");
+				Assert.Equal("L", Text(run, "answerLine0/AnswerSlot(Clone)[0]"));
+				Assert.Equal("15", Text(run, "SoloModeScreen/hint"));
+				run.Tap("SoloModeScreen/hint");
+				Assert.Equal("Not enough coins. A hint costs 15 coins.", Text(run, "dialog/message"));
+				run.Tap("BUY COINS");
+				run.WaitFor("screen: StoreScreen");
+			}
+		}
 	}
 }

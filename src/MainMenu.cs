@@ -85,6 +85,7 @@ public class MainMenu : BaseScreen
                 Quiz.instance.GetComponent<FBHelper>().onLoggedIn = () =>
                 {
                     Logger.Log("GETTING Inbox");
+                    Quiz.instance.inbox.Show();
 
                     ConnectionManager.instance.GetInbox((result) =>
                     {

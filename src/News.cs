@@ -92,15 +92,15 @@ public class News : MonoBehaviour
         var oldNewsList = (Json.Deserialize(
                 PlayerPrefs.GetString(OLD_NEWS_LIST_KEY, "[]")) as List<object>).ConvertAll(Convert.ToInt32);
         // Slots are added in descending id order, so the highest id appears first.
-        foreach (var item in newsData.OrderByDescending(entry => entry.Field<int>("id")))
+        var sorted = newsData.OrderByDescending(entry => entry.Field<int>("id")).ToList();
+        foreach (var item in sorted)
         {
             var newsSlot = pool.Get<NewsSlot>();
             newsSlot.transform.SetParent(newsList.transform, false);
             newsSlot.transform.localScale = Vector3.one;
             var isOld = oldNewsList.Contains(item.Field<int>("id"));
-            // isLatest is passed only for already-seen items whose position in the unsorted
-            // newsData is not the first.
-            var isLatest = isOld && newsData.IndexOf(item) > 0;
+            // Already-seen items collapse, except the first (latest) one shown.
+            var isLatest = isOld && sorted.IndexOf(item) > 0;
             newsSlot.Show(
                 item.Field<string>("title"),
                 item.Field<string>("image"),

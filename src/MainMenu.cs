@@ -405,12 +405,13 @@ public class MainMenu : BaseScreen
 
     void CheckRateUs()
     {
-        // "Later" only raises the play count and closes the popup, while "OK" marks the app as
-        // rated; both then go on to load the news.
+        // "Later" raises the play count, while "OK" marks the app as rated; both close the popup
+        // and then go on to load the news.
         if (RateApp.IsShowTime && !RateApp.IsAlreadyRated)
         {
             ConnectionManager.instance.ShowPopUp(LeanLocalization.GetTranslationText("RateApp"), null, () =>
             {
+                ConnectionManager.instance.ClosePopUp();
                 RateApp.IsAlreadyRated = true;
                 Application.OpenURL("https://play.google.com/store/apps/details?id=com.welrorix.iamsuperfan");
                 GetNews();

@@ -36,6 +36,18 @@ namespace Game.Tests
 
 		public void Tap(string what) { Player.Tap(what); Player.RunFor(0.1); }
 
+		// Logs in from the title screen's buttons; returns once the main menu shows (its screen change ended).
+		public void LoginAsGuest() { Login("PLAY AS GUEST"); }
+		public void LoginWithFacebook() { Login("LOG IN WITH FACEBOOK"); }
+
+		void Login(string button)
+		{
+			WaitFor(button);
+			Tap(button);
+			if (!Player.RunUntil(() => Player.CurrentScreen == "MainMenu" && !Quiz.inTransition, 15))
+				Assert.Fail("main menu not shown; screen:\n" + Show());
+		}
+
 		public void Dispose()
 		{
 			EngineLoop.Reset();

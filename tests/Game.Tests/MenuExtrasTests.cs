@@ -1,0 +1,142 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net.Http;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+	// The main menu's side jobs: news, inbox, referral code, links and rating, pushes, tutorial and tips.
+	public class MenuExtrasTests
+	{
+		const string Dialog = "Canvas/Quiz/PopUp/screenButton/dialog/", News = "Canvas/Quiz/news/newsList/NewsSlot(Clone)";
+
+		static GameRun FacebookOnMenu(GameRun run)
+		{
+			run.LoginWithFacebook();
+			run.WaitFor("DAY 1");
+			run.Tap("DailyLogin.Close");
+			return run;
+		}
+
+		static string Nav(string button, int amount) { return "navBar/" + button + " \"" + amount + "\""; }
+
+		[Fact]
+		public void UnreadNewsOpensByItselfAndSeenNewsCollapsesExceptTheLatest()
+		{
+			using (var run = FacebookOnMenu(new GameRun()))
+			{
+				run.WaitFor(News + "[1]/text/Text \"Challenge your friends in three rounds.\"");
+				Assert.Contains(News + "[0]/title/Text \"New daily packages\"", run.Show());
+				run.Tap("Canvas/Quiz/news/close");
+				Assert.DoesNotContain("NewsSlot", run.Show());
+				run.Tap("Canvas/Quiz/MainMenu/newsButton/Button");
+				run.WaitFor(News + "[1]/maxBtn");
+				var shown = run.Show();
+				Assert.Contains(News + "[0]/text/Text \"Fresh word puzzles every day.\"", shown);
+				Assert.DoesNotContain(News + "[1]/text/Text", shown);
+			}
+		}
+
+		[Fact]
+		public void InboxShowsTheGiftWithItsExpiryAndClaimingAddsItsCoins()
+		{
+			using (var run = FacebookOnMenu(new GameRun()))
+			{
+				run.Tap("Canvas/Quiz/MainMenu/inboxButton");
+				run.WaitFor("InboxSlot(Clone)/title/Text \"Welcome gift\"");
+				Assert.Contains("InboxSlot(Clone)/expiryDate/Text \"Expires in 06d 23h\"", run.Show());
+				int coins = Quiz.instance.playerData.Coin;
+				run.Tap("Canvas/Quiz/inbox/inboxList/InboxSlot(Clone)/claimBtn/Button");
+				run.WaitFor(Nav("coinButton", coins + 100));
+				Assert.Contains("InboxSlot(Clone)/claimed/Text \"CLAIMED\"", run.Show());
+				Assert.DoesNotContain("claimBtn", run.Show());
+			}
+		}
+
+		[Fact]
+		public void ReferralCodeNeedsTextRefusesAnUnknownCodeAndRewardsAnotherPlayersCode()
+		{
+			var server = GameServer.Server.Start(0);
+			var friend = new GameRun(null, server);
+			friend.LoginAsGuest();
+			string code = Quiz.instance.playerData.ReferalCode;
+			using (var run = FacebookOnMenu(new GameRun(null, server)))
+			{
+				Assert.Contains("refCodeSubmitBtn/Button \"SUBMIT CODE\" (disabled)", run.Show());
+				run.Player.Type("Canvas/Quiz/MainMenu/refCode/InputField", "ZZZZZ9");
+				run.Wait(0.1);
+				run.Tap("Canvas/Quiz/MainMenu/refCodeSubmitBtn/Button");
+				run.WaitFor("This referral code does not exist");
+				run.Tap(Dialog + "rightButton");
+				int coins = Quiz.instance.playerData.Coin, gems = Quiz.instance.playerData.Gems;
+				run.Player.Type("Canvas/Quiz/MainMenu/refCode/InputField", code);
+				run.Wait(0.1);
+				run.Tap("Canvas/Quiz/MainMenu/refCodeSubmitBtn/Button");
+				run.WaitFor("Code accepted! You got 5 gems.");
+				run.Tap(Dialog + "rightButton");
+				run.WaitFor(Nav("coinButton", coins + 100));
+				Assert.Contains(Nav("gemsButton", gems + 5), run.Show());
+			}
+		}
+
+		[Fact]
+		public void RateNowOpensTheStoreAndClosesThePromptAndSubmitQuestionOpensTheWebsite()
+		{
+			var data = Path.Combine(Path.GetTempPath(), "quiz-test-" + System.Guid.NewGuid().ToString("N"));
+			Directory.CreateDirectory(data);
+			File.WriteAllText(Path.Combine(data, "playerprefs.json"), "{\"RateAppPlayCount\":5}");
+			using (var run = FacebookOnMenu(new GameRun(data)))
+			{
+				run.WaitFor("Please rate us!");
+				run.Tap(Dialog + "rightButton");
+				run.Wait(0.5);
+				Assert.DoesNotContain("Please rate us!", run.Show());
+				run.Tap("Canvas/Quiz/MainMenu/submitQuestion");
+				Assert.Equal(new[] { "https://play.google.com/store/apps/details?id=com.welrorix.iamsuperfan", "http://superfan.welrorix.com/" }, Application.OpenedUrls);
+			}
+		}
+
+		[Fact]
+		public void InboxAndMatchPushesReachTheMenuAndTheDailyReminderIsScheduled()
+		{
+			var logs = new List<string>();
+			using (var run = new GameRun())
+			{
+				Application.logMessageReceived += (text, trace, type) => logs.Add(text);
+				FacebookOnMenu(run);
+				Assert.Contains(logs, l => l.StartsWith("Local notification 1130 at ") && l.EndsWith(" 06:00:00 every 86400s: Your FREE DAILY QUESTIONS is ready, don't forget to claim it TODAY"));
+				run.Server.SendGift(Quiz.instance.playerID, "GIFTPKG");
+				// A bot challenges the player: it creates the match and plays its first round.
+				var http = new HttpClient();
+				var match = GameServer.Server.Open(http.GetStringAsync(run.Server.Url + "api/createMatchUrl/9001/" + Quiz.instance.playerID + "/movies/en").Result);
+				var answers = Enumerable.Range(0, 3).ToDictionary(i => (i + 1).ToString(), i => (object)new Dictionary<string, object> { { "id", (string)match["questions"][i]["quest_id"] }, { "answer", "a" }, { "score", 0 }, { "duration", 5 } });
+				var form = new FormUrlEncodedContent(new Dictionary<string, string> { { "request", GameServer.Server.Seal(new Dictionary<string, object> { { "data", answers } }) } });
+				http.PostAsync(run.Server.Url + "api/submitAnswerUrl/9001/" + (string)match["match_id"], form).Wait();
+				run.WaitFor("versusNumber/Text \"1\"");
+				run.Tap("Canvas/Quiz/news/close");
+				run.Tap("Canvas/Quiz/MainMenu/inboxButton");
+				run.WaitFor("InboxSlot(Clone)[0]/title/Text \"A free package\"");
+			}
+		}
+
+		[Fact]
+		public void TutorialGoesOnATapForGoodAndLoadingTipsMoveOn()
+		{
+			using (var run = new GameRun())
+			{
+				run.LoginAsGuest();
+				run.WaitFor("Tutorial/label/text \"Tap anywhere to continue\"");
+				run.Player.Key("Mouse0");
+				run.Wait(0.3);
+				Assert.DoesNotContain("Tutorial", run.Show());
+				Assert.Equal(1, PlayerPrefs.GetInt("MainMenu", 0));
+				ConnectionManager.instance.ShowPopUp();
+				run.WaitFor("tips/currentText/Text");
+				string next = run.Show().Split('\n').First(l => l.Contains("tips/nextText/Text"));
+				run.WaitFor("tips/currentText/Text" + next.Substring(next.IndexOf('"') - 1), 5);
+			}
+		}
+	}
+}

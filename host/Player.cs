@@ -37,6 +37,9 @@ namespace Host
 				Facebook.Unity.FB.StandIn.UserName = Str(fb, "userName") ?? Facebook.Unity.FB.StandIn.UserName;
 				Facebook.Unity.FB.StandIn.AppLinkUrl = Str(fb, "appLink") ?? "";
 			}
+			OnePF.OpenIAB.StorePrices.Clear();
+			if (settings.TryGetProperty("storePrices", out var prices))
+				foreach (var sku in prices.EnumerateObject()) OnePF.OpenIAB.StorePrices[sku.Name] = sku.Value.GetString();
 			var builder = new SceneBuilder(settings, serverUrl ?? "http://127.0.0.1:" + settings.GetProperty("server").GetProperty("port").GetInt32() + "/");
 			SceneManager.SceneBuilder = builder.Build;
 			builder.Build(scene ?? settings.GetProperty("startScene").GetString());

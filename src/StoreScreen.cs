@@ -407,7 +407,7 @@ public class StoreScreen : BaseScreen
 	public void RefreshInfo ()
 	{
 		Quiz.instance.mainMenu.RefreshInfo (() => {
-			navbar.RefreshInfo (false, true);
+			navbar.RefreshInfo (true, true);
 		}, true);
 	}
 

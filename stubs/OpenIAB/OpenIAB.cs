@@ -60,6 +60,12 @@ namespace OnePF
 		public static event Action<Purchase> consumePurchaseSucceededEvent;
 		public static event Action<string> consumePurchaseFailedEvent;
 
+		// A new scene in the same process (tests) starts with no listeners, as a fresh process does.
+		internal static void Clear()
+		{
+			billingSupportedEvent = null; billingNotSupportedEvent = null; queryInventorySucceededEvent = null; queryInventoryFailedEvent = null;
+			purchaseSucceededEvent = null; purchaseFailedEvent = null; consumePurchaseSucceededEvent = null; consumePurchaseFailedEvent = null;
+		}
 		internal static void BillingSupported() => EngineLoop.Post(() => billingSupportedEvent?.Invoke());
 		internal static void InventoryOk(Inventory i) => EngineLoop.Post(() => queryInventorySucceededEvent?.Invoke(i));
 		internal static void InventoryFailed(string e) => EngineLoop.Post(() => queryInventoryFailedEvent?.Invoke(e));
@@ -84,6 +90,7 @@ namespace OnePF
 		{
 			initialized = TestPaid = false;
 			owned.Clear();
+			OpenIABEventManager.Clear();
 		}
 
 		static string StoreSku(string sku) => skuMap.TryGetValue(sku, out var s) ? s : sku;
@@ -102,7 +109,7 @@ namespace OnePF
 		public static void queryInventory(string[] skus)
 		{
 			if (!initialized) { OpenIABEventManager.InventoryFailed("Billing is not initialised"); return; }
-			var details = skus.Where(s => StorePrices.ContainsKey(StoreSku(s))).Select(s => new SkuDetails { Sku = s, Price = StorePrices[StoreSku(s)] }).ToList();
+			var details = skus.Where(s => s != null && StorePrices.ContainsKey(StoreSku(s))).Select(s => new SkuDetails { Sku = s, Price = StorePrices[StoreSku(s)] }).ToList();
 			OpenIABEventManager.InventoryOk(new Inventory(owned, details));
 		}
 

@@ -14,11 +14,9 @@ namespace Game.Tests
 		static GameRun OpenStore()
 		{
 			var run = new GameRun();
-			run.WaitFor("LOG IN WITH FACEBOOK");
-			run.Tap("Canvas/Quiz/TitleScreen/loginButtons/Facebook");
+			run.LoginWithFacebook();
 			run.WaitFor("dailyReward/closeButton");
-			run.Tap("Canvas/Quiz/PopUp/dailyReward/closeButton");
-			run.Wait(1);
+			run.Tap("DailyLogin.Close");
 			run.Tap("Canvas/Quiz/MainMenu/navBar/coinButton");
 			run.WaitFor("priceText/Text \"Rp 59.000\"");
 			return run;

@@ -109,13 +109,13 @@ public class EditProfile : MonoBehaviour
             dateMenu.selectedCode = birthDay.Day.ToString();
         }
 
-        timeData.Clear();
+        timeData = new Dictionary<string, object>();
 
-        // 87 years, running from 100 years ago up to 14 years ago; with today in year Y, key "87"
-        // is Y-100 and key "1" is Y-14.
+        // 87 years, running from 100 years ago up to 14 years ago; with today in year Y, key "86"
+        // is Y-100 and key "0" is Y-14.
         for (int i = 0; i < 87; i++)
         {
-            timeData.Add((87 - i).ToString(), new Dictionary<string, object>() { { "name", (today.Year - 100 + i).ToString() }, { "code", today.Year - 100 + i } });
+            timeData.Add((86 - i).ToString(), new Dictionary<string, object>() { { "name", (today.Year - 100 + i).ToString() }, { "code", today.Year - 100 + i } });
         }
 
         yearMenu.data = timeData;
@@ -132,7 +132,7 @@ public class EditProfile : MonoBehaviour
         //Default year 2000
         if (string.IsNullOrEmpty(yearMenu.selectedCode))
             yearMenu.selectedCode = "2000";
-        timeData.Clear();
+        timeData = new Dictionary<string, object>();
 
         // Month names follow the saved language: Indonesian for "id", English otherwise.
         dtfi = CultureInfo.GetCultureInfo(PlayerPrefs.GetString("language", "en") == "id" ? "id-ID" : "en-US").DateTimeFormat;

@@ -1,17 +1,18 @@
-// Jobs 23-27: profiles, profile edit and leaderboards.
+// Jobs 23-27: own and other players' profiles, profile edit, category and daily leaderboards.
+using System;
 using System.Collections.Generic;
-using System.Linq;
 using System.Net.Http;
 using System.Text.Json.Nodes;
 using Xunit;
-using Xunit.Abstractions;
 
 namespace Game.Tests
 {
 	public class ProfileTests
 	{
-		readonly ITestOutputHelper o;
-		public ProfileTests(ITestOutputHelper o) { this.o = o; }
+		const string Board = "Canvas/Quiz/LeaderBoardScreen/scroll/viewport/leaderBoardGroup/LeaderBoardSlot(Clone)";
+		const string Daily = "Canvas/Quiz/DailyLeaderBoardScreen/scroll/viewport/leaderBoardGroup/DailyLeaderBoardSlot(Clone)";
+		const string Fandom = "Canvas/Quiz/ProfileScreen/fandomGroup/VerticalLayoutGroup/FandomSlot(Clone)/";
+		const string Edit = "Canvas/Quiz/editProfile/";
 
 		// A request in the game's protocol to the server stand-in (GET, or POST with an encrypted body).
 		static JsonNode Api(GameRun run, string path, object body = null)
@@ -25,96 +26,162 @@ namespace Game.Tests
 			}
 		}
 
-		// Plays a versus match for `who` (a player id) against `rival` in a category; bots play their turns at once.
-		static void Versus(GameRun run, string who, string rival, string cat, bool right)
+		static Dictionary<string, object> Answers(JsonNode questions, int score, int count)
 		{
-			var m = Api(run, "createMatchUrl/" + who + "/" + rival + "/" + cat + "/en");
-			var qs = m["questions"].AsArray();
 			var data = new Dictionary<string, object>();
-			for (int i = 0; i < 3; i++)
-				data[(i + 1).ToString()] = new Dictionary<string, object> { { "id", (string)qs[i]["quest_id"] }, { "answer", right ? (string)qs[i]["quest_answer"] : "x" }, { "score", 20 }, { "duration", 5000 } };
-			Api(run, "submitAnswerUrl/" + who + "/" + (string)m["match_id"], new Dictionary<string, object> { { "data", data } });
+			foreach (var q in questions.AsArray())
+				if (data.Count < count)
+					data[(data.Count + 1).ToString()] = new Dictionary<string, object> { { "id", (string)q["quest_id"] }, { "answer", (string)q["quest_answer"] }, { "score", score }, { "duration", 5000 } };
+			return new Dictionary<string, object> { { "data", data } };
 		}
 
-		// Plays the daily package D1 for `who`, each right answer scoring `score`.
-		static void Daily(GameRun run, string who, int score)
+		// `who` (a player id) challenges `rival` in movies and answers every question right in `rounds` rounds; bots play
+		// their turns at once (a bot challenger plays the whole match on its first turn).
+		static void Versus(GameRun run, string who, string rival, int rounds)
+		{
+			var m = Api(run, "createMatchUrl/" + who + "/" + rival + "/movies/en");
+			var id = (string)m["match_id"];
+			for (int r = 0; r < rounds; r++, m = Api(run, "requestQuestionUrl/" + who + "/" + id))
+				Api(run, "submitAnswerUrl/" + who + "/" + id, Answers(m["questions"], 100, 3));
+		}
+
+		// `who` plays the daily package D1, each right answer scoring `score`.
+		static void DailyScore(GameRun run, string who, int score)
 		{
 			var m = Api(run, "createDailyMatch/" + who + "/D1");
-			var data = new Dictionary<string, object>();
-			foreach (var q in m["questions"].AsArray())
-				data[(data.Count + 1).ToString()] = new Dictionary<string, object> { { "id", (string)q["quest_id"] }, { "answer", (string)q["quest_answer"] }, { "score", score }, { "duration", 5000 } };
-			Api(run, "submitDailyMatchAnswer/" + who + "/" + (string)m["match_id"], new Dictionary<string, object> { { "data", data } });
+			Api(run, "submitDailyMatchAnswer/" + who + "/" + (string)m["match_id"], Answers(m["questions"], score, 99));
+		}
+
+		// Waits for the text, then for the screen change to end (taps during one are dropped) and new rows to start.
+		static void Settled(GameRun run, string text)
+		{
+			run.WaitFor(text);
+			run.Player.RunUntil(() => !Quiz.inTransition, 5);
+			run.Wait(0.2);
 		}
 
 		[Fact]
-		public void ExploreDaily()
+		public void OwnProfileShowsStatsAndBadges()
 		{
 			using (var run = new GameRun())
 			{
-				run.WaitFor("PLAY AS GUEST");
-				run.Tap("Canvas/Quiz/TitleScreen/loginButtons/Guest");
-				run.WaitFor("screen: MainMenu");
-				var me = Quiz.instance.playerID;
-				Daily(run, "9001", 10);
-				Daily(run, "9003", 30);
-				Daily(run, me, 20);
-				run.Wait(1);
-				run.Tap("MainMenu.OpenLeaderboard");
-				run.Wait(2);
-				o.WriteLine(run.Show());
-				run.Tap("DailyLeaderBoardScreen.ShowMyRank");
-				run.Wait(1);
-				o.WriteLine(run.Show());
-				run.Tap("DailyLeaderBoardScreen.ShowLocal");
-				run.Wait(1);
-				o.WriteLine(run.Show());
-				run.Tap("Canvas/Quiz/DailyLeaderBoardScreen/scroll/viewport/leaderBoardGroup/DailyLeaderBoardSlot(Clone)[0]/picture");
-				run.Wait(2);
-				o.WriteLine(run.Show());
+				run.LoginAsGuest();
+				Versus(run, Quiz.instance.playerID, "9003", 3);
+				run.Tap("MainMenu.OpenProfile");
+				run.WaitFor("Movies Fans");
+				var shown = run.Show();
+				Assert.Contains("myNameText/Text \"" + Quiz.instance.playerData.Name + "\"", shown);
+				Assert.Contains("winCount/Text \"1\"", shown);
+				Assert.Contains("matchCount/Text \"1\"", shown);
+				Assert.Contains("xpText/Text \"900/", shown);
+				Assert.Contains("myAgeText/Text \"Classified\"", shown);
+				Assert.Contains("editProfileButton", shown);
 			}
 		}
 
 		[Fact]
-		public void Explore()
+		public void AnotherPlayersProfileOpensFromALeaderboardRowWithoutEdit()
 		{
 			using (var run = new GameRun())
 			{
-				run.WaitFor("PLAY AS GUEST");
-				run.Tap("Canvas/Quiz/TitleScreen/loginButtons/Guest");
-				run.WaitFor("screen: MainMenu");
-				var me = Quiz.instance.playerID;
-				Versus(run, "9001", "9002", "movies", true);
-				Versus(run, me, "9003", "movies", true);
-				run.Wait(1);
-				o.WriteLine(run.Show());
+				run.LoginAsGuest();
+				Versus(run, "9002", "9003", 1);
+				DailyScore(run, "9002", 50);
+				run.Tap("MainMenu.OpenLeaderboard");
+				Settled(run, "Sari Bot");
+				run.Tap(Daily + "[0]/picture");
+				run.WaitFor("Movies Fans");
+				var shown = run.Show();
+				Assert.Contains("myNameText/Text \"Sari Bot\"", shown);
+				Assert.Contains("locationText/Text \"Indonesia, Jawa Barat\"", shown);
+				Assert.Contains("myAgeText/Text \"" + (DateTime.Now.Year - 1993) + "\"", shown);
+				Assert.DoesNotContain("editProfileButton", shown);
+			}
+		}
+
+		[Fact]
+		public void EditedProfileIsSavedAndShown()
+		{
+			using (var run = new GameRun())
+			{
+				run.LoginAsGuest();
 				run.Tap("MainMenu.OpenProfile");
-				run.Wait(3);
-				run.Tap("Canvas/Quiz/ProfileScreen/fandomGroup/VerticalLayoutGroup/FandomSlot(Clone)/leaderBtn");
-				run.Wait(1);
-				o.WriteLine(run.Show());
-				run.Tap("Canvas/Quiz/PopUp/screenButton/dialog/rightButton");
-				run.Wait(1);
-				const string E = "Canvas/Quiz/editProfile/";
+				Settled(run, "editProfileButton");
+				run.Tap("ProfileScreen.EditProfile");
 				run.Tap("FEMALE");
-				run.Tap(E + "dateMenu");
-				run.Tap(E + "dateMenu/pullDownList/pullDownScroll/PulldownSlot(Clone)[30]");
-				run.Tap(E + "monthMenu");
-				run.Tap(E + "monthMenu/pullDownList/pullDownScroll/PulldownSlot(Clone)[1]");
-				run.Tap(E + "yearMenu");
-				o.WriteLine(run.Show());
-				run.Tap(E + "yearMenu/pullDownList/pullDownScroll/PulldownSlot(Clone)[13]");
-				run.Tap(E + "countryMenu");
-				run.Tap(E + "countryMenu/pullDownList/pullDownScroll/PulldownSlot(Clone)[2]");
-				run.Wait(1);
-				run.Tap(E + "regionMenu");
-				o.WriteLine(run.Show());
-				run.Tap(E + "regionMenu/pullDownList/pullDownScroll/PulldownSlot(Clone)[1]");
+				// Day 31, then February of 1999: the day is cut to 28.
+				foreach (var pick in new[] { "dateMenu|30", "monthMenu|1", "yearMenu|13", "countryMenu|2", "regionMenu|1" })
+				{
+					var p = pick.Split('|');
+					run.Tap(Edit + p[0]);
+					run.Wait(0.5);
+					run.Tap(Edit + p[0] + "/pullDownList/pullDownScroll/PulldownSlot(Clone)[" + p[1] + "]");
+				}
+				Assert.Contains("dateMenu/selectedLabel/Text \"28\"", run.Show());
 				run.Tap("SAVE");
-				run.Wait(2);
-				o.WriteLine(run.Show());
-				run.Tap("Canvas/Quiz/ProfileScreen/fandomGroup/VerticalLayoutGroup/FandomSlot(Clone)/leaderBtn");
-				run.Wait(3);
-				o.WriteLine(run.Show());
+				run.WaitFor("locationText/Text \"Singapore, East\"");
+				Assert.Contains("myAgeText/Text \"" + (DateTime.Now.Year - 1999) + "\"", run.Show());
+				var core = Api(run, "getNumber/2048/" + Quiz.instance.playerID)["core_player_data"];
+				Assert.Equal("1999-2-28|female|sg|2002", (string)core["birthday"] + "|" + core["gender"] + "|" + core["country_code"] + "|" + core["region_code"]);
+			}
+		}
+
+		[Fact]
+		public void CategoryLeaderboardWantsAFullProfileThenShowsPlayersAndAreas()
+		{
+			using (var run = new GameRun())
+			{
+				run.LoginAsGuest();
+				Versus(run, "9001", "9003", 1);
+				Versus(run, Quiz.instance.playerID, "9002", 1);
+				run.Tap("MainMenu.OpenProfile");
+				Settled(run, "leaderBtn");
+				run.Tap(Fandom + "leaderBtn/Button");
+				run.WaitFor("Complete your profile");
+				run.Tap("EDIT");
+				run.Tap("SAVE");
+				run.Wait(1);
+				run.Tap(Fandom + "leaderBtn/Button");
+				run.WaitFor("screen: LeaderBoardScreen");
+				run.WaitFor("Budi Bot");
+				var shown = run.Show();
+				int mine = Api(run, "getLeaderBoard/player/" + Quiz.instance.playerID + "/movies/en/all")["me"]["rank"].GetValue<int>();
+				Assert.Contains("Name/Text \"" + Quiz.instance.playerData.Name + "\"", shown);
+				Assert.Contains("[" + (mine - 1) + "]/Rank/Text \"" + mine + "\"", shown);
+				Assert.Contains("Lee Bot", shown);
+				run.Tap("LeaderBoardScreen.ShowGlobalGroup");
+				run.WaitFor("Name/Text \"Singapore\"");
+				Assert.Contains("Name/Text \"Indonesia\"", run.Show());
+			}
+		}
+
+		[Fact]
+		public void DailyLeaderboardRanksByRegionAndShowsTheRowsNearMe()
+		{
+			using (var run = new GameRun())
+			{
+				run.LoginWithFacebook();
+				DailyScore(run, "9001", 10);
+				DailyScore(run, "9003", 30);
+				DailyScore(run, Quiz.instance.playerID, 20);
+				run.Tap("DailyLogin.Close");
+				run.Tap("MainMenu.OpenLeaderboard");
+				run.WaitFor("GLOBAL LEADERBOARD");
+				Settled(run, Daily + "[2]/Name/Text \"Budi Bot\"");
+				Assert.Contains(Daily + "[0]/Name/Text \"Lee Bot\"", run.Show());
+				Assert.Contains(Daily + "[1]/Score/Text \"80\"", run.Show());
+				run.Tap("DailyLeaderBoardScreen.ShowMyRank");
+				Assert.Contains(Daily + "[1]/Name/Text \"Local Player\"", run.Show());
+				run.Player.Key("Escape");
+				Settled(run, "screen: MainMenu");
+				run.Tap("MainMenu.PlayDaily");
+				Settled(run, "screen: PackageScreen");
+				run.Tap("PackageScreen.OnToggleId");
+				run.Wait(1);
+				run.Tap("PackageScreen.OpenLeaderboard");
+				run.WaitFor("INDONESIAN LEADERBOARD");
+				run.WaitFor(Daily + "[0]/Name/Text \"Local Player\"");
+				Assert.DoesNotContain("Lee Bot", run.Show());
 			}
 		}
 	}

@@ -1,0 +1,188 @@
+// Jobs 23-27: own and other players' profiles, profile edit, category and daily leaderboards.
+using System;
+using System.Collections.Generic;
+using System.Net.Http;
+using System.Text.Json.Nodes;
+using Xunit;
+
+namespace Game.Tests
+{
+	public class ProfileTests
+	{
+		const string Board = "Canvas/Quiz/LeaderBoardScreen/scroll/viewport/leaderBoardGroup/LeaderBoardSlot(Clone)";
+		const string Daily = "Canvas/Quiz/DailyLeaderBoardScreen/scroll/viewport/leaderBoardGroup/DailyLeaderBoardSlot(Clone)";
+		const string Fandom = "Canvas/Quiz/ProfileScreen/fandomGroup/VerticalLayoutGroup/FandomSlot(Clone)/";
+		const string Edit = "Canvas/Quiz/editProfile/";
+
+		// A request in the game's protocol to the server stand-in (GET, or POST with an encrypted body).
+		static JsonNode Api(GameRun run, string path, object body = null)
+		{
+			using (var http = new HttpClient())
+			{
+				var url = run.Server.Url + "api/" + path;
+				var reply = body == null ? http.GetStringAsync(url).Result
+					: http.PostAsync(url, new FormUrlEncodedContent(new Dictionary<string, string> { { "request", GameServer.Server.Seal(body) } })).Result.Content.ReadAsStringAsync().Result;
+				return GameServer.Server.Open(reply);
+			}
+		}
+
+		static Dictionary<string, object> Answers(JsonNode questions, int score, int count)
+		{
+			var data = new Dictionary<string, object>();
+			foreach (var q in questions.AsArray())
+				if (data.Count < count)
+					data[(data.Count + 1).ToString()] = new Dictionary<string, object> { { "id", (string)q["quest_id"] }, { "answer", (string)q["quest_answer"] }, { "score", score }, { "duration", 5000 } };
+			return new Dictionary<string, object> { { "data", data } };
+		}
+
+		// `who` (a player id) challenges `rival` in movies and answers every question right in `rounds` rounds; bots play
+		// their turns at once (a bot challenger plays the whole match on its first turn).
+		static void Versus(GameRun run, string who, string rival, int rounds)
+		{
+			var m = Api(run, "createMatchUrl/" + who + "/" + rival + "/movies/en");
+			var id = (string)m["match_id"];
+			for (int r = 0; r < rounds; r++, m = Api(run, "requestQuestionUrl/" + who + "/" + id))
+				Api(run, "submitAnswerUrl/" + who + "/" + id, Answers(m["questions"], 100, 3));
+		}
+
+		// `who` plays the daily package D1, each right answer scoring `score`.
+		static void DailyScore(GameRun run, string who, int score)
+		{
+			var m = Api(run, "createDailyMatch/" + who + "/D1");
+			Api(run, "submitDailyMatchAnswer/" + who + "/" + (string)m["match_id"], Answers(m["questions"], score, 99));
+		}
+
+		// Waits for the text, then for the screen change to end (taps during one are dropped) and new rows to start.
+		static void Settled(GameRun run, string text)
+		{
+			run.WaitFor(text);
+			run.Player.RunUntil(() => !Quiz.inTransition, 5);
+			run.Wait(0.2);
+		}
+
+		[Fact]
+		public void OwnProfileShowsStatsAndBadges()
+		{
+			using (var run = new GameRun())
+			{
+				run.LoginAsGuest();
+				Versus(run, Quiz.instance.playerID, "9003", 3);
+				run.Tap("MainMenu.OpenProfile");
+				run.WaitFor("Movies Fans");
+				var shown = run.Show();
+				Assert.Contains("myNameText/Text \"" + Quiz.instance.playerData.Name + "\"", shown);
+				Assert.Contains("winCount/Text \"1\"", shown);
+				Assert.Contains("matchCount/Text \"1\"", shown);
+				Assert.Contains("xpText/Text \"900/", shown);
+				Assert.Contains("myAgeText/Text \"Classified\"", shown);
+				Assert.Contains("editProfileButton", shown);
+			}
+		}
+
+		[Fact]
+		public void AnotherPlayersProfileOpensFromALeaderboardRowWithoutEdit()
+		{
+			using (var run = new GameRun())
+			{
+				run.LoginAsGuest();
+				Versus(run, "9002", "9003", 1);
+				DailyScore(run, "9002", 50);
+				run.Tap("MainMenu.OpenLeaderboard");
+				Settled(run, "Sari Bot");
+				run.Tap(Daily + "[0]/picture");
+				run.WaitFor("Movies Fans");
+				var shown = run.Show();
+				Assert.Contains("myNameText/Text \"Sari Bot\"", shown);
+				Assert.Contains("locationText/Text \"Indonesia, Jawa Barat\"", shown);
+				Assert.Contains("myAgeText/Text \"" + (DateTime.Now.Year - 1993) + "\"", shown);
+				Assert.DoesNotContain("editProfileButton", shown);
+			}
+		}
+
+		[Fact]
+		public void EditedProfileIsSavedAndShown()
+		{
+			using (var run = new GameRun())
+			{
+				run.LoginAsGuest();
+				run.Tap("MainMenu.OpenProfile");
+				Settled(run, "editProfileButton");
+				run.Tap("ProfileScreen.EditProfile");
+				run.Tap("FEMALE");
+				// Day 31, then February of 1999: the day is cut to 28.
+				foreach (var pick in new[] { "dateMenu|30", "monthMenu|1", "yearMenu|13", "countryMenu|2", "regionMenu|1" })
+				{
+					var p = pick.Split('|');
+					run.Tap(Edit + p[0]);
+					run.Wait(0.5);
+					run.Tap(Edit + p[0] + "/pullDownList/pullDownScroll/PulldownSlot(Clone)[" + p[1] + "]");
+				}
+				Assert.Contains("dateMenu/selectedLabel/Text \"28\"", run.Show());
+				run.Tap("SAVE");
+				run.WaitFor("locationText/Text \"Singapore, East\"");
+				Assert.Contains("myAgeText/Text \"" + (DateTime.Now.Year - 1999) + "\"", run.Show());
+				var core = Api(run, "getNumber/2048/" + Quiz.instance.playerID)["core_player_data"];
+				Assert.Equal("1999-2-28|female|sg|2002", (string)core["birthday"] + "|" + core["gender"] + "|" + core["country_code"] + "|" + core["region_code"]);
+			}
+		}
+
+		[Fact]
+		public void CategoryLeaderboardWantsAFullProfileThenShowsPlayersAndAreas()
+		{
+			using (var run = new GameRun())
+			{
+				run.LoginAsGuest();
+				Versus(run, "9001", "9003", 1);
+				Versus(run, Quiz.instance.playerID, "9002", 1);
+				run.Tap("MainMenu.OpenProfile");
+				Settled(run, "leaderBtn");
+				run.Tap(Fandom + "leaderBtn/Button");
+				run.WaitFor("Complete your profile");
+				run.Tap("EDIT");
+				run.Tap("SAVE");
+				run.Wait(1);
+				run.Tap(Fandom + "leaderBtn/Button");
+				run.WaitFor("screen: LeaderBoardScreen");
+				run.WaitFor("Budi Bot");
+				var shown = run.Show();
+				int mine = Api(run, "getLeaderBoard/player/" + Quiz.instance.playerID + "/movies/en/all")["me"]["rank"].GetValue<int>();
+				Assert.Contains("Name/Text \"" + Quiz.instance.playerData.Name + "\"", shown);
+				Assert.Contains("[" + (mine - 1) + "]/Rank/Text \"" + mine + "\"", shown);
+				Assert.Contains("Lee Bot", shown);
+				run.Tap("LeaderBoardScreen.ShowGlobalGroup");
+				run.WaitFor("Name/Text \"Singapore\"");
+				Assert.Contains("Name/Text \"Indonesia\"", run.Show());
+			}
+		}
+
+		[Fact]
+		public void DailyLeaderboardRanksByRegionAndShowsTheRowsNearMe()
+		{
+			using (var run = new GameRun())
+			{
+				run.LoginWithFacebook();
+				DailyScore(run, "9001", 10);
+				DailyScore(run, "9003", 30);
+				DailyScore(run, Quiz.instance.playerID, 20);
+				run.Tap("DailyLogin.Close");
+				run.Tap("MainMenu.OpenLeaderboard");
+				run.WaitFor("GLOBAL LEADERBOARD");
+				Settled(run, Daily + "[2]/Name/Text \"Budi Bot\"");
+				Assert.Contains(Daily + "[0]/Name/Text \"Lee Bot\"", run.Show());
+				Assert.Contains(Daily + "[1]/Score/Text \"80\"", run.Show());
+				run.Tap("DailyLeaderBoardScreen.ShowMyRank");
+				Assert.Contains(Daily + "[1]/Name/Text \"Local Player\"", run.Show());
+				run.Player.Key("Escape");
+				Settled(run, "screen: MainMenu");
+				run.Tap("MainMenu.PlayDaily");
+				Settled(run, "screen: PackageScreen");
+				run.Tap("PackageScreen.OnToggleId");
+				run.Wait(1);
+				run.Tap("PackageScreen.OpenLeaderboard");
+				run.WaitFor("INDONESIAN LEADERBOARD");
+				run.WaitFor(Daily + "[0]/Name/Text \"Local Player\"");
+				Assert.DoesNotContain("Lee Bot", run.Show());
+			}
+		}
+	}
+}

@@ -44,6 +44,8 @@ namespace Game.Tests
 		{
 			using (var run = FacebookOnMenu(new GameRun()))
 			{
+				// The welcome gift comes by push; the game has claimed it once it clears PushInbox.
+				Assert.True(run.Player.RunUntil(() => UnityEngine.PlayerPrefs.HasKey("PushInbox"), 15));
 				run.Tap("Canvas/Quiz/MainMenu/inboxButton");
 				run.WaitFor("InboxSlot(Clone)/title/Text \"Welcome gift\"");
 				Assert.Contains("InboxSlot(Clone)/expiryDate/Text \"Expires in 06d 23h\"", run.Show());

@@ -1,11 +1,9 @@
-// Stand-in for the Google Analytics V4 plugin (GoogleAnalyticsV4 MonoBehaviour): records the session, screens, events and exceptions in Hits and on the console.
+// Stand-in for the Google Analytics V4 plugin (GoogleAnalyticsV4 MonoBehaviour): reports the session, screens, events and exceptions on the console.
 using System;
-using System.Collections.Generic;
 using UnityEngine;
 
 public class GoogleAnalyticsV4 : MonoBehaviour
 {
-	public static readonly List<string> Hits = new List<string>();
 	static GoogleAnalyticsV4 instance;
 
 	public bool enableAdId;
@@ -46,11 +44,7 @@ public class GoogleAnalyticsV4 : MonoBehaviour
 
 	void OnDestroy() => Application.logMessageReceived -= OnLog;
 
-	static void Hit(string hit)
-	{
-		Hits.Add(hit);
-		Console.WriteLine("[GA] " + hit);
-	}
+	static void Hit(string hit) => Console.WriteLine("[GA] " + hit);
 
 	public void StartSession() => Hit("session start");
 	public void LogScreen(string title) => Hit("screen " + title);

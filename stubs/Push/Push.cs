@@ -11,7 +11,6 @@ namespace PushService
 {
 	public static class Push
 	{
-		public static string RegistrationId { get; private set; }
 		// Each delivered push as the JSON text of one message object; raised on the main thread.
 		public static event Action<string> OnMessage;
 
@@ -32,7 +31,6 @@ namespace PushService
 				Directory.CreateDirectory(Path.GetDirectoryName(file));
 				File.WriteAllText(file, id);
 			}
-			RegistrationId = id;
 			Console.WriteLine("[Push] registered " + id);
 			EngineLoop.Post(() => onRegistered?.Invoke(id));
 			if (string.IsNullOrEmpty(serverUrl)) return;

@@ -1,14 +1,8 @@
-// Stand-in for the Unity engine's Android Java bridge: no Java here; the object records which Java class it would have built and with what arguments.
+// Stand-in for the Unity engine's Android Java bridge: there is no Java here, so an AndroidJavaObject is only a handle that builds nothing.
 namespace UnityEngine
 {
 	public class AndroidJavaObject
 	{
-		public string ClassName { get; private set; }
-		public object[] Args { get; private set; }
-		public AndroidJavaObject(string className, params object[] args)
-		{
-			ClassName = className;
-			Args = args;
-		}
+		public AndroidJavaObject(string className, params object[] args) { }
 	}
 }

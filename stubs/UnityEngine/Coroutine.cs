@@ -1,13 +1,11 @@
-// Stand-in for the Unity engine's coroutine types: Coroutine, YieldInstruction, WaitForSeconds, CustomYieldInstruction.
+// Stand-in for the Unity engine's coroutine types: Coroutine, WaitForSeconds, CustomYieldInstruction.
 using System;
 using System.Collections;
 using System.Collections.Generic;
 
 namespace UnityEngine
 {
-	public class YieldInstruction { }
-
-	public sealed class WaitForSeconds : YieldInstruction
+	public sealed class WaitForSeconds
 	{
 		internal readonly float seconds;
 		public WaitForSeconds(float seconds) { this.seconds = seconds; }
@@ -18,7 +16,7 @@ namespace UnityEngine
 		public abstract bool keepWaiting { get; }
 	}
 
-	public sealed class Coroutine : YieldInstruction
+	public sealed class Coroutine
 	{
 		internal readonly MonoBehaviour owner;
 		internal readonly IEnumerator root;

@@ -35,11 +35,9 @@ namespace UnityEngine
 	public class GUIControl
 	{
 		public string Kind;
-		public Rect Rect;
 		public string Text;
 		public string[] Options;
 		public int Selected;
-		public GameObject Owner;
 	}
 
 	public static class GUI
@@ -47,9 +45,6 @@ namespace UnityEngine
 		public static GUISkin skin = new GUISkin();
 		// What OnGUI drew in the last frame, in draw order.
 		public static List<GUIControl> Controls = new List<GUIControl>();
-		// The object whose OnGUI is running (set by the engine loop).
-		internal static GameObject Owner;
-		internal static float layoutY;
 		static Dictionary<int, object> pending = new Dictionary<int, object>(), input = new Dictionary<int, object>();
 
 		static GUI()
@@ -62,7 +57,6 @@ namespace UnityEngine
 		static void BeginFrame()
 		{
 			Controls.Clear();
-			layoutY = 0;
 			input = pending;
 			pending = new Dictionary<int, object>();
 		}
@@ -72,7 +66,6 @@ namespace UnityEngine
 			Controls.Clear();
 			pending.Clear();
 			input.Clear();
-			Owner = null;
 		}
 
 		public static void Click(int index) { Queue(index, "Button", true); }
@@ -86,27 +79,24 @@ namespace UnityEngine
 			pending[index] = value;
 		}
 
-		internal static object Draw(string kind, Rect rect, string text, string[] options = null, int selected = 0)
+		internal static object Draw(string kind, string text, string[] options = null, int selected = 0)
 		{
 			int index = Controls.Count;
-			Controls.Add(new GUIControl { Kind = kind, Rect = rect, Text = text, Options = options, Selected = selected, Owner = Owner });
+			Controls.Add(new GUIControl { Kind = kind, Text = text, Options = options, Selected = selected });
 			object v;
 			return input.TryGetValue(index, out v) ? v : null;
 		}
 
-		public static bool Button(Rect position, string text, GUIStyle style) { return Draw("Button", position, text) != null; }
-		public static void Label(Rect position, string text, GUIStyle style) { Draw("Label", position, text); }
-		public static string TextField(Rect position, string text, GUIStyle style) { return (string)Draw("TextField", position, text) ?? text; }
+		public static bool Button(Rect position, string text, GUIStyle style) { return Draw("Button", text) != null; }
+		public static void Label(Rect position, string text, GUIStyle style) { Draw("Label", text); }
+		public static string TextField(Rect position, string text, GUIStyle style) { return (string)Draw("TextField", text) ?? text; }
 	}
 
 	public static class GUILayout
 	{
 		public static int SelectionGrid(int selected, string[] texts, int xCount, GUIStyle style, params GUILayoutOption[] options)
 		{
-			int rows = (texts.Length + Math.Max(1, xCount) - 1) / Math.Max(1, xCount);
-			var rect = new Rect(0, GUI.layoutY, Screen.width, rows * 30);
-			GUI.layoutY += rows * 30;
-			var v = GUI.Draw("SelectionGrid", rect, null, texts, selected);
+			var v = GUI.Draw("SelectionGrid", null, texts, selected);
 			return v == null ? selected : (int)v;
 		}
 	}

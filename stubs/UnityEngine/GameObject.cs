@@ -25,7 +25,6 @@ namespace UnityEngine
 
 		public bool activeSelf { get { return selfActive; } }
 		public bool activeInHierarchy { get { return inHierarchy; } }
-		public bool CompareTag(string t) { return tag == t; }
 
 		public void SetActive(bool value)
 		{
@@ -117,7 +116,6 @@ namespace UnityEngine
 			foreach (var child in transform.children) child.gameObject.Collect(type, includeInactive, list);
 		}
 
-		public void SendMessage(string methodName) { SendMessage(methodName, null, SendMessageOptions.RequireReceiver); }
 		public void SendMessage(string methodName, SendMessageOptions options) { SendMessage(methodName, null, options); }
 		public void SendMessage(string methodName, object value) { SendMessage(methodName, value, SendMessageOptions.RequireReceiver); }
 

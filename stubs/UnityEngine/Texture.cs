@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine's image assets (Texture2D, Sprite, TextAsset): they hold their data and size; images are not decoded to pixels.
+// Stand-in for the Unity engine's image assets (Texture2D, Sprite, TextAsset): a texture holds its size and pixels, a text asset its text; images are not decoded to pixels.
 namespace UnityEngine
 {
 	public class Texture : Object
@@ -10,8 +10,6 @@ namespace UnityEngine
 	public class Texture2D : Texture
 	{
 		Color[] pixels;
-		// The encoded PNG/JPEG bytes last loaded with LoadImage.
-		public byte[] ImageBytes { get; private set; }
 
 		public Texture2D(int width, int height) { this.width = width; this.height = height; }
 
@@ -22,7 +20,6 @@ namespace UnityEngine
 			if (!ReadSize(data, out w, out h)) return false;
 			width = w;
 			height = h;
-			ImageBytes = data;
 			pixels = null;
 			return true;
 		}
@@ -69,13 +66,7 @@ namespace UnityEngine
 
 	public class Sprite : Object
 	{
-		public Texture2D texture { get; private set; }
-		public Rect rect { get; private set; }
-
-		public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot)
-		{
-			return new Sprite { texture = texture, rect = rect };
-		}
+		public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) { return new Sprite(); }
 	}
 
 	public class TextAsset : Object

@@ -73,8 +73,7 @@ namespace UnityEngine
 			if (old.parentT != null) { parentT = old.parentT; parentT.children[parentT.children.IndexOf(old)] = this; }
 		}
 
-		public void SetSiblingIndex(int index) { if (parentT != null) Attach(parentT, Math.Min(index, parentT.children.Count - 1)); }
-		public void SetAsFirstSibling() { SetSiblingIndex(0); }
+		public void SetAsFirstSibling() { if (parentT != null) Attach(parentT, 0); }
 		public void SetAsLastSibling() { if (parentT != null) Attach(parentT, -1); }
 
 		public Transform Find(string path)

@@ -17,9 +17,8 @@ namespace UnityEngine.UI
 		public float preferredHeight { get { return m_PreferredHeight; } set { m_PreferredHeight = value; } }
 	}
 
-	public abstract class LayoutGroup : UIBehaviour { }
-	public class VerticalLayoutGroup : LayoutGroup { }
-	public class GridLayoutGroup : LayoutGroup { }
+	public class VerticalLayoutGroup : UIBehaviour { }
+	public class GridLayoutGroup : UIBehaviour { }
 
 	public class CanvasScaler : UIBehaviour
 	{

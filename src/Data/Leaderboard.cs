@@ -20,13 +20,13 @@ namespace Data
 
 			public PersonalBoard(Dictionary<string, object> json)
 			{
-				Entries = Rows(json, "list").Select(Read).ToList();
-				Me = Read(json.Field<Dictionary<string, object>>("me"));
+				Entries = Rows(json, "list").Select(Read<Entry>).ToList();
+				Me = Read<Entry>(json.Field<Dictionary<string, object>>("me"));
 			}
 
-			static Entry Read(Dictionary<string, object> e)
+			internal static T Read<T>(Dictionary<string, object> e) where T : Entry, new()
 			{
-				return new Entry
+				return new T
 				{
 					PlayerId = e.Field<string>("player_id"),
 					Name = e.Field<string>("name"),

@@ -32,10 +32,9 @@ namespace Game.Tests
 		static GameRun LoggedIn(GameServer.Server server)
 		{
 			var run = new GameRun(server: server);
-			run.WaitFor("LOG IN WITH FACEBOOK");
-			run.Tap("loginButtons/Facebook");
+			run.LoginWithFacebook();
 			run.WaitFor("dailyReward/closeButton");
-			run.Tap("dailyReward/closeButton");
+			run.Tap("DailyLogin.Close");
 			run.Wait(1);
 			return run;
 		}

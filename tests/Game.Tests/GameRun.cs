@@ -12,7 +12,7 @@ namespace Game.Tests
 	public sealed class GameRun : IDisposable
 	{
 		public readonly GameServer.Server Server;
-		public readonly Player Player;
+		public Player Player { get; private set; }
 		public readonly string DataFolder;
 
 		public GameRun(string dataFolder = null, GameServer.Server server = null)
@@ -21,6 +21,9 @@ namespace Game.Tests
 			DataFolder = dataFolder ?? Path.Combine(Path.GetTempPath(), "quiz-test-" + Guid.NewGuid().ToString("N"));
 			Player = Player.Start(null, DataFolder, Server.Url);
 		}
+
+		// Closes the game and starts it again on the same data folder and server: this install's next start.
+		public void Restart() { Player = Player.Start(null, DataFolder, Server.Url); }
 
 		public string Show() { return Player.Show(); }
 

@@ -28,10 +28,10 @@ namespace Game.Tests
 			{
 				run.WaitFor("LOG IN WITH FACEBOOK");
 				run.Player.Key("Escape");
-				run.Wait(1);
-				var shown = run.Show();
+				run.WaitFor("Quit the game?");
 				Assert.False(run.Player.Quit);
-				System.Console.WriteLine(shown);
+				run.Tap("YES");
+				Assert.True(run.Player.Quit);
 			}
 		}
 	

@@ -114,7 +114,7 @@ namespace Game.Tests
 				var answers = Enumerable.Range(0, 3).ToDictionary(i => (i + 1).ToString(), i => (object)new Dictionary<string, object> { { "id", (string)match["questions"][i]["quest_id"] }, { "answer", "a" }, { "score", 0 }, { "duration", 5 } });
 				var form = new FormUrlEncodedContent(new Dictionary<string, string> { { "request", GameServer.Server.Seal(new Dictionary<string, object> { { "data", answers } }) } });
 				http.PostAsync(run.Server.Url + "api/submitAnswerUrl/9001/" + (string)match["match_id"], form).Wait();
-				run.WaitFor("versusNumber/Text \"1\"");
+				run.WaitFor("versusNotif/versusNumber \"1\"");
 				run.Tap("Canvas/Quiz/news/close");
 				run.Tap("Canvas/Quiz/MainMenu/inboxButton");
 				run.WaitFor("InboxSlot(Clone)[0]/title/Text \"A free package\"");

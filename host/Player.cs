@@ -40,7 +40,11 @@ namespace Host
 			OnePF.OpenIAB.StorePrices.Clear();
 			if (settings.TryGetProperty("storePrices", out var prices))
 				foreach (var sku in prices.EnumerateObject()) OnePF.OpenIAB.StorePrices[sku.Name] = sku.Value.GetString();
-			var builder = new SceneBuilder(settings, serverUrl ?? "http://127.0.0.1:" + settings.GetProperty("server").GetProperty("port").GetInt32() + "/");
+			serverUrl = serverUrl ?? "http://127.0.0.1:" + settings.GetProperty("server").GetProperty("port").GetInt32() + "/";
+			WWW.Redirects.Clear();
+			if (settings.TryGetProperty("redirects", out var redirects))
+				foreach (var r in redirects.EnumerateObject()) WWW.Redirects[r.Name] = r.Value.GetString().Replace("{server}", serverUrl);
+			var builder = new SceneBuilder(settings, serverUrl);
 			SceneManager.SceneBuilder = builder.Build;
 			builder.Build(scene ?? settings.GetProperty("startScene").GetString());
 			return new Player { Settings = settings };

@@ -47,7 +47,7 @@ namespace GameServer
 			b.Services.AddSingleton<IHostLifetime, Lifetime>();
 			s.app = b.Build();
 			s.app.MapGet("/push/{id}", (string id) => Results.Text(s.TakePushes(id), "application/json"));
-			s.app.MapGet("/img/{name}", (string name) => Results.Bytes(Png, "image/png"));
+			s.app.MapGet("/img/{**name}", (string name) => Results.Bytes(Png, "image/png"));
 			s.app.Map("/" + ApiPrefix + "{field}/{**rest}", s.Handle);
 			s.app.StartAsync().GetAwaiter().GetResult();
 			var addr = s.app.Services.GetRequiredService<IServer>().Features.Get<IServerAddressesFeature>().Addresses.First();

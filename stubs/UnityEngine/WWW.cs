@@ -21,6 +21,8 @@ namespace UnityEngine
 		Texture2D tex;
 
 		public string url { get; private set; }
+		// Hosts that this machine stands in for: a URL starting with a key is fetched from its value (the host's settings fill it).
+		public static readonly Dictionary<string, string> Redirects = new Dictionary<string, string>();
 		public bool isDone { get { return done; } }
 		public override bool keepWaiting { get { return !done; } }
 		public float progress { get { return done ? 1 : length > 0 ? (float)Interlocked.Read(ref received) / length : 0; } }
@@ -50,7 +52,9 @@ namespace UnityEngine
 			try
 			{
 				bool post = postData != null && postData.Length > 0;
-				using (var req = new HttpRequestMessage(post ? HttpMethod.Post : HttpMethod.Get, url))
+				var target = url;
+				foreach (var r in Redirects) if (target.StartsWith(r.Key)) target = r.Value + target.Substring(r.Key.Length);
+				using (var req = new HttpRequestMessage(post ? HttpMethod.Post : HttpMethod.Get, target))
 				{
 					if (post)
 					{

@@ -1,6 +1,10 @@
 // Test helper: the server stand-in on a free loopback port and the game scene built as the host builds it.
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
+using System.Net.Http;
+using System.Text.Json.Nodes;
 using Host;
 using UnityEngine;
 using Xunit;
@@ -46,6 +50,28 @@ namespace Game.Tests
 			Tap(button);
 			if (!Player.RunUntil(() => Player.CurrentScreen == "MainMenu" && !Quiz.inTransition, 15))
 				Assert.Fail("main menu not shown; screen:\n" + Show());
+		}
+
+		// Another client's call to the server stand-in in the game's protocol: GET, or POST of the encrypted `request` field.
+		public JsonNode Api(string path, object body = null)
+		{
+			using (var http = new HttpClient())
+				return GameServer.Server.Open(body == null ? http.GetStringAsync(Server.Url + "api/" + path).Result : http.PostAsync(Server.Url + "api/" + path,
+					new FormUrlEncodedContent(new Dictionary<string, string> { { "request", GameServer.Server.Seal(body) } })).Result.Content.ReadAsStringAsync().Result);
+		}
+
+		// Signs in another Facebook player over HTTP; its player id is also its deviceID in paths.
+		public string OtherPlayer(string fbId)
+		{
+			return (string)Api("loginUrl/0", new { facebookID = fbId, access_token = "token-" + fbId, device = new { device_id = "device-" + fbId } })["id"];
+		}
+
+		// Plays a player's turn in a match: all three answers right, `score` points each.
+		public JsonNode PlayTurn(string playerId, string matchId, int score)
+		{
+			var q = Api("requestQuestionUrl/" + playerId + "/" + matchId)["questions"].AsArray();
+			return Api("submitAnswerUrl/" + playerId + "/" + matchId, new { data = Enumerable.Range(0, 3).ToDictionary(i => (i + 1).ToString(),
+				i => new { id = (string)q[i]["quest_id"], answer = (string)q[i]["quest_answer"], score, duration = 5000 }) });
 		}
 
 		public void Dispose()

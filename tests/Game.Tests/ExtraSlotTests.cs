@@ -1,0 +1,40 @@
+using System;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+	public class ExtraSlotTests
+	{
+		[Fact]
+		public void FullSlotsOfferAnExtraSlotForCoinsOrAVideo()
+		{
+			using (var run = new GameRun())
+			{
+				run.LoginWithFacebook();
+				string me = Quiz.instance.playerID;
+				foreach (var bot in new[] { "9001", "9002", "9003" }) run.Api("createMatchUrl/" + me + "/" + bot + "/movies/en");
+				run.Tap("MainMenu.PlayMultiplayer");
+				run.WaitFor("activeSlot/Text \"0\"");
+				run.Wait(1);
+				run.Tap("emptySlot");
+				run.WaitFor("Get 1 extra match slot for 50 coins");
+				run.Tap("moreSlotPopUp/buyWithCoin");
+				run.WaitFor("screen: CategoryScreen");
+				run.WaitFor("coinButton \"470\"");
+				Assert.Equal(470, (int)run.Api("getNumber/3/" + me)["coin"]);
+
+				run.Api("createMatchUrl/" + me + "/9001/music/en");
+				run.Wait(1);
+				run.Tap("CategoryScreen/navBar/back/Button");
+				run.WaitFor("activeSlot/Text \"0\"");
+				run.Wait(1);
+				run.Tap("emptySlot");
+				run.Tap("moreSlotPopUp/watchVideoButton/Button");
+				run.WaitFor("screen: CategoryScreen");
+				Assert.Equal(1, (int)run.Api("waitingListUrl/" + me)["slot"]);
+				Assert.Equal(470, (int)run.Api("getNumber/3/" + me)["coin"]);
+			}
+		}
+	}
+}

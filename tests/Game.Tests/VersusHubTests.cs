@@ -25,16 +25,19 @@ namespace Game.Tests
 				run.Api("giveupMatchUrl/" + me + "/" + match(me, rival));
 				run.PlayTurn(rival, match(rival, me), 5);
 				match(me, "9001");
+				run.PlayTurn(me, match(me, rival), 5);
 
 				run.Tap("MainMenu.PlayMultiplayer");
 				run.WaitFor("screen: HomeScreen");
 				run.WaitFor("HistorySlot(Clone)[4]");
 				var shown = run.Show();
-				foreach (var row in new[] { "ChallengeSlot(Clone)/themNameField/Text \"Player 0002\"", "WaitingSlot(Clone)/themNameField/Text \"Budi Bot\"",
+				foreach (var row in new[] { "ChallengeSlot(Clone)/themNameField/Text \"Player 0002\"", "WaitingSlot(Clone)[1]/themNameField/Text \"Budi Bot\"", "[1]/playPanel/playBtn",
+					"WaitingSlot(Clone)[0]/themNameField/Text \"Player 0002\"",
 					"[0]/wuzz/Text \"WUZZ\"", "[1]/chickenOut/Text \"CHICKEN\"", "[2]/themScoreField/Text \"63\"", "[2]/draw/Text \"DRAW\"",
 					"[3]/myScoreField/Text \"45\"", "[3]/lose/Text \"LOSE\"", "[4]/myScoreField/Text \"90\"", "[4]/win/Text \"WIN\"",
-					"activeSlot/Text \"2\"", "You have 1 active matches" })
+					"activeSlot/Text \"1\"", "You have 2 active matches" })
 					Assert.Contains(row, shown);
+				Assert.DoesNotContain("WaitingSlot(Clone)[0]/playPanel", shown);
 			}
 		}
 	}

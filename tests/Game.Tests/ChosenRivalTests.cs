@@ -8,12 +8,15 @@ namespace Game.Tests
 	public class ChosenRivalTests
 	{
 		[Fact]
-		public void AFriendAPastChallengerAndARematchAreChallenged()
+		public void AFriendARematchAPastChallengerAProfileAndALeaderboardRowAreChallenged()
 		{
 			using (var run = new GameRun())
 			{
 				string rival = run.OtherPlayer("100000000000002"), me = run.OtherPlayer(Facebook.Unity.FB.StandIn.UserId);
 				run.Api("giveupMatchUrl/" + me + "/" + run.Api("createMatchUrl/" + me + "/9002/music/en")["match_id"]);
+				var rejected = (string)run.Api("createMatchUrl/" + rival + "/" + me + "/music/en")["match_id"];
+				run.PlayTurn(rival, rejected, 10);
+				run.Api("rejectMatchUrl/" + me + "/" + rejected);
 				run.LoginWithFacebook();
 				run.Tap("MainMenu.PlayMultiplayer");
 				run.WaitFor("screen: HomeScreen");
@@ -40,10 +43,29 @@ namespace Game.Tests
 				run.WaitFor("screen: PrepScreen");
 				run.Wait(1);
 				run.Tap("challengeButton/Button");
-				run.WaitFor("ChallengerGroup/GridLayoutGroup/RivalSlot(Clone) \"Sari Bot\"");
-				run.Tap("ChallengerGroup/GridLayoutGroup/RivalSlot(Clone)");
+				run.WaitFor("ChallengerGroup/GridLayoutGroup/RivalSlot(Clone)[1] \"Sari Bot\"");
+				run.Tap("ChallengerGroup/GridLayoutGroup/RivalSlot(Clone)[1]");
 				run.WaitFor("rivalName/Text \"Sari Bot\"");
 				Assert.Equal(new[] { "Sari Bot", "Player 0002", "Player 0002" }, run.Api("waitingListUrl/" + me)["match"].AsArray().Select(m => (string)m["match_opponent_name"]));
+
+				// Another player's profile: its fandom's challenge button, then its leaderboard row's battle button.
+				foreach (var m in run.Api("waitingListUrl/" + me)["match"].AsArray()) run.Api("giveupMatchUrl/" + me + "/" + m["match_id"]);
+				foreach (var button in new[] { "FandomSlot(Clone)/acceptBtn/Button", "FandomSlot(Clone)/leaderBtn/Button|LeaderBoardSlot(Clone)[0]/battle/Button" })
+				{
+					run.Wait(1);
+					run.Tap("LandingScreen/navBar/back/Button");
+					run.WaitFor("HistorySlot(Clone)[0]/themNameField/Text \"Player 0002\"");
+					run.Wait(1);
+					run.Tap("HistorySlot.OnPlayerProfile");
+					foreach (var tap in button.Split('|'))
+					{
+						run.WaitFor(tap);
+						run.Wait(1);
+						run.Tap(tap);
+					}
+					run.WaitFor("selectedCategory/Text \"Music\"");
+				}
+				Assert.Equal(new[] { "Player 0002", "Player 0002" }, run.Api("waitingListUrl/" + me)["match"].AsArray().Select(m => (string)m["match_opponent_name"]));
 			}
 		}
 	}

@@ -46,6 +46,7 @@ public class TempFreeSlot : MonoBehaviour
         if(result.ContainsKey("error")){
             ConnectionManager.instance.ShowPopUp((result["error"] as Dictionary<string,object>)["message"].ToString(),null,ConnectionManager.instance.ClosePopUp,LeanLocalization.GetTranslationText ("CloseButton"));
         }else{
+            Quiz.updateHomeScreen = true;
             Quiz.instance.RefreshScreen(Quiz.instance.homeScreen);
         }
     }

@@ -34,6 +34,13 @@ namespace Game.Tests
 				run.WaitFor("screen: CategoryScreen");
 				Assert.Equal(1, (int)run.Api("waitingListUrl/" + me)["slot"]);
 				Assert.Equal(470, (int)run.Api("getNumber/3/" + me)["coin"]);
+
+				run.Wait(1);
+				run.Tap("CategoryScreen/navBar/back/Button");
+				run.WaitFor("activeSlot/Text \"1\"");
+				run.Tap("temporarySlot0/buyWithCoin");
+				run.WaitFor("activeSlot/Text \"2\"");
+				Assert.Contains("coinButton \"420\"", run.Show());
 			}
 		}
 	}

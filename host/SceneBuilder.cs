@@ -27,6 +27,7 @@ namespace Host
 		readonly int arrayLength;
 		GameObject holder;
 		readonly Dictionary<FieldInfo, UnityEngine.Object> templates = new Dictionary<FieldInfo, UnityEngine.Object>();
+		readonly Dictionary<string, UnityEngine.Object> assets = new Dictionary<string, UnityEngine.Object>();
 		readonly List<(Component c, int depth)> work = new List<(Component, int)>();
 		readonly List<Action> refs = new List<Action>();
 
@@ -278,7 +279,9 @@ namespace Host
 			if (!typeof(Component).IsAssignableFrom(t))
 			{
 				if (t.IsAbstract || t.GetConstructor(Inst, Type.EmptyTypes) == null) return null;
-				var asset = (UnityEngine.Object)Activator.CreateInstance(t, true);
+				// One asset per field (and index) for the whole scene, as every instance links the same asset file.
+				if (assets.TryGetValue(key + name, out var asset)) return asset;
+				asset = assets[key + name] = (UnityEngine.Object)Activator.CreateInstance(t, true);
 				asset.name = name;
 				return asset;
 			}
@@ -367,12 +370,16 @@ namespace Host
 		}
 	}
 
-	// Stands in for a Button's persistent onClick call saved in a scene: calls Target.Method(Arg) when clicked.
+	// Stands in for a Button's persistent onClick call (a Toggle's onValueChanged, given its value) saved in a scene: calls Target.Method(Arg).
 	public class SceneCall : MonoBehaviour
 	{
 		public Component Target;
 		public string Method, Arg;
 
-		void Awake() { GetComponent<Button>().onClick.AddListener(() => Player.Call(Target, Method, Arg)); }
+		void Awake()
+		{
+			if (GetComponent<Button>() is Button b) b.onClick.AddListener(() => Player.Call(Target, Method, Arg));
+			else GetComponent<Toggle>().onValueChanged.AddListener(v => Player.Call(Target, Method, Arg ?? v.ToString()));
+		}
 	}
 }

@@ -67,7 +67,7 @@ public class CategoryScreen : BaseScreen
     	loadingIcon.SetActive(true);
     	// Only goes to the server when the chosen language has no cached list; other language
     	// codes always refetch.
-    	if (Quiz.instance.selectedCategoryLanguage == "en" && string.IsNullOrEmpty(enCategoryString) || Quiz.instance.selectedCategoryLanguage == "id" && string.IsNullOrEmpty(idCategoryString))
+    	if (Quiz.instance.selectedCategoryLanguage != "en" && Quiz.instance.selectedCategoryLanguage != "id" || Quiz.instance.selectedCategoryLanguage == "en" && string.IsNullOrEmpty(enCategoryString) || Quiz.instance.selectedCategoryLanguage == "id" && string.IsNullOrEmpty(idCategoryString))
     	{
 			ConnectionManager.instance.GetCategoryList(
 				(string result) =>

@@ -16,6 +16,7 @@ namespace GameServer
 		public bool Guest, Bot, Referred;
 		public double Skill;
 		public int Coin, Gold, Slot, TempSlot, Streak;
+		public int[] PowerUp; // freeze, remove two, switch
 		public DateTime LastUpdate = DateTime.UtcNow;
 		public readonly HashSet<string> RegIds = new HashSet<string>(), Unlocked = new HashSet<string>();
 		public readonly Dictionary<string, int> Stats = new Dictionary<string, int>(), Xp = new Dictionary<string, int>(), Counters = new Dictionary<string, int>();
@@ -118,7 +119,8 @@ namespace GameServer
 
 		Player NewPlayer(bool guest)
 		{
-			var p = new Player { Id = (++nextId).ToString(), Guest = guest, Coin = Set("start_coin", 500), Gold = Set("start_gold", 10), Slot = Set("slots", 3) };
+			var p = new Player { Id = (++nextId).ToString(), Guest = guest, Coin = Set("start_coin", 500), Gold = Set("start_gold", 10), Slot = Set("slots", 3),
+				PowerUp = Enumerable.Repeat(Set("start_powerups", 1), 3).ToArray() };
 			do p.Code = new string(Enumerable.Range(0, 6).Select(i => "ABCDEFGHJKLMNPQRSTUVWXYZ23456789"[rnd.Next(32)]).ToArray());
 			while (players.Any(o => o.Code == p.Code));
 			players.Add(p);
@@ -201,7 +203,7 @@ namespace GameServer
 		Dictionary<string, object> Profile(Player p)
 		{
 			var d = Ok("core_player_data", Core(p), "id", p.Id, "facebook_id", p.Fb, "name", p.Name, "coin", p.Coin, "gold", p.Gold, "code", p.Code,
-				"player_stats", StatsOf(p), "badge", Badges(p).Count);
+				"player_stats", StatsOf(p), "badge", Badges(p).Count, "powerup", p.PowerUp);
 			if (p.Guest) d["guest_code"] = p.GuestCode;
 			return d;
 		}

@@ -169,9 +169,8 @@ public class WaitingSlot : MonoBehaviour
 		// ConnectionManager's busy flag is cleared in the request callback whatever the result.
 		ConnectionManager.instance.busy = true;
 		Dictionary<string,object> extraData = new Dictionary<string, object>{
-			{"match_id",Quiz.instance.matchID}
+			{"match_id",matchID}
 		};
-		// The match id is taken from Quiz.instance, not from this slot's own matchID.
 		FB.AppRequest (
 			LeanLocalization.GetTranslationText("PokeText"),
 			OGActionType.TURN, null, new string[]{ themFBID },

@@ -74,7 +74,7 @@ namespace GameServer
 			api["feedbackUrl"] = r =>
 			{
 				var d = r.Body?["data"];
-				feedback.Add(D("player", Who(r[0]).Id, "match", Str(d, "matchid"), "type", d?["type"]?.ToJsonString(), "quest", d?["quest"]?.ToJsonString(), "text", d?["text"]?.ToJsonString()));
+				Feedback.Add(D("player", Who(r[0]).Id, "match", Str(d, "matchid"), "type", d?["type"]?.ToJsonString(), "quest", d?["quest"]?.ToJsonString(), "text", d?["text"]?.ToJsonString()));
 				return Ok();
 			};
 			api["getPackageList"] = r =>

@@ -77,7 +77,7 @@ namespace GameServer
 		readonly Dictionary<string, Player> devices = new Dictionary<string, Player>();
 		readonly List<Match> matches = new List<Match>();
 		readonly List<Puzzle> puzzles = new List<Puzzle>();
-		readonly List<Dictionary<string, object>> feedback = new List<Dictionary<string, object>>();
+		public readonly List<Dictionary<string, object>> Feedback = new List<Dictionary<string, object>>();
 		readonly HashSet<string> orders = new HashSet<string>();
 		readonly Random rnd = new Random();
 		int nextId = 1000, nextInbox = 1;

@@ -82,8 +82,8 @@ public class ResultScreen :BaseScreen {
             slot.scoreText.text = submit.Field<string>("score");//score
             slot.yourAnswerText.text = submit.Field<string>("result");//submited result
             slot.yourAnswerText.color = submit.Field<string>("color") == "red" ? WRONG_ANSWER : RIGHT_ANSWER;
-            slot.dislikeButton.gameObject.SetActive( !isFromLanding );
-            slot.likeButton.gameObject.SetActive( !isFromLanding );
+            slot.dislikeButton.gameObject.SetActive( isFromLanding );
+            slot.likeButton.gameObject.SetActive( isFromLanding );
             // Throws if a submitted "score" is not an integer string; totalScore is summed but not
             // used for the displayed score.
             totalScore += int.Parse(slot.scoreText.text);

@@ -90,7 +90,8 @@ namespace UnityEngine
 			{
 				err = cancel.IsCancellationRequested ? "Request aborted" : e is TaskCanceledException ? "Request timeout" : e.Message;
 			}
-			done = true;
+			// As in Unity, the outcome shows at the start of a frame, never in the frame the request began nor halfway through one.
+			EngineLoop.Post(() => done = true);
 		}
 
 		public void Dispose() { if (!done) cancel.Cancel(); }

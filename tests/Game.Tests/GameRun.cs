@@ -36,6 +36,28 @@ namespace Game.Tests
 
 		public void Tap(string what) { Player.Tap(what); Player.RunFor(0.1); }
 
+		// Taps once nothing is busy, then waits until the screen shows and its change has ended.
+		public void Go(string what, string screen)
+		{
+			Player.RunUntil(() => !Quiz.busy, 15);
+			Tap(what);
+			if (!Player.RunUntil(() => Player.CurrentScreen == screen && !Quiz.inTransition, 15))
+				Assert.Fail(screen + " not shown; screen:\n" + Show());
+		}
+
+		// Logs in with Facebook and challenges a random opponent (a bot) in the first category; returns on Landing with Play enabled.
+		public void StartRandomMatch()
+		{
+			LoginWithFacebook();
+			if (Player.RunUntil(() => Show().Contains("DailyRewardSlot"), 3)) Tap("DailyLogin.Close"); // it would hold back every other popup
+			Go("MainMenu.PlayMultiplayer", "HomeScreen");
+			Go("HomeScreen.StartGame", "CategoryScreen");
+			WaitFor("CategorySlot(Clone)[0]");
+			Go("CategorySlot(Clone)[0]", "PrepScreen");
+			Go("PrepScreen.RandomRival", "LandingScreen");
+			WaitFor("/playBtn \"playBtn\"\n");
+		}
+
 		// Logs in from the title screen's buttons; returns once the main menu shows (its screen change ended).
 		public void LoginAsGuest() { Login("PLAY AS GUEST"); }
 		public void LoginWithFacebook() { Login("LOG IN WITH FACEBOOK"); }

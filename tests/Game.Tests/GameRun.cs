@@ -53,6 +53,7 @@ namespace Game.Tests
 			Go("MainMenu.PlayMultiplayer", "HomeScreen");
 			Go("HomeScreen.StartGame", "CategoryScreen");
 			WaitFor("CategorySlot(Clone)[0]");
+			Wait(0.5); // a slot's tap is wired in its Start, a frame after it shows
 			Go("CategorySlot(Clone)[0]", "PrepScreen");
 			Go("PrepScreen.RandomRival", "LandingScreen");
 			WaitFor("/playBtn \"playBtn\"\n");

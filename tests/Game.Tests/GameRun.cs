@@ -56,7 +56,7 @@ namespace Game.Tests
 			Wait(0.5); // a slot's tap is wired in its Start, a frame after it shows
 			Go("CategorySlot(Clone)[0]", "PrepScreen");
 			Go("PrepScreen.RandomRival", "LandingScreen");
-			WaitFor("/playBtn \"playBtn\"\n");
+			WaitFor("/playBtn \"playBtn\"\n", 30);
 		}
 
 		// Logs in from the title screen's buttons; returns once the main menu shows (its screen change ended).

@@ -36,7 +36,7 @@ namespace Game.Tests
 		// From Landing: plays the round's questions, checks the result screen's scores, and returns to Landing past the badge popup.
 		static string PlayRound(GameRun run, int round, params bool[] rights)
 		{
-			run.WaitFor("/playBtn \"playBtn\"\n");
+			run.WaitFor("/playBtn \"playBtn\"\n", 30);
 			run.Go("playBtn", "InGameScreen");
 			foreach (var r in rights.Skip(round == 1 ? 2 : 0).Take(round == 1 ? 0 : 3)) Answer(run, r);
 			if (round == 1)

@@ -7,12 +7,11 @@ using UnityEngine;
 namespace Utility.Notification
 {
 	// Push notifications through the push service: match pushes are queued for Quiz to read, an inbox
-	// gift's template code is sent to Quiz's OnInboxCodeReceived (kept in PlayerPrefs "PushInbox" when no Quiz is there).
+	// gift's template code is sent to Quiz's OnInboxCodeReceived (kept in PlayerPrefs "PushInbox" until a player is signed in).
 	public class AndroidNotification : INotification
 	{
 		// Pushes go to the notification of the latest Initiate (one per running game).
 		static AndroidNotification current;
-		static bool listening;
 		readonly List<string> received = new List<string>();
 		bool hasFocus = true;
 
@@ -24,11 +23,9 @@ namespace Utility.Notification
 				return;
 			}
 			current = this;
-			if (!listening)
-			{
-				Push.OnMessage += json => current.OnMessage(json);
-				listening = true;
-			}
+			// Once per process, though a restart in the same process puts this class's statics back.
+			Push.OnMessage -= Deliver;
+			Push.OnMessage += Deliver;
 			try
 			{
 				// The push service runs beside the game server.
@@ -39,6 +36,8 @@ namespace Utility.Notification
 				onError.SafeInvoke(e.Message);
 			}
 		}
+
+		static void Deliver(string json) { current.OnMessage(json); }
 
 		public void SetApplicationFocus(bool focus)
 		{
@@ -68,7 +67,8 @@ namespace Utility.Notification
 			{
 				var code = message.Field<string>("template_code");
 				if (string.IsNullOrEmpty(code)) return;
-				if (Quiz.instance)
+				// Claims need the signed-in player's deviceID; before sign-in the main menu claims it later.
+				if (Quiz.instance && Quiz.instance.signedIn)
 					EngineLoop.SendMessageTo(Quiz.instance.name, "OnInboxCodeReceived", code);
 				else
 				{

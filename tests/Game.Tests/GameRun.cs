@@ -41,7 +41,13 @@ namespace Game.Tests
 				Assert.Fail("'" + text + "' not shown; screen:\n" + Show());
 		}
 
-		public void Tap(string what) { Player.Tap(what); Player.RunFor(0.1); }
+		// Taps as a player does: once no request or screen change holds the input (the game drops taps then).
+		public void Tap(string what)
+		{
+			Player.RunUntil(() => !Quiz.busy, 5);
+			Player.Tap(what);
+			Player.RunFor(0.1);
+		}
 
 		// Taps once nothing is busy, then waits until the screen shows and its change has ended.
 		public void Go(string what, string screen)

@@ -117,6 +117,8 @@ namespace Game.Tests
 				var form = new FormUrlEncodedContent(new Dictionary<string, string> { { "request", GameServer.Server.Seal(new Dictionary<string, object> { { "data", answers } }) } });
 				http.PostAsync(run.Server.Url + "api/submitAnswerUrl/9001/" + (string)match["match_id"], form).Wait();
 				run.WaitFor("versusNotif/versusNumber \"1\"");
+				// The gift comes by push; the game claims it into the inbox before the inbox can list it.
+				Assert.True(run.Player.RunUntil(() => run.Api("getInbox/" + ConnectionManager.instance.deviceID).ToJsonString().Contains("A free package"), 15));
 				run.Tap("Canvas/Quiz/news/close");
 				run.Tap("Canvas/Quiz/MainMenu/inboxButton");
 				run.WaitFor("InboxSlot(Clone)[0]/title/Text \"A free package\"");

@@ -1,5 +1,4 @@
 using System.Linq;
-using System.Net.Http;
 using UnityEngine;
 using Xunit;
 
@@ -66,7 +65,7 @@ namespace Game.Tests
 				// Gifts claimed from their pushes (welcome and one sent now) and a match started on another
 				// device that waits for this player's turn: the menu counts them when the app comes back.
 				run.Server.SendGift(Quiz.instance.playerID, "REFERRAL");
-				new HttpClient().GetStringAsync(run.Server.Url + "api/createMatchUrl/" + ConnectionManager.instance.deviceID + "/9001/movies/en").Wait();
+				run.Api("createMatchUrl/" + ConnectionManager.instance.deviceID + "/9001/movies/en");
 				run.Wait(3);
 				EngineLoop.Broadcast("OnApplicationPause", false);
 				run.WaitFor("inboxNumber/Text \"2\"");

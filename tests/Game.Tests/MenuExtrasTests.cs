@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Net.Http;
 using UnityEngine;
 using Xunit;
 
@@ -111,11 +110,7 @@ namespace Game.Tests
 				Assert.Contains(logs, l => l.StartsWith("Local notification 1130 at ") && l.EndsWith(" 06:00:00 every 86400s: Your FREE DAILY QUESTIONS is ready, don't forget to claim it TODAY"));
 				run.Server.SendGift(Quiz.instance.playerID, "GIFTPKG");
 				// A bot challenges the player: it creates the match and plays its first round.
-				var http = new HttpClient();
-				var match = GameServer.Server.Open(http.GetStringAsync(run.Server.Url + "api/createMatchUrl/9001/" + Quiz.instance.playerID + "/movies/en").Result);
-				var answers = Enumerable.Range(0, 3).ToDictionary(i => (i + 1).ToString(), i => (object)new Dictionary<string, object> { { "id", (string)match["questions"][i]["quest_id"] }, { "answer", "a" }, { "score", 0 }, { "duration", 5 } });
-				var form = new FormUrlEncodedContent(new Dictionary<string, string> { { "request", GameServer.Server.Seal(new Dictionary<string, object> { { "data", answers } }) } });
-				http.PostAsync(run.Server.Url + "api/submitAnswerUrl/9001/" + (string)match["match_id"], form).Wait();
+				run.PlayTurn("9001", (string)run.Api("createMatchUrl/9001/" + Quiz.instance.playerID + "/movies/en")["match_id"], 0);
 				run.WaitFor("versusNotif/versusNumber \"1\"");
 				// The gift comes by push; the game claims it into the inbox before the inbox can list it.
 				Assert.True(run.Player.RunUntil(() => run.Api("getInbox/" + ConnectionManager.instance.deviceID).ToJsonString().Contains("A free package"), 15));

@@ -1,7 +1,6 @@
 // Jobs 23-27: own and other players' profiles, profile edit, category and daily leaderboards.
 using System;
 using System.Collections.Generic;
-using System.Net.Http;
 using System.Text.Json.Nodes;
 using Xunit;
 
@@ -15,17 +14,6 @@ namespace Game.Tests
 		const string Edit = "Canvas/Quiz/editProfile/";
 
 		// A request in the game's protocol to the server stand-in (GET, or POST with an encrypted body).
-		static JsonNode Api(GameRun run, string path, object body = null)
-		{
-			using (var http = new HttpClient())
-			{
-				var url = run.Server.Url + "api/" + path;
-				var reply = body == null ? http.GetStringAsync(url).Result
-					: http.PostAsync(url, new FormUrlEncodedContent(new Dictionary<string, string> { { "request", GameServer.Server.Seal(body) } })).Result.Content.ReadAsStringAsync().Result;
-				return GameServer.Server.Open(reply);
-			}
-		}
-
 		static Dictionary<string, object> Answers(JsonNode questions, int score, int count)
 		{
 			var data = new Dictionary<string, object>();
@@ -39,17 +27,17 @@ namespace Game.Tests
 		// their turns at once (a bot challenger plays the whole match on its first turn).
 		static void Versus(GameRun run, string who, string rival, int rounds)
 		{
-			var m = Api(run, "createMatchUrl/" + who + "/" + rival + "/movies/en");
+			var m = run.Api("createMatchUrl/" + who + "/" + rival + "/movies/en");
 			var id = (string)m["match_id"];
-			for (int r = 0; r < rounds; r++, m = Api(run, "requestQuestionUrl/" + who + "/" + id))
-				Api(run, "submitAnswerUrl/" + who + "/" + id, Answers(m["questions"], 100, 3));
+			for (int r = 0; r < rounds; r++, m = run.Api("requestQuestionUrl/" + who + "/" + id))
+				run.Api("submitAnswerUrl/" + who + "/" + id, Answers(m["questions"], 100, 3));
 		}
 
 		// `who` plays the daily package D1, each right answer scoring `score`.
 		static void DailyScore(GameRun run, string who, int score)
 		{
-			var m = Api(run, "createDailyMatch/" + who + "/D1");
-			Api(run, "submitDailyMatchAnswer/" + who + "/" + (string)m["match_id"], Answers(m["questions"], score, 99));
+			var m = run.Api("createDailyMatch/" + who + "/D1");
+			run.Api("submitDailyMatchAnswer/" + who + "/" + (string)m["match_id"], Answers(m["questions"], score, 99));
 		}
 
 		// Waits for the text, then for the screen change to end (taps during one are dropped) and new rows to start.
@@ -121,7 +109,7 @@ namespace Game.Tests
 				run.Tap("SAVE");
 				run.WaitFor("locationText/Text \"Singapore, East\"");
 				Assert.Contains("myAgeText/Text \"" + (DateTime.Now.Year - 1999) + "\"", run.Show());
-				var core = Api(run, "getNumber/2048/" + Quiz.instance.playerID)["core_player_data"];
+				var core = run.Api("getNumber/2048/" + Quiz.instance.playerID)["core_player_data"];
 				Assert.Equal("1999-2-28|female|sg|2002", (string)core["birthday"] + "|" + core["gender"] + "|" + core["country_code"] + "|" + core["region_code"]);
 			}
 		}
@@ -145,7 +133,7 @@ namespace Game.Tests
 				run.WaitFor("screen: LeaderBoardScreen");
 				run.WaitFor("Budi Bot");
 				var shown = run.Show();
-				int mine = Api(run, "getLeaderBoard/player/" + Quiz.instance.playerID + "/movies/en/all")["me"]["rank"].GetValue<int>();
+				int mine = run.Api("getLeaderBoard/player/" + Quiz.instance.playerID + "/movies/en/all")["me"]["rank"].GetValue<int>();
 				Assert.Contains("Name/Text \"" + Quiz.instance.playerData.Name + "\"", shown);
 				Assert.Contains("[" + (mine - 1) + "]/Rank/Text \"" + mine + "\"", shown);
 				Assert.Contains("Lee Bot", shown);

@@ -1098,7 +1098,7 @@ public class ConnectionManager : MonoBehaviour
             }, false, null, SuperFanAPI.MEDIUM_EXPIRE);
     }
 
-    public void GetSoloTreePackageList(string packageCode, System.Action<string> onSuccess, System.Action<string> onError)
+    public void GetSoloTreePackageList(string packageCode, System.Action<string> onSuccess, System.Action<string> onError, bool forceUpdate = false)
     {
         busy = true;
         Logger.Log(getSoloTreePackageList.BuildPath(new string[]{ deviceID, Quiz.instance.selectedCategoryLanguage, packageCode}));
@@ -1110,7 +1110,7 @@ public class ConnectionManager : MonoBehaviour
             }, (err) =>
                 {
                     ProcessError(err, onError);
-                }, false, null, SuperFanAPI.MEDIUM_EXPIRE);
+                }, false, null, forceUpdate ? SuperFanAPI.CACHE_EXPIRE : SuperFanAPI.MEDIUM_EXPIRE);
     }
 
     public void CreateDailyMatch(string pkgCode, System.Action<string> onSuccess, System.Action<string> onError)

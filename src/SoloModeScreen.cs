@@ -652,6 +652,8 @@ public class SoloModeScreen : BaseScreen {
 			PlayerPrefs.Save();
 
 			Utility.StringCache.Delete(Quiz.instance.matchID);
+			var parent = Quiz.instance.subSoloPackageScreen.selectedSlot.parent;
+			ConnectionManager.instance.GetSoloTreePackageList(string.IsNullOrEmpty(parent) ? "0" : parent, null, null, true);
 			Dictionary<string, object> _result = Json.Deserialize(result) as Dictionary<string,object>;
 			
 			if (_result.ContainsKey("badges") && _result.Field<Dictionary<string, object>>("badges") != null) {

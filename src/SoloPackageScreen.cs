@@ -126,6 +126,9 @@ public class SoloPackageScreen : BaseScreen
 		// The screen may proceed at once; the list fills in when the request returns.
 		onComplete.SafeInvoke ();
 
+		depthIndex = 0;
+		parentStack.Clear ();
+
 		GetPackageList (null, false);
 	}
 
@@ -329,7 +332,8 @@ public class SoloPackageScreen : BaseScreen
 			slot.status = packages.status;
 			slot.imageLink = packages.Image != null ? packages.Image.AbsoluteUri : null;
 
-			if (!string.IsNullOrEmpty (packages.Code)) {
+			// A finished package keeps the full count its status set; its local progress is deleted on submit.
+			if (!string.IsNullOrEmpty (packages.Code) && packages.status != "end") {
 				var cache = StringCache.Load (packages.Code);
 
 				var parsedResult = MiniJSON.Json.Deserialize (cache) as Dictionary<string, object>;

@@ -208,6 +208,17 @@ namespace Game.Tests
 			run.Tap("VerticalLayoutGroup/" + tile);
 		}
 
+		// Opens Landmarks, which needs half of Capitals, from the solo list's root; checks Capitals' tile and goes back.
+		static void OpenLandmarks(GameRun run, string capitals)
+		{
+			Open(run, "World Tour", "World Tour");
+			Open(run, "Landmarks", "Landmarks");
+			Assert.Equal(capitals, Text(run, "Capitals/progressText"));
+			run.WaitFor("Home of the Eiffel Tower");
+			run.Wait(1);
+			run.Tap("SoloModeScreen/navbar/back/Button");
+		}
+
 		[Fact]
 		public void SoloPackages()
 		{
@@ -235,12 +246,7 @@ namespace Game.Tests
 				run.WaitFor("Capital of Japan");
 				run.Wait(1);
 				run.Tap("SoloModeScreen/navbar/back/Button");
-				Open(run, "World Tour", "World Tour");
-				Open(run, "Landmarks", "Landmarks");
-				Assert.Equal("1/2", Text(run, "Capitals/progressText"));
-				run.WaitFor("Home of the Eiffel Tower");
-				run.Wait(1);
-				run.Tap("SoloModeScreen/navbar/back/Button");
+				OpenLandmarks(run, "1/2");
 				Open(run, "World Tour", "World Tour");
 				Open(run, "Capitals", "Capitals");
 				run.WaitFor("Capital of Japan");
@@ -250,6 +256,12 @@ namespace Game.Tests
 				run.Tap("nextButton");
 				run.WaitFor("soloEnd/close");
 				Assert.Equal("10", Text(run, "soloEnd/soloCoinPrizeText"));
+
+				// Finished: its tile shows it done and the package that needs it opens; one Back leaves the list.
+				run.Tap("soloEnd/close");
+				OpenLandmarks(run, "2/2");
+				run.WaitFor("VerticalLayoutGroup/World Tour");
+				run.Go("SoloPackageScreen/navBar/back/Button", "MainMenu");
 			}
 		}
 

@@ -84,6 +84,7 @@ public class MainMenu : BaseScreen
                 // to true.
                 Quiz.instance.GetComponent<FBHelper>().onLoggedIn = () =>
                 {
+                    RefreshInfo();
                     Logger.Log("GETTING Inbox");
                     Quiz.instance.inbox.Show();
 

@@ -29,6 +29,17 @@ namespace Game.Tests
 				run.WaitFor("screen: SoloPackageScreen");
 				Assert.False(Quiz.instance.isGuest);
 			}
+			using (var run = new GameRun())
+			{
+				run.LoginAsGuest();
+				run.Tap("Canvas/Quiz/MainMenu/inboxButton");
+				run.WaitFor("Log in with Facebook to use this feature.");
+				run.Tap("LOG IN");
+				run.WaitFor("Canvas/Quiz/inbox/close");
+				run.Tap("Canvas/Quiz/inbox/close");
+				run.WaitFor("myNameText \"Local Player\"");
+				Assert.DoesNotContain("LOG IN WITH FACEBOOK", run.Show());
+			}
 		}
 
 		[Fact]

@@ -350,6 +350,7 @@ public class HomeScreen : BaseScreen
 	{			
 		var waitingListResult = Json.Deserialize(waitingListJSON) as Dictionary<string, object>;
         Quiz.instance.tempSlotPrice = waitingListResult.Field<int>("coin");
+		foreach(TempFreeSlot slot in GetComponentsInChildren(typeof(TempFreeSlot), true)) slot.Refresh();
 		// A reply that is not a JSON object leaves the list empty. The "coin" read above, however,
 		// already runs before that null check.
 		var waitingList = waitingListResult == null? new List<object>() : waitingListResult.Field<List<object>>("match");

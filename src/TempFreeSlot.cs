@@ -27,7 +27,7 @@ public class TempFreeSlot : MonoBehaviour
     public void WatchVideo()
     {
         AdsManager.instance.WatchVideoAds(()=> {
-            Quiz.instance.RefreshScreen(Quiz.instance.homeScreen);
+            ConnectionManager.instance.ClaimVideoAdsSlot("DummyTag", OnBuy, OnBuy);
         },"FreeSlot");
     }
 

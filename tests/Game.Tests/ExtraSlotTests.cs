@@ -38,9 +38,13 @@ namespace Game.Tests
 				run.Wait(1);
 				run.Tap("CategoryScreen/navBar/back/Button");
 				run.WaitFor("activeSlot/Text \"1\"");
+				Assert.Contains("temporarySlot0/buyText/Text \"BUY FOR 50 COINS\"", run.Show());
 				run.Tap("temporarySlot0/buyWithCoin");
 				run.WaitFor("activeSlot/Text \"2\"");
 				Assert.Contains("coinButton \"420\"", run.Show());
+				run.Tap("temporarySlot0/watchVideo");
+				run.WaitFor("activeSlot/Text \"3\"");
+				Assert.Equal(3, (int)run.Api("waitingListUrl/" + me)["slot"]);
 			}
 		}
 	}

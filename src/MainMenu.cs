@@ -610,7 +610,7 @@ public class MainMenu : BaseScreen
         {
             ConnectionManager.instance.ShowPopUp(error, null, () => { GetBadges(); },
             LeanLocalization.GetTranslationText("RetryButton"), Application.Quit, LeanLocalization.GetTranslationText("QuitButton"), false);
-        },false,false);
+        },false,true);
     }
 
     void GetBadgeSuccess(string res)

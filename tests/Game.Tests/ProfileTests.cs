@@ -23,11 +23,11 @@ namespace Game.Tests
 			return new Dictionary<string, object> { { "data", data } };
 		}
 
-		// `who` (a player id) challenges `rival` in movies and answers every question right in `rounds` rounds; bots play
-		// their turns at once (a bot challenger plays the whole match on its first turn).
-		static void Versus(GameRun run, string who, string rival, int rounds)
+		// `who` (a player id) challenges `rival` in a category (movies) and answers every question right in `rounds` rounds;
+		// bots play their turns at once (a bot challenger plays the whole match on its first turn).
+		static void Versus(GameRun run, string who, string rival, int rounds, string category = "movies")
 		{
-			var m = run.Api("createMatchUrl/" + who + "/" + rival + "/movies/en");
+			var m = run.Api("createMatchUrl/" + who + "/" + rival + "/" + category + "/en");
 			var id = (string)m["match_id"];
 			for (int r = 0; r < rounds; r++, m = run.Api("requestQuestionUrl/" + who + "/" + id))
 				run.Api("submitAnswerUrl/" + who + "/" + id, Answers(m["questions"], 100, 3));
@@ -64,6 +64,12 @@ namespace Game.Tests
 				Assert.Contains("xpText/Text \"900/", shown);
 				Assert.Contains("myAgeText/Text \"Classified\"", shown);
 				Assert.Contains("editProfileButton", shown);
+				// A round in another category: the menu counts its badge and the profile lists it.
+				Versus(run, Quiz.instance.playerID, "9002", 1, "music");
+				run.Go("ProfileScreen/navBar/back/Button", "MainMenu");
+				run.WaitFor("\"2 BADGES\"");
+				run.Tap("MainMenu.OpenProfile");
+				run.WaitFor("Music Fans");
 			}
 		}
 

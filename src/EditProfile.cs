@@ -247,6 +247,7 @@ public class EditProfile : MonoBehaviour
             {
                 regionMenu.selectedCode = regionMenu.data.Field<Dictionary<string, object>>("0").Field<string>("code");
             }
+            SetRegionCode(regionMenu.selectedCode);
 
             // Region changes are saved only after a non-empty list has loaded.
             regionMenu.OnClose = SetRegionCode;

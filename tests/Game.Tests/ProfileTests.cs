@@ -117,6 +117,15 @@ namespace Game.Tests
 				Assert.Contains("myAgeText/Text \"" + (DateTime.Now.Year - 1999) + "\"", run.Show());
 				var core = run.Api("getNumber/2048/" + Quiz.instance.playerID)["core_player_data"];
 				Assert.Equal("1999-2-28|female|sg|2002", (string)core["birthday"] + "|" + core["gender"] + "|" + core["country_code"] + "|" + core["region_code"]);
+				// Only the country changed: the region the editor then shows is the one sent.
+				run.Tap("ProfileScreen.EditProfile");
+				run.Tap(Edit + "countryMenu");
+				run.Wait(0.5);
+				run.Tap(Edit + "countryMenu/pullDownList/pullDownScroll/PulldownSlot(Clone)[1]");
+				run.WaitFor("regionMenu/selectedLabel/Text \"Kuala Lumpur\"");
+				run.Tap("SAVE");
+				run.WaitFor("locationText/Text \"Malaysia, Kuala Lumpur\"");
+				Assert.Equal("3001", (string)run.Api("getNumber/2048/" + Quiz.instance.playerID)["core_player_data"]["region_code"]);
 			}
 		}
 

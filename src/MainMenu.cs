@@ -603,6 +603,9 @@ public class MainMenu : BaseScreen
                 return;
             }
         }
+        // The profile builds its badge list once one is stored, so the old list is dropped until
+        // the fetch answers.
+        Quiz.instance.profileScreen.RebuildFandomList(null);
         ConnectionManager.instance.GetBadges((result) =>
         {
             GetBadgeSuccess(result);

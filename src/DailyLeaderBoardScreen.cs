@@ -83,7 +83,7 @@ public class DailyLeaderBoardScreen : BaseScreen
     void GetMonthlyLeaderBoard(Action onComplete = null, String region = "all", int count = 20, bool loadDataOnly = false)
     {
         ClearLeaderBoardList();
-        // An empty region, such as when there is no player data in ShowLocal, falls back to "id".
+        // An empty region falls back to "id", the key ShowLocal, ShowTop10 and ShowMyRank use.
         if (string.IsNullOrEmpty(region))
         {
             region = "id";
@@ -357,7 +357,7 @@ public class DailyLeaderBoardScreen : BaseScreen
     {
         if (this.monthlyBtn.interactable == false)
         {
-            this.GetMonthlyLeaderBoard(OnComplete, (Quiz.instance.playerData != null) ? Quiz.instance.playerData.Country.Code : string.Empty, count, loadDataOnly);
+            this.GetMonthlyLeaderBoard(OnComplete, "id", count, loadDataOnly);
         }
         else
         {
@@ -386,9 +386,10 @@ public class DailyLeaderBoardScreen : BaseScreen
         List<DailyPersonalBoard.Entry> tempLeaderboard = new List<DailyPersonalBoard.Entry>();
         tempLeaderboard.AddRange(data.Entries);
 
-        // A rank past the end of the list means the player is not among the returned entries, so a
-        // row built from local player data and the server's Me values is appended last.
-        if (data.Me.Rank > tempLeaderboard.Count)
+        // A rank past the end of the list with no row of the player's own (the "nearby" rows hold
+        // it) means the player is not among the returned entries, so a row built from local player
+        // data and the server's Me values is appended last.
+        if (data.Me.Rank > tempLeaderboard.Count && !tempLeaderboard.Any(e => e.PlayerId == Quiz.instance.playerID))
         {
             tempLeaderboard.Add(new DailyPersonalBoard.Entry
             {

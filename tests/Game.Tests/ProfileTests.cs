@@ -163,18 +163,25 @@ namespace Game.Tests
 		{
 			using (var run = new GameRun())
 			{
+				// The local Facebook player lives in Singapore: the Indonesian board lists it after its rows.
+				const string fb = "100000000000001";
+				run.OtherPlayer(fb);
+				run.Api("profileUpdateUrl/" + fb + "-device-" + fb, new { data = new { birthday = "1995-4-7", gender = "male", country = "sg", region = "2002" } });
 				run.LoginWithFacebook();
-				DailyScore(run, "9001", 10);
-				DailyScore(run, "9003", 30);
+				DailyScore(run, "9001", 30);
+				DailyScore(run, "9003", 40);
+				DailyScore(run, "9002", 25);
 				DailyScore(run, Quiz.instance.playerID, 20);
 				run.Tap("DailyLogin.Close");
 				run.Tap("MainMenu.OpenLeaderboard");
 				run.WaitFor("GLOBAL LEADERBOARD");
-				Settled(run, Daily + "[2]/Name/Text \"Budi Bot\"");
+				Settled(run, Daily + "[3]/Name/Text \"Local Player\"");
 				Assert.Contains(Daily + "[0]/Name/Text \"Lee Bot\"", run.Show());
-				Assert.Contains(Daily + "[1]/Score/Text \"80\"", run.Show());
+				Assert.Contains(Daily + "[3]/Score/Text \"80\"", run.Show());
+				// The rows near the 4th: the 2nd to the 4th, the player's own once.
 				run.Tap("DailyLeaderBoardScreen.ShowMyRank");
-				Assert.Contains(Daily + "[1]/Name/Text \"Local Player\"", run.Show());
+				Assert.Contains(Daily + "[2]/Name/Text \"Local Player\"", run.Show());
+				Assert.DoesNotContain(Daily + "[3]", run.Show());
 				run.Player.Key("Escape");
 				Settled(run, "screen: MainMenu");
 				run.Tap("MainMenu.PlayDaily");
@@ -183,8 +190,10 @@ namespace Game.Tests
 				run.Wait(1);
 				run.Tap("PackageScreen.OpenLeaderboard");
 				run.WaitFor("INDONESIAN LEADERBOARD");
-				run.WaitFor(Daily + "[0]/Name/Text \"Local Player\"");
+				Settled(run, Daily + "[2]/Name/Text \"Local Player\"");
 				Assert.DoesNotContain("Lee Bot", run.Show());
+				run.Tap("DailyLeaderBoardScreen.ShowTop10");
+				Assert.Contains(Daily + "[0]/Name/Text \"Budi Bot\"", run.Show());
 			}
 		}
 	}

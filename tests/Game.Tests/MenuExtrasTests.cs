@@ -24,8 +24,15 @@ namespace Game.Tests
 		[Fact]
 		public void UnreadNewsOpensByItselfAndSeenNewsCollapsesExceptTheLatest()
 		{
-			using (var run = FacebookOnMenu(new GameRun()))
+			using (var run = new GameRun())
 			{
+				// The welcome gift is claimed on another install first: its push, when it came before this sign-in ended,
+				// was claimed by the menu, whose refresh opened the news before the daily reward closed; the close then
+				// loaded the news again, seen.
+				const string fb = "100000000000001";
+				run.OtherPlayer(fb);
+				run.Api("createTemplate/" + fb + "-device-" + fb, new { data = new { code = "WELCOME" } });
+				FacebookOnMenu(run);
 				run.WaitFor(News + "[1]/text/Text \"Challenge your friends in three rounds.\"");
 				Assert.Contains(News + "[0]/title/Text \"New daily packages\"", run.Show());
 				run.Tap("Canvas/Quiz/news/close");

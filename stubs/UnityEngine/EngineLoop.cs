@@ -82,11 +82,11 @@ namespace UnityEngine
 				}
 		}
 
-		public static void SendMessageTo(string objectName, string method, object arg)
+		public static void SendMessageTo(string objectName, string method, object arg, SendMessageOptions options = SendMessageOptions.RequireReceiver)
 		{
 			var go = all.FirstOrDefault(g => g.activeInHierarchy && g.name == objectName);
 			if (go == null) Debug.LogWarning("SendMessage: object " + objectName + " not found!");
-			else go.SendMessage(method, arg);
+			else go.SendMessage(method, arg, options);
 		}
 
 		public static void Broadcast(string method, object arg)

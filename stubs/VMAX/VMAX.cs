@@ -31,14 +31,14 @@ public class VMAXPlugin
 		Console.WriteLine("[VMAX] SDK initialised");
 	}
 
-	internal static void Message(string handler, string method, string arg)
+	internal static void Message(string handler, string method, string arg, SendMessageOptions options = SendMessageOptions.RequireReceiver)
 	{
-		if (!string.IsNullOrEmpty(handler)) EngineLoop.Post(() => EngineLoop.SendMessageTo(handler, method, arg));
+		if (!string.IsNullOrEmpty(handler)) EngineLoop.Post(() => EngineLoop.SendMessageTo(handler, method, arg, options));
 	}
 
-	void Send(string method, string arg)
+	void Send(string method, string arg, SendMessageOptions options = SendMessageOptions.RequireReceiver)
 	{
-		if (listening && !destroyed) Message(handler, method, arg);
+		if (listening && !destroyed) Message(handler, method, arg, options);
 	}
 
 	// Native ads report their request code as JSON.
@@ -119,7 +119,8 @@ public class VMAXPlugin
 	void Play()
 	{
 		Console.WriteLine("[VMAX] " + Kind + " ad shown on " + spot);
-		Send("willPresentOverlay", Code);
+		// The overlay callbacks reach only a handler that has them (the sample screen); the game's AdsManager has none.
+		Send("willPresentOverlay", Code, SendMessageOptions.DontRequireReceiver);
 		if (rewardWallet != null && offerWallet == null)
 		{
 			watched = total = VideoMillis;
@@ -128,7 +129,7 @@ public class VMAXPlugin
 			if (rv != null && rv.listening) Message(rv.handler, "onRewardVideoCompleted", RewardPerVideo.ToString());
 			else Send("onRewardVideoCompleted", RewardPerVideo.ToString());
 		}
-		Send("willDismissOverlay", Code);
+		Send("willDismissOverlay", Code, SendMessageOptions.DontRequireReceiver);
 	}
 
 	void ShowBanner()

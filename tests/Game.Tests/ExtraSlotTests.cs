@@ -41,6 +41,8 @@ namespace Game.Tests
 				run.Tap("temporarySlot0/buyWithCoin");
 				run.WaitFor("activeSlot/Text \"2\"");
 				Assert.Contains("coinButton \"420\"", run.Show());
+				// The video's callbacks all had a receiver: nothing went to the game's error log.
+				Assert.DoesNotContain(run.Server.Logs, l => l.Contains("no receiver"));
 			}
 		}
 	}

@@ -189,17 +189,19 @@ namespace GameServer
 		}
 
 		// GET createMatchUrl/D/<rivalID>/<categoryCode>/<lang>: three rounds of four questions (the fourth is the Switch spare).
+		// Without a category (a daily leaderboard row's battle: the empty segment drops) the match gets one at random.
 		object CreateMatch(Req r)
 		{
 			var me = Who(r[0]);
 			var rival = ById(r[1]);
 			if (rival == me) throw new Fail("You cannot challenge yourself");
-			var cat = Find("categories", r[2]);
+			var cats = Arr(data, "categories").ToList();
+			var cat = r[3] == null ? cats[rnd.Next(cats.Count)] : Find("categories", r[2]);
 			if (cat == null) throw new Fail("This category was not found");
 			var pool = Arr(cat, "questions").OrderBy(q => rnd.Next()).ToList();
 			if (pool.Count < 4) throw new Fail("This category has too few questions");
 			UseSlot(me);
-			var m = new Match { Id = Rid(), P1 = me, P2 = rival, Cat = cat, Lang = r[3] == "id" ? "id" : "en" };
+			var m = new Match { Id = Rid(), P1 = me, P2 = rival, Cat = cat, Lang = (r[3] ?? r[2]) == "id" ? "id" : "en" };
 			m.Qs = Enumerable.Range(0, 3).Select(i => Enumerable.Range(0, 4).Select(k => pool[(4 * i + k) % pool.Count]).ToList()).ToArray();
 			matches.Add(m);
 			me.AddStat("challenge");

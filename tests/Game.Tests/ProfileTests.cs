@@ -170,6 +170,11 @@ namespace Game.Tests
 				run.WaitFor("INDONESIAN LEADERBOARD");
 				run.WaitFor(Daily + "[0]/Name/Text \"Local Player\"");
 				Assert.DoesNotContain("Lee Bot", run.Show());
+				// J12: a row's battle challenges its player; the board has no category, so the server picks one.
+				Settled(run, Daily + "[1]/Name/Text \"Budi Bot\"");
+				run.Tap(Daily + "[1]/battle/Button");
+				run.WaitFor("rivalName/Text \"Budi Bot\"");
+				Assert.Equal("9001", (string)run.Api("waitingListUrl/" + Quiz.instance.playerID)["match"][0]["match_opponent"]);
 			}
 		}
 	}

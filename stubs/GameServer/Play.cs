@@ -4,6 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text.Json.Nodes;
+using System.Threading.Tasks;
 
 namespace GameServer
 {
@@ -243,7 +244,7 @@ namespace GameServer
 			var answers = (r.Body?["data"] as JsonObject)?.OrderBy(a => a.Key).Select(a => a.Value).ToList();
 			if (answers == null || answers.Count < 3) throw new Fail("Three answers are expected");
 			var badge = PlayRound(m, me, answers);
-			RunBots(m);
+			BotLater(m);
 			int n = m.No(me);
 			var info = m.Status != "end" ? (m.Active ? "" : m.Status) : m.Score[n - 1] > m.Score[2 - n] ? "win" : m.Score[n - 1] < m.Score[2 - n] ? "lose" : "draw";
 			var d = Ok("result", m.Result, "info", info);
@@ -295,27 +296,36 @@ namespace GameServer
 			return badge;
 		}
 
-		// Bots take their turn as soon as it comes: accept a challenge, then answer with their skill as the chance of being right.
-		void RunBots(Match m)
+		// A bot takes its turn a short while after it comes, as a remote player would: it accepts a challenge, then answers
+		// with its skill as the chance of being right; the other player learns of it by push, as from a person.
+		void BotLater(Match m)
 		{
-			while (m.Active && m.TurnPlayer.Bot)
+			if (!m.Active || !m.TurnPlayer.Bot) return;
+			var bot = m.TurnPlayer;
+			int round = m.Round;
+			Task.Delay(TimeSpan.FromSeconds(Set("bot_turn_seconds", 2))).ContinueWith(t =>
 			{
-				var bot = m.TurnPlayer;
-				if (m.Status == "challenge")
+				lock (gate)
 				{
-					m.Status = "play";
-					bot.AddStat("accept");
+					if (!m.Active || m.TurnPlayer != bot || m.Round != round) return;
+					if (m.Status == "challenge")
+					{
+						m.Status = "play";
+						bot.AddStat("accept");
+						Notify(m, m.P1, 2);
+					}
+					var answers = m.Qs[m.Round - 1].Take(3).Select(q =>
+					{
+						bool right = rnd.NextDouble() < bot.Skill;
+						int left = rnd.Next(4000, 19000);
+						var wrong = ((JsonObject)q["options"]).Select(o => o.Key).Where(k => k != Str(q, "answer")).ToList();
+						return (JsonNode)new JsonObject { ["id"] = Str(q, "id"), ["answer"] = right || wrong.Count == 0 ? Str(q, "answer") : wrong[rnd.Next(wrong.Count)],
+							["score"] = right ? (int)Math.Round(left / 500.0) << (m.Round - 1) : 0, ["duration"] = left };
+					}).ToList();
+					PlayRound(m, bot, answers);
+					BotLater(m);
 				}
-				var answers = m.Qs[m.Round - 1].Take(3).Select(q =>
-				{
-					bool right = rnd.NextDouble() < bot.Skill;
-					int left = rnd.Next(4000, 19000);
-					var wrong = ((JsonObject)q["options"]).Select(o => o.Key).Where(k => k != Str(q, "answer")).ToList();
-					return (JsonNode)new JsonObject { ["id"] = Str(q, "id"), ["answer"] = right || wrong.Count == 0 ? Str(q, "answer") : wrong[rnd.Next(wrong.Count)],
-						["score"] = right ? (int)Math.Round(left / 500.0) << (m.Round - 1) : 0, ["duration"] = left };
-				}).ToList();
-				PlayRound(m, bot, answers);
-			}
+			});
 		}
 
 		JsonNode Solo(string code, IEnumerable<JsonNode> list = null)

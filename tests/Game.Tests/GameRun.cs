@@ -106,6 +106,18 @@ namespace Game.Tests
 				i => new { id = (string)q[i]["quest_id"], answer = (string)q[i]["quest_answer"], score, duration = 5000 }) });
 		}
 
+		// Runs frames until the rival has played and the turn is the player's again, or (toEnd) until the match is over;
+		// a bot plays its turn a short while after it comes.
+		public void WaitTurn(string playerId, string matchId, bool toEnd = false)
+		{
+			Assert.True(Player.RunUntil(() =>
+			{
+				var m = Api("getMatchDetailUrl/" + playerId + "/" + matchId)["match"];
+				bool active = (string)m["match_status"] == "play" || (string)m["match_status"] == "challenge";
+				return !active || !toEnd && (int)m["match_turn"] == ((string)m["match_1p"] == playerId ? 1 : 2);
+			}, 30), "the rival did not play in match " + matchId);
+		}
+
 		public void Dispose()
 		{
 			EngineLoop.Reset();

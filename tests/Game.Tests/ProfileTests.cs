@@ -23,14 +23,16 @@ namespace Game.Tests
 			return new Dictionary<string, object> { { "data", data } };
 		}
 
-		// `who` (a player id) challenges `rival` in movies and answers every question right in `rounds` rounds; bots play
-		// their turns at once (a bot challenger plays the whole match on its first turn).
+		// `who` (a player id) challenges `rival` in movies and answers every question right in `rounds` rounds, each time until
+		// the rival has played; a bot challenger (900x) plays on by itself, so its match is waited for to the end.
 		static void Versus(GameRun run, string who, string rival, int rounds)
 		{
-			var m = run.Api("createMatchUrl/" + who + "/" + rival + "/movies/en");
-			var id = (string)m["match_id"];
-			for (int r = 0; r < rounds; r++, m = run.Api("requestQuestionUrl/" + who + "/" + id))
-				run.Api("submitAnswerUrl/" + who + "/" + id, Answers(m["questions"], 100, 3));
+			var id = (string)run.Api("createMatchUrl/" + who + "/" + rival + "/movies/en")["match_id"];
+			for (int r = 0; r < rounds; r++)
+			{
+				run.PlayTurn(who, id, 100);
+				run.WaitTurn(who, id, who.StartsWith("900"));
+			}
 		}
 
 		// `who` plays the daily package D1, each right answer scoring `score`.

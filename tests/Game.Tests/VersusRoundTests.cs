@@ -64,38 +64,62 @@ namespace Game.Tests
 			return result;
 		}
 
-		// A copy of the server's content whose bots never answer right.
-		static GameServer.Server SkillessBots()
+		// A copy of the server's content whose bots always answer right.
+		static GameServer.Server RightBots()
 		{
 			var data = JsonNode.Parse(File.ReadAllText(Path.Combine(Path.GetDirectoryName(typeof(GameServer.Server).Assembly.Location), "serverdata.json")));
-			foreach (var b in data["bots"].AsArray()) b["skill"] = 0;
+			foreach (var b in data["bots"].AsArray()) b["skill"] = 1;
 			var file = Path.GetTempFileName();
 			File.WriteAllText(file, data.ToJsonString());
 			return GameServer.Server.Start(0, file);
 		}
 
+		// Landing shows the match's totals as the server holds them (the player is player one); returns them.
+		static string[] SameTotals(GameRun run)
+		{
+			var m = run.Api("getMatchDetailUrl/" + Quiz.instance.playerID + "/" + Quiz.instance.matchID)["match"];
+			var totals = new[] { (string)m["match_1p_score"], (string)m["match_2p_score"] };
+			Assert.Contains("playerScore/Text \"" + totals[0] + "\"", run.Show());
+			Assert.Contains("rivalScore/Text \"" + totals[1] + "\"", run.Show());
+			return totals;
+		}
+
 		[Fact]
 		public void AWholeMatchOfThreeRoundsAgainstABotIsWonAndTheWinIsShared()
 		{
-			using (var run = new GameRun(server: SkillessBots()))
+			using (var run = new GameRun(server: RightBots()))
 			{
 				run.StartRandomMatch();
 				Time.timeScale = 4;
 				PlayRound(run, 1);
 				for (int round = 2; round <= 3; round++)
 				{
+					// The bot plays a short while after the round; its push refreshes the hub, where it is my turn again.
 					run.Go("LandingScreen.Back", "HomeScreen");
-					run.WaitFor("WaitingSlot(Clone)");
+					run.WaitFor("WaitingSlot(Clone)/playPanel/playBtn", 30);
+					run.Player.RunFrame(); // a new slot's tap is wired in its Start, the frame after it shows
 					run.Go("WaitingSlot(Clone)", "LandingScreen");
+					SameTotals(run);
 					PlayRound(run, round, true, true, true);
 				}
+				// The bot's last turn is still to come: no result yet.
+				Assert.Contains("LandingScreen/waitBtn", run.Show());
+				Assert.DoesNotContain("YOU WIN", run.Show());
+				run.Go("LandingScreen.Back", "HomeScreen");
+				run.WaitFor("HistorySlot(Clone)", 30);
+				run.Player.RunFrame();
+				run.Go("HistorySlot(Clone)", "LandingScreen");
+				var totals = SameTotals(run);
 				var shown = run.Show();
 				Assert.Contains("YOU WIN", shown);
-				Assert.Equal(0, Sum(shown, @"rounds\d/themScore/Text ""(\d+)"""));
+				Assert.Equal(int.Parse(totals[1]), Sum(shown, @"rounds\d/themScore/Text ""(\d+)"""));
+				Assert.NotEqual("0", totals[1]);
 				run.Tap("shareBtn");
 				var share = FB.StandIn.Shares.Last();
 				Assert.EndsWith("/" + Quiz.instance.playerID + "/movies/" + Quiz.instance.selectedCategoryLanguage + "/result", (string)share["content_url"]);
 				Assert.Contains(Quiz.instance.rivalName, (string)share["description"]);
+				Assert.Contains(totals[0], (string)share["description"]);
+				Assert.Contains(totals[1], (string)share["description"]);
 			}
 		}
 

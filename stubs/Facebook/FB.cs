@@ -1,8 +1,9 @@
-// Stand-in for the Facebook SDK for Unity (Facebook.Unity): signs in one local user named by settings, answers /me and app-request lookups from it, records app requests, shares and app events, and answers the app link given in settings.
+// Stand-in for the Facebook SDK for Unity (Facebook.Unity): signs in one local user named by settings, answers /me from it, keeps app requests at graph.facebook.com (which the host's `redirects` setting points at the server stand-in, so every install on this machine reads them), records app requests, shares and app events, and answers the app link given in settings.
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net.Http;
 using UnityEngine;
 using Json = global::MiniJSON.Json;
 
@@ -77,20 +78,21 @@ namespace Facebook.Unity
 			public static string UserName = "Local Player";
 			// The link the app was opened with: a shared link, or an invite "...?request_ids=ID1,ID2". Empty: none.
 			public static string AppLinkUrl = "";
-			// App request id -> its data string, answered by FB.API(id); AppRequest adds the requests it sends.
-			public static readonly Dictionary<string, string> Requests = new Dictionary<string, string>();
 			public static readonly List<Dictionary<string, object>> AppRequests = new List<Dictionary<string, object>>();
 			public static readonly List<Dictionary<string, object>> Shares = new List<Dictionary<string, object>>();
 			public static readonly List<Dictionary<string, object>> AppEvents = new List<Dictionary<string, object>>();
 
-			// Back to a fresh start (not initialised, nothing recorded; the saved login and Requests stay); also run by EngineLoop.Reset.
+			// Back to a fresh start (not initialised, nothing recorded; the saved login stays, and the app requests sent are kept
+			// at graph.facebook.com); also run by EngineLoop.Reset.
 			public static void Reset()
 			{
 				IsInitialized = false;
 				AccessToken.CurrentAccessToken = null;
-				Requests.Clear(); AppRequests.Clear(); Shares.Clear(); AppEvents.Clear();
+				AppRequests.Clear(); Shares.Clear(); AppEvents.Clear();
 			}
 		}
+
+		static readonly HttpClient http = new HttpClient();
 
 		public static bool IsInitialized { get; private set; }
 		public static bool IsLoggedIn => AccessToken.CurrentAccessToken != null;
@@ -139,7 +141,7 @@ namespace Facebook.Unity
 			Console.WriteLine("[FB] LogOut");
 		}
 
-		// Answers "/me?fields=..." from the local user, GET of an app request id with its data, DELETE of an app request id.
+		// Answers "/me?fields=..." from the local user; GET of an app request id (its data) and DELETE of one go to graph.facebook.com.
 		public static void API(string query, HttpMethod method, FacebookDelegate<IGraphResult> callback = null, IDictionary<string, string> formData = null)
 		{
 			var parts = query.Split('?');
@@ -152,8 +154,11 @@ namespace Facebook.Unity
 				var fields = parts.Length > 1 ? parts[1].Split('&').Where(p => p.StartsWith("fields=")).Select(p => p.Substring(7).Split(',')).FirstOrDefault() : null;
 				r = new Result(fields == null ? me : fields.Where(me.ContainsKey).ToDictionary(f => f, f => me[f]));
 			}
-			else if (method == HttpMethod.DELETE && StandIn.Requests.Remove(path)) r = new Result(new Dictionary<string, object> { { "success", true } });
-			else if (method == HttpMethod.GET && StandIn.Requests.TryGetValue(path, out var data)) r = new Result(new Dictionary<string, object> { { "id", path }, { "data", data } });
+			else if (method != HttpMethod.POST && long.TryParse(path, out _))
+			{
+				Graph(method.ToString(), path, null, g => Answer(callback, "API " + method + " " + query, (IGraphResult)g));
+				return;
+			}
 			else r = new Result("Unsupported " + method.ToString().ToLowerInvariant() + " request. Object with ID '" + path + "' does not exist.");
 			Answer(callback, "API " + method + " " + query, (IGraphResult)r);
 		}
@@ -167,12 +172,31 @@ namespace Facebook.Unity
 		static void SendRequest(string message, OGActionType? actionType, string objectId, IEnumerable<string> to, IEnumerable<object> filters, string data, string title, FacebookDelegate<IAppRequestResult> callback)
 		{
 			var id = System.Random.Shared.NextInt64(100000000000000, 999999999999999).ToString();
-			StandIn.Requests[id] = data;
 			var toList = to?.Cast<object>().ToList() ?? new List<object>();
 			Record(StandIn.AppRequests, "AppRequest", new Dictionary<string, object> {
 				{ "request", id }, { "message", message }, { "action_type", actionType?.ToString() }, { "object_id", objectId },
 				{ "to", toList }, { "filters", filters?.ToList() }, { "data", data }, { "title", title } });
-			Answer(callback, "AppRequest", (IAppRequestResult)new Result(new Dictionary<string, object> { { "request", id }, { "to", toList } }));
+			var fields = new Dictionary<string, string> { { "from", StandIn.UserId }, { "to", string.Join(",", toList) }, { "message", message ?? "" }, { "data", data ?? "" } };
+			Graph("POST", id, fields, g => Answer(callback, "AppRequest", (IAppRequestResult)(g.Error != null ? g
+				: new Result(new Dictionary<string, object> { { "request", id }, { "to", toList } }))));
+		}
+
+		// A call to graph.facebook.com/<path> (redirected as the engine's WWW is); the JSON answer, or its error, comes to `done`.
+		static void Graph(string method, string path, Dictionary<string, string> form, Action<Result> done)
+		{
+			var req = new HttpRequestMessage(new System.Net.Http.HttpMethod(method), WWW.Redirect("https://graph.facebook.com/" + path));
+			if (form != null) req.Content = new FormUrlEncodedContent(form);
+			http.SendAsync(req).ContinueWith(t =>
+			{
+				Result r;
+				try
+				{
+					var d = (Dictionary<string, object>)Json.Deserialize(t.Result.Content.ReadAsStringAsync().Result);
+					r = d.TryGetValue("error", out var e) ? new Result((string)((Dictionary<string, object>)e)["message"]) : new Result(d);
+				}
+				catch (Exception e) { r = new Result(e.GetBaseException().Message); }
+				done(r);
+			});
 		}
 
 		public static void ShareLink(Uri contentURL = null, string contentTitle = "", string contentDescription = "", Uri photoURL = null, FacebookDelegate<IShareResult> callback = null)

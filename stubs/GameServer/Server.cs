@@ -32,6 +32,7 @@ namespace GameServer
 		readonly object gate = new object();
 		readonly Dictionary<string, Func<Req, object>> api = new Dictionary<string, Func<Req, object>>();
 		readonly Dictionary<string, List<string>> pushes = new Dictionary<string, List<string>>();
+		readonly Dictionary<string, Dictionary<string, object>> appRequests = new Dictionary<string, Dictionary<string, object>>();
 		public readonly List<string> Logs = new List<string>();
 		public string Url { get; private set; }
 
@@ -48,6 +49,9 @@ namespace GameServer
 			s.app = b.Build();
 			s.app.MapGet("/push/{id}", (string id) => Results.Text(s.TakePushes(id), "application/json"));
 			s.app.MapGet("/img/{**name}", (string name) => Results.Bytes(Png, "image/png"));
+			// graph.facebook.com comes here too (the host's `redirects` setting): "<user id>/picture" is the image above, and a
+			// numeric id is an app request, kept for every install on this machine.
+			s.app.MapMethods("/img/{id:long}", new[] { "GET", "POST", "DELETE" }, s.AppRequest);
 			s.app.Map("/" + ApiPrefix + "{field}/{**rest}", s.Handle);
 			s.app.StartAsync().GetAwaiter().GetResult();
 			var addr = s.app.Services.GetRequiredService<IServer>().Features.Get<IServerAddressesFeature>().Addresses.First();
@@ -196,6 +200,25 @@ namespace GameServer
 					if (!pushes.TryGetValue(reg, out q)) pushes[reg] = q = new List<string>();
 					q.Add(json);
 				}
+		}
+
+		// POST stores an app request (the Facebook stand-in's form fields), GET answers it, DELETE removes it.
+		async Task<IResult> AppRequest(HttpContext ctx, string id)
+		{
+			var form = ctx.Request.HasFormContentType ? await ctx.Request.ReadFormAsync() : null;
+			lock (appRequests)
+			{
+				Dictionary<string, object> r;
+				if (ctx.Request.Method == "POST")
+				{
+					appRequests[id] = r = form.ToDictionary(f => f.Key, f => (object)f.Value.ToString());
+					r["id"] = id;
+				}
+				else if (!appRequests.TryGetValue(id, out r))
+					return Results.Json(Err("Unsupported " + ctx.Request.Method.ToLowerInvariant() + " request. Object with ID '" + id + "' does not exist."), statusCode: 400);
+				else if (ctx.Request.Method == "DELETE" && appRequests.Remove(id)) r = D("success", true);
+				return Results.Json(r);
+			}
 		}
 
 		string TakePushes(string regId)

@@ -52,9 +52,7 @@ namespace UnityEngine
 			try
 			{
 				bool post = postData != null && postData.Length > 0;
-				var target = url;
-				foreach (var r in Redirects) if (target.StartsWith(r.Key)) target = r.Value + target.Substring(r.Key.Length);
-				using (var req = new HttpRequestMessage(post ? HttpMethod.Post : HttpMethod.Get, target))
+				using (var req = new HttpRequestMessage(post ? HttpMethod.Post : HttpMethod.Get, Redirect(url)))
 				{
 					if (post)
 					{
@@ -96,6 +94,13 @@ namespace UnityEngine
 			}
 			// As in Unity, the outcome shows at the start of a frame, never in the frame the request began nor halfway through one.
 			EngineLoop.Post(() => done = true);
+		}
+
+		// The address a URL is fetched from on this machine (Redirects applied).
+		public static string Redirect(string url)
+		{
+			foreach (var r in Redirects) if (url.StartsWith(r.Key)) url = r.Value + url.Substring(r.Key.Length);
+			return url;
 		}
 
 		public void Dispose() { if (!done) cancel.Cancel(); }

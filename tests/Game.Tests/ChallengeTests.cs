@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using Facebook.Unity;
 using UnityEngine;
 using Xunit;
@@ -10,13 +11,25 @@ namespace Game.Tests
 		[Fact]
 		public void AChallengeIsAcceptedFromAPokeLinkAndRejectedFromTheHub()
 		{
-			using (var run = new GameRun())
+			// The rival's install pokes me from its hub; my install (another data folder and Facebook user) opens the poke.
+			var rivals = new GameRun();
+			string me = rivals.OtherPlayer(FB.StandIn.UserId);
+			FB.StandIn.UserId = "100000000000002";
+			rivals.LoginWithFacebook();
+			string rival = Quiz.instance.playerID;
+			Func<string> challenge = () => { var m = (string)rivals.Api("createMatchUrl/" + rival + "/" + me + "/movies/en")["match_id"]; rivals.PlayTurn(rival, m, 5); return m; };
+			string poked = challenge();
+			rivals.Go("MainMenu.PlayMultiplayer", "HomeScreen");
+			rivals.WaitFor("WaitingSlot(Clone)/waitingBar/pokeBtn");
+			rivals.Tap("WaitingSlot(Clone)/waitingBar/pokeBtn");
+			var request = (string)FB.StandIn.AppRequests.Single()["request"];
+			Assert.True(rivals.Player.RunUntil(() => !Quiz.busy, 5));
+			string other = challenge();
+
+			EngineLoop.Reset();
+			using (var run = new GameRun(null, rivals.Server))
 			{
-				string rival = run.OtherPlayer("100000000000002"), me = run.OtherPlayer(FB.StandIn.UserId);
-				Func<string> challenge = () => { var m = (string)run.Api("createMatchUrl/" + rival + "/" + me + "/movies/en")["match_id"]; run.PlayTurn(rival, m, 5); return m; };
-				string poked = challenge(), other = challenge();
-				FB.StandIn.Requests["777"] = "{\"match_id\":\"" + poked + "\"}";
-				FB.StandIn.AppLinkUrl = "https://fb.me/quiz?request_ids=777";
+				FB.StandIn.AppLinkUrl = "https://fb.me/quiz?request_ids=" + request;
 				run.WaitFor("LOG IN WITH FACEBOOK");
 				run.Tap("LOG IN WITH FACEBOOK");
 				run.WaitFor("screen: LandingScreen");

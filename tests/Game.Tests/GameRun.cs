@@ -62,11 +62,12 @@ namespace Game.Tests
 		public void StartRandomMatch()
 		{
 			LoginWithFacebook();
-			if (Player.RunUntil(() => Show().Contains("DailyRewardSlot"), 3)) Tap("DailyLogin.Close"); // it would hold back every other popup
+			WaitFor("DAY 1"); // a new player's daily reward; it would hold back every other popup
+			Tap("DailyLogin.Close");
 			Go("MainMenu.PlayMultiplayer", "HomeScreen");
 			Go("HomeScreen.StartGame", "CategoryScreen");
 			WaitFor("CategorySlot(Clone)[0]");
-			Wait(0.5); // a slot's tap is wired in its Start, a frame after it shows
+			Player.RunFrame(); // a slot's tap is wired in its Start, the frame after it shows
 			Go("CategorySlot(Clone)[0]", "PrepScreen");
 			Go("PrepScreen.RandomRival", "LandingScreen");
 			WaitFor("/playBtn \"playBtn\"\n", 30);

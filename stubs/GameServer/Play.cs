@@ -4,6 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text.Json.Nodes;
+using System.Threading.Tasks;
 
 namespace GameServer
 {
@@ -189,17 +190,19 @@ namespace GameServer
 		}
 
 		// GET createMatchUrl/D/<rivalID>/<categoryCode>/<lang>: three rounds of four questions (the fourth is the Switch spare).
+		// Without a category (a daily leaderboard row's battle: the empty segment drops) the match gets one at random.
 		object CreateMatch(Req r)
 		{
 			var me = Who(r[0]);
 			var rival = ById(r[1]);
 			if (rival == me) throw new Fail("You cannot challenge yourself");
-			var cat = Find("categories", r[2]);
+			var cats = Arr(data, "categories").ToList();
+			var cat = r[3] == null ? cats[rnd.Next(cats.Count)] : Find("categories", r[2]);
 			if (cat == null) throw new Fail("This category was not found");
 			var pool = Arr(cat, "questions").OrderBy(q => rnd.Next()).ToList();
 			if (pool.Count < 4) throw new Fail("This category has too few questions");
 			UseSlot(me);
-			var m = new Match { Id = Rid(), P1 = me, P2 = rival, Cat = cat, Lang = r[3] == "id" ? "id" : "en" };
+			var m = new Match { Id = Rid(), P1 = me, P2 = rival, Cat = cat, Lang = (r[3] ?? r[2]) == "id" ? "id" : "en" };
 			m.Qs = Enumerable.Range(0, 3).Select(i => Enumerable.Range(0, 4).Select(k => pool[(4 * i + k) % pool.Count]).ToList()).ToArray();
 			matches.Add(m);
 			me.AddStat("challenge");
@@ -241,7 +244,7 @@ namespace GameServer
 			var answers = (r.Body?["data"] as JsonObject)?.OrderBy(a => a.Key).Select(a => a.Value).ToList();
 			if (answers == null || answers.Count < 3) throw new Fail("Three answers are expected");
 			var badge = PlayRound(m, me, answers);
-			RunBots(m);
+			BotLater(m);
 			int n = m.No(me);
 			var info = m.Status != "end" ? (m.Active ? "" : m.Status) : m.Score[n - 1] > m.Score[2 - n] ? "win" : m.Score[n - 1] < m.Score[2 - n] ? "lose" : "draw";
 			var d = Ok("result", m.Result, "info", info);
@@ -293,27 +296,36 @@ namespace GameServer
 			return badge;
 		}
 
-		// Bots take their turn as soon as it comes: accept a challenge, then answer with their skill as the chance of being right.
-		void RunBots(Match m)
+		// A bot takes its turn a short while after it comes, as a remote player would: it accepts a challenge, then answers
+		// with its skill as the chance of being right; the other player learns of it by push, as from a person.
+		void BotLater(Match m)
 		{
-			while (m.Active && m.TurnPlayer.Bot)
+			if (!m.Active || !m.TurnPlayer.Bot) return;
+			var bot = m.TurnPlayer;
+			int round = m.Round;
+			Task.Delay(TimeSpan.FromSeconds(Set("bot_turn_seconds", 2))).ContinueWith(t =>
 			{
-				var bot = m.TurnPlayer;
-				if (m.Status == "challenge")
+				lock (gate)
 				{
-					m.Status = "play";
-					bot.AddStat("accept");
+					if (!m.Active || m.TurnPlayer != bot || m.Round != round) return;
+					if (m.Status == "challenge")
+					{
+						m.Status = "play";
+						bot.AddStat("accept");
+						Notify(m, m.P1, 2);
+					}
+					var answers = m.Qs[m.Round - 1].Take(3).Select(q =>
+					{
+						bool right = rnd.NextDouble() < bot.Skill;
+						int left = rnd.Next(4000, 19000);
+						var wrong = ((JsonObject)q["options"]).Select(o => o.Key).Where(k => k != Str(q, "answer")).ToList();
+						return (JsonNode)new JsonObject { ["id"] = Str(q, "id"), ["answer"] = right || wrong.Count == 0 ? Str(q, "answer") : wrong[rnd.Next(wrong.Count)],
+							["score"] = right ? (int)Math.Round(left / 500.0) << (m.Round - 1) : 0, ["duration"] = left };
+					}).ToList();
+					PlayRound(m, bot, answers);
+					BotLater(m);
 				}
-				var answers = m.Qs[m.Round - 1].Take(3).Select(q =>
-				{
-					bool right = rnd.NextDouble() < bot.Skill;
-					int left = rnd.Next(4000, 19000);
-					var wrong = ((JsonObject)q["options"]).Select(o => o.Key).Where(k => k != Str(q, "answer")).ToList();
-					return (JsonNode)new JsonObject { ["id"] = Str(q, "id"), ["answer"] = right || wrong.Count == 0 ? Str(q, "answer") : wrong[rnd.Next(wrong.Count)],
-						["score"] = right ? (int)Math.Round(left / 500.0) << (m.Round - 1) : 0, ["duration"] = left };
-				}).ToList();
-				PlayRound(m, bot, answers);
-			}
+			});
 		}
 
 		JsonNode Solo(string code, IEnumerable<JsonNode> list = null)

@@ -45,6 +45,8 @@ namespace Game.Tests
 				run.Tap("temporarySlot0/watchVideo");
 				run.WaitFor("activeSlot/Text \"3\"");
 				Assert.Equal(3, (int)run.Api("waitingListUrl/" + me)["slot"]);
+				// The video's callbacks all had a receiver: nothing went to the game's error log.
+				Assert.DoesNotContain(run.Server.Logs, l => l.Contains("no receiver"));
 			}
 		}
 	}

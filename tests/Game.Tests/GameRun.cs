@@ -62,11 +62,12 @@ namespace Game.Tests
 		public void StartRandomMatch()
 		{
 			LoginWithFacebook();
-			if (Player.RunUntil(() => Show().Contains("DailyRewardSlot"), 3)) Tap("DailyLogin.Close"); // it would hold back every other popup
+			WaitFor("DAY 1"); // a new player's daily reward; it would hold back every other popup
+			Tap("DailyLogin.Close");
 			Go("MainMenu.PlayMultiplayer", "HomeScreen");
 			Go("HomeScreen.StartGame", "CategoryScreen");
 			WaitFor("CategorySlot(Clone)[0]");
-			Wait(0.5); // a slot's tap is wired in its Start, a frame after it shows
+			Player.RunFrame(); // a slot's tap is wired in its Start, the frame after it shows
 			Go("CategorySlot(Clone)[0]", "PrepScreen");
 			Go("PrepScreen.RandomRival", "LandingScreen");
 			WaitFor("/playBtn \"playBtn\"\n", 30);
@@ -104,6 +105,18 @@ namespace Game.Tests
 			var q = Api("requestQuestionUrl/" + playerId + "/" + matchId)["questions"].AsArray();
 			return Api("submitAnswerUrl/" + playerId + "/" + matchId, new { data = Enumerable.Range(0, 3).ToDictionary(i => (i + 1).ToString(),
 				i => new { id = (string)q[i]["quest_id"], answer = (string)q[i]["quest_answer"], score, duration = 5000 }) });
+		}
+
+		// Runs frames until the rival has played and the turn is the player's again, or (toEnd) until the match is over;
+		// a bot plays its turn a short while after it comes.
+		public void WaitTurn(string playerId, string matchId, bool toEnd = false)
+		{
+			Assert.True(Player.RunUntil(() =>
+			{
+				var m = Api("getMatchDetailUrl/" + playerId + "/" + matchId)["match"];
+				bool active = (string)m["match_status"] == "play" || (string)m["match_status"] == "challenge";
+				return !active || !toEnd && (int)m["match_turn"] == ((string)m["match_1p"] == playerId ? 1 : 2);
+			}, 30), "the rival did not play in match " + matchId);
 		}
 
 		public void Dispose()

@@ -23,14 +23,16 @@ namespace Game.Tests
 			return new Dictionary<string, object> { { "data", data } };
 		}
 
-		// `who` (a player id) challenges `rival` in a category (movies) and answers every question right in `rounds` rounds;
-		// bots play their turns at once (a bot challenger plays the whole match on its first turn).
+		// `who` (a player id) challenges `rival` in a category (movies) and answers every question right in `rounds` rounds, each time until
+		// the rival has played; a bot challenger (900x) plays on by itself, so its match is waited for to the end.
 		static void Versus(GameRun run, string who, string rival, int rounds, string category = "movies")
 		{
-			var m = run.Api("createMatchUrl/" + who + "/" + rival + "/" + category + "/en");
-			var id = (string)m["match_id"];
-			for (int r = 0; r < rounds; r++, m = run.Api("requestQuestionUrl/" + who + "/" + id))
-				run.Api("submitAnswerUrl/" + who + "/" + id, Answers(m["questions"], 100, 3));
+			var id = (string)run.Api("createMatchUrl/" + who + "/" + rival + "/" + category + "/en")["match_id"];
+			for (int r = 0; r < rounds; r++)
+			{
+				run.PlayTurn(who, id, 100);
+				run.WaitTurn(who, id, who.StartsWith("900"));
+			}
 		}
 
 		// `who` plays the daily package D1, each right answer scoring `score`.
@@ -194,6 +196,10 @@ namespace Game.Tests
 				Assert.DoesNotContain("Lee Bot", run.Show());
 				run.Tap("DailyLeaderBoardScreen.ShowTop10");
 				Assert.Contains(Daily + "[0]/Name/Text \"Budi Bot\"", run.Show());
+				// J12: a row's battle challenges its player; the board has no category, so the server picks one.
+				run.Tap(Daily + "[0]/battle/Button");
+				run.WaitFor("rivalName/Text \"Budi Bot\"");
+				Assert.Equal("9001", (string)run.Api("waitingListUrl/" + Quiz.instance.playerID)["match"][0]["match_opponent"]);
 			}
 		}
 	}

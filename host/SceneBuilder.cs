@@ -30,6 +30,7 @@ namespace Host
 		readonly Dictionary<string, UnityEngine.Object> assets = new Dictionary<string, UnityEngine.Object>();
 		readonly List<(Component c, int depth)> work = new List<(Component, int)>();
 		readonly List<Action> refs = new List<Action>();
+		readonly HashSet<(Component, string)> unset = new HashSet<(Component, string)>();
 
 		public SceneBuilder(JsonElement settings, string serverUrl)
 		{
@@ -149,6 +150,7 @@ namespace Host
 					if (f == null && (p == null || !p.CanWrite)) continue;
 					var ft = f != null ? f.FieldType : p.PropertyType;
 					Action<object> set = x => { if (f != null) f.SetValue(c, x); else p.SetValue(c, x); };
+					if (v.ValueKind == JsonValueKind.Null) unset.Add((c, name)); // left unset in the scene: Link leaves it empty
 					if ((IsRef(ft) || ft == typeof(GameObject)) && v.ValueKind == JsonValueKind.String)
 						refs.Add(() => set(Resolve(go, v.GetString(), ft)));
 					else set(Convert(v, ft));
@@ -241,7 +243,7 @@ namespace Host
 			for (var t = ct; t != null && t.Assembly != typeof(GameObject).Assembly; t = t.BaseType)
 				foreach (var f in t.GetFields(Inst | BindingFlags.DeclaredOnly))
 				{
-					if (f.IsInitOnly || f.IsDefined(typeof(NonSerializedAttribute)) || f.IsDefined(typeof(HideInInspector))) continue;
+					if (f.IsInitOnly || f.IsDefined(typeof(NonSerializedAttribute)) || f.IsDefined(typeof(HideInInspector)) || unset.Contains((c, f.Name))) continue;
 					if (!f.IsPublic && !f.IsDefined(typeof(SerializeField))) continue;
 					var ft = f.FieldType;
 					if (Linkable(ft))
@@ -377,7 +379,7 @@ namespace Host
 		}
 	}
 
-	// Stands in for a Button's persistent onClick call (a Toggle's onValueChanged, given its value) saved in a scene: calls Target.Method(Arg).
+	// Stands in for a Button's persistent onClick call (a Toggle's or InputField's onValueChanged, given its value) saved in a scene: calls Target.Method(Arg).
 	public class SceneCall : MonoBehaviour
 	{
 		public Component Target;
@@ -386,6 +388,7 @@ namespace Host
 		void Awake()
 		{
 			if (GetComponent<Button>() is Button b) b.onClick.AddListener(() => Player.Call(Target, Method, Arg));
+			else if (GetComponent<InputField>() is InputField f) f.onValueChanged.AddListener(v => Player.Call(Target, Method, Arg ?? v));
 			else GetComponent<Toggle>().onValueChanged.AddListener(v => Player.Call(Target, Method, Arg ?? v.ToString()));
 		}
 	}

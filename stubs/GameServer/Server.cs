@@ -48,6 +48,8 @@ namespace GameServer
 			s.app = b.Build();
 			s.app.MapGet("/push/{id}", (string id) => Results.Text(s.TakePushes(id), "application/json"));
 			s.app.MapGet("/img/{**name}", (string name) => Results.Bytes(Png, "image/png"));
+			// The page a shared result links to (ConnectionManager.shareLandingPage); the game opens the same link by its path.
+			s.app.MapGet("/share/index/{**rest}", () => Results.Content("<!DOCTYPE html><title>Quiz result</title><p>Open this link on your phone to play this category.</p>", "text/html"));
 			s.app.Map("/" + ApiPrefix + "{field}/{**rest}", s.Handle);
 			s.app.StartAsync().GetAwaiter().GetResult();
 			var addr = s.app.Services.GetRequiredService<IServer>().Features.Get<IServerAddressesFeature>().Addresses.First();

@@ -53,7 +53,10 @@ namespace UnityEngine.UI
 
 	public class InputField : Selectable
 	{
+		public class OnChangeEvent : UnityEvent<string> { }
 		[SerializeField] string m_Text = "";
-		public string text { get { return m_Text; } set { m_Text = value ?? ""; } }
+		[NonSerialized] OnChangeEvent m_OnValueChanged;
+		public OnChangeEvent onValueChanged { get { return m_OnValueChanged ?? (m_OnValueChanged = new OnChangeEvent()); } }
+		public string text { get { return m_Text; } set { if (m_Text == (value ?? "")) return; m_Text = value ?? ""; onValueChanged.Invoke(m_Text); } }
 	}
 }

@@ -64,6 +64,12 @@ namespace Game.Tests
 				Assert.Contains("xpText/Text \"900/", shown);
 				Assert.Contains("myAgeText/Text \"Classified\"", shown);
 				Assert.Contains("editProfileButton", shown);
+				// The badge search: its button opens the field, and what is typed there filters the badges by name.
+				run.Tap("ProfileScreen/searchButton");
+				run.Player.Type("ProfileScreen/searchText", "music");
+				Assert.DoesNotContain("Movies Fans", run.Show());
+				run.Player.Type("ProfileScreen/searchText", "MOV");
+				Assert.Contains("Movies Fans", run.Show());
 			}
 		}
 
@@ -95,7 +101,7 @@ namespace Game.Tests
 				run.LoginAsGuest();
 				run.Tap("MainMenu.OpenProfile");
 				Settled(run, "editProfileButton");
-				run.Tap("ProfileScreen.EditProfile");
+				run.Tap("editProfileButton");
 				run.Tap("FEMALE");
 				// Day 31, then February of 1999: the day is cut to 28.
 				foreach (var pick in new[] { "dateMenu|30", "monthMenu|1", "yearMenu|13", "countryMenu|2", "regionMenu|1" })
@@ -137,9 +143,17 @@ namespace Game.Tests
 				Assert.Contains("Name/Text \"" + Quiz.instance.playerData.Name + "\"", shown);
 				Assert.Contains("[" + (mine - 1) + "]/Rank/Text \"" + mine + "\"", shown);
 				Assert.Contains("Lee Bot", shown);
-				run.Tap("LeaderBoardScreen.ShowGlobalGroup");
+				run.Tap("grupBtn");
 				run.WaitFor("Name/Text \"Singapore\"");
-				Assert.Contains("Name/Text \"Indonesia\"", run.Show());
+				shown = run.Show();
+				Assert.Contains("Name/Text \"Indonesia\"", shown);
+				// An area row shows its name, rank and points: no level, last login or challenge of a player row.
+				Assert.DoesNotMatch("/(Level|LastLogin|battle)/", shown);
+				run.Tap("localIndiBtn");
+				run.WaitFor("Name/Text \"DKI Jakarta\"");
+				run.Tap("indiBtn");
+				run.WaitFor("Budi Bot");
+				Assert.DoesNotContain("Lee Bot", run.Show());
 			}
 		}
 
@@ -152,19 +166,24 @@ namespace Game.Tests
 				DailyScore(run, "9001", 10);
 				DailyScore(run, "9003", 30);
 				DailyScore(run, Quiz.instance.playerID, 20);
-				run.Tap("DailyLogin.Close");
+				run.Tap("dailyReward/closeButton");
 				run.Tap("MainMenu.OpenLeaderboard");
 				run.WaitFor("GLOBAL LEADERBOARD");
 				Settled(run, Daily + "[2]/Name/Text \"Budi Bot\"");
 				Assert.Contains(Daily + "[0]/Name/Text \"Lee Bot\"", run.Show());
 				Assert.Contains(Daily + "[1]/Score/Text \"80\"", run.Show());
-				run.Tap("DailyLeaderBoardScreen.ShowMyRank");
+				run.Tap("myRankBtn");
 				Assert.Contains(Daily + "[1]/Name/Text \"Local Player\"", run.Show());
+				run.Tap("topTenBtn");
+				Assert.Contains(Daily + "[0]/Name/Text \"Lee Bot\"", run.Show());
+				run.Tap("allTimeBtn");
+				Settled(run, "monthlyBtn/Button \"monthlyBtn\"\n");
+				Assert.Contains(Daily + "[0]/Name/Text \"Lee Bot\"", run.Show());
 				run.Player.Key("Escape");
 				Settled(run, "screen: MainMenu");
 				run.Tap("MainMenu.PlayDaily");
 				Settled(run, "screen: PackageScreen");
-				run.Tap("PackageScreen.OnToggleId");
+				run.Tap("PackageScreen/indonesia");
 				run.Wait(1);
 				run.Tap("PackageScreen.OpenLeaderboard");
 				run.WaitFor("INDONESIAN LEADERBOARD");

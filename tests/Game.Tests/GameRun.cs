@@ -62,13 +62,14 @@ namespace Game.Tests
 		public void StartRandomMatch()
 		{
 			LoginWithFacebook();
-			if (Player.RunUntil(() => Show().Contains("DailyRewardSlot"), 3)) Tap("DailyLogin.Close"); // it would hold back every other popup
+			if (Player.RunUntil(() => Show().Contains("DailyRewardSlot"), 3)) Tap("dailyReward/closeButton"); // it would hold back every other popup
 			Go("MainMenu.PlayMultiplayer", "HomeScreen");
-			Go("HomeScreen.StartGame", "CategoryScreen");
+			WaitFor("HomeScreen/emptySlot");
+			Go("HomeScreen/emptySlot", "CategoryScreen");
 			WaitFor("CategorySlot(Clone)[0]");
 			Wait(0.5); // a slot's tap is wired in its Start, a frame after it shows
 			Go("CategorySlot(Clone)[0]", "PrepScreen");
-			Go("PrepScreen.RandomRival", "LandingScreen");
+			Go("PrepScreen/general/randomRival", "LandingScreen");
 			WaitFor("/playBtn \"playBtn\"\n", 30);
 		}
 

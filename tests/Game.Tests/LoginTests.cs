@@ -57,7 +57,7 @@ namespace Game.Tests
 			using (var run = new GameRun())
 			{
 				run.LoginWithFacebook();
-				run.Tap("DailyLogin.Close");
+				run.Tap("dailyReward/closeButton");
 				Assert.Contains("coinButton \"520\"", run.Show());
 				Assert.Contains("gemsButton \"20\"", run.Show());
 				Assert.Contains("\"0 BADGES\"", run.Show());
@@ -82,7 +82,7 @@ namespace Game.Tests
 				run.WaitFor("day/Text \"DAY 7\"");
 				Assert.Contains("coinButton \"520\"", run.Show());
 				Assert.Contains("DailyRewardSlot(Clone)[3]/text/Text \"1\"", run.Show());
-				run.Tap("DailyLogin.Close");
+				run.Tap("dailyReward/closeButton");
 				Assert.DoesNotContain("DAY 1", run.Show());
 				run.Restart();
 				run.WaitFor("myNameText \"Local Player\"");
@@ -126,7 +126,7 @@ namespace Game.Tests
 			using (var run = new GameRun())
 			{
 				run.LoginWithFacebook();
-				run.Tap("DailyLogin.Close");
+				run.Tap("dailyReward/closeButton");
 				run.Tap("MainMenu/navBar/settings");
 				run.WaitFor("LOG OUT");
 				run.Wait(0.5);

@@ -15,7 +15,7 @@ namespace Game.Tests
 		{
 			run.LoginWithFacebook();
 			run.WaitFor("DAY 1");
-			run.Tap("DailyLogin.Close");
+			run.Tap("dailyReward/closeButton");
 			return run;
 		}
 
@@ -66,8 +66,9 @@ namespace Game.Tests
 			using (var run = FacebookOnMenu(new GameRun(null, server)))
 			{
 				Assert.Contains("refCodeSubmitBtn/Button \"SUBMIT CODE\" (disabled)", run.Show());
-				run.Player.Type("Canvas/Quiz/MainMenu/refCode/InputField", "ZZZZZ9");
+				run.Player.Type("Canvas/Quiz/MainMenu/refCode/InputField", "zzzzz9");
 				run.Wait(0.1);
+				Assert.Contains("refCode/InputField \"ZZZZZ9\"", run.Show());
 				run.Tap("Canvas/Quiz/MainMenu/refCodeSubmitBtn/Button");
 				run.WaitFor("This referral code does not exist");
 				run.Tap(Dialog + "rightButton");
@@ -95,7 +96,9 @@ namespace Game.Tests
 				run.Wait(0.5);
 				Assert.DoesNotContain("Please rate us!", run.Show());
 				run.Tap("Canvas/Quiz/MainMenu/submitQuestion");
-				Assert.Equal(new[] { "https://play.google.com/store/apps/details?id=com.welrorix.iamsuperfan", "http://superfan.welrorix.com/" }, Application.OpenedUrls);
+				run.Go("MainMenu.PlayMultiplayer", "HomeScreen");
+				run.Tap("Canvas/Quiz/HomeScreen/submitQuestion");
+				Assert.Equal(new[] { "https://play.google.com/store/apps/details?id=com.welrorix.iamsuperfan", "http://superfan.welrorix.com/", "http://superfan.welrorix.com/" }, Application.OpenedUrls);
 			}
 		}
 

@@ -34,7 +34,7 @@ namespace Game.Tests
 			var run = new GameRun(server: server);
 			run.LoginWithFacebook();
 			run.WaitFor("dailyReward/closeButton");
-			run.Tap("DailyLogin.Close");
+			run.Tap("dailyReward/closeButton");
 			run.Wait(1);
 			return run;
 		}
@@ -92,9 +92,10 @@ namespace Game.Tests
 				Spell(run, "GNULKGNA");
 				Assert.Equal("G", Text(run, "answerLine0/AnswerSlot(Clone)[0]"));
 				Assert.DoesNotContain("nextButton", run.Show());
-				for (int i = 0; i < 8; i++) run.Tap("eraseBtn");
+				run.Tap("eraseBtn");
+				Assert.Equal("", Text(run, "answerLine1/AnswerSlot(Clone)[3]"));
+				run.Tap("resetBtn");
 				Assert.Equal("", Text(run, "answerLine0/AnswerSlot(Clone)[0]"));
-				run.Tap("SoloModeScreen.ResetLetters");
 				Spell(run, "ANGKLUNG");
 				var time = Text(run, "result1/timeleftText").Split("\\n");
 				Assert.Equal(time[0] + " x 3", time[1]);
@@ -118,7 +119,7 @@ namespace Game.Tests
 				Assert.Equal("1", Text(run, "finishedPanel/finishedNumber"));
 				Assert.DoesNotContain("packageGroup/Music Legends", run.Show());
 				run.Wait(1);
-				run.Tap("BadgesPopUpScreen.Continue");
+				run.Tap("progress/continueBtn");
 				run.Wait(1);
 
 				// A free package, its answers sent in the plain form this time.
@@ -138,7 +139,7 @@ namespace Game.Tests
 				Assert.Equal("Movies Fans", Text(run, "BadgeProgressSlot(Clone)/nameText"));
 				Assert.Equal("2", Text(run, "finishedPanel/finishedNumber"));
 				run.Wait(1);
-				run.Tap("BadgesPopUpScreen.Continue");
+				run.Tap("progress/continueBtn");
 				run.Wait(1);
 
 				// Too few coins for a priced package offers the store.

@@ -16,7 +16,7 @@ namespace Game.Tests
 			var run = new GameRun();
 			run.LoginWithFacebook();
 			run.WaitFor("dailyReward/closeButton");
-			run.Tap("DailyLogin.Close");
+			run.Tap("dailyReward/closeButton");
 			run.Tap("Canvas/Quiz/MainMenu/navBar/coinButton");
 			run.WaitFor("priceText/Text \"Rp 59.000\"");
 			return run;

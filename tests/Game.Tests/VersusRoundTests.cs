@@ -84,7 +84,7 @@ namespace Game.Tests
 				PlayRound(run, 1);
 				for (int round = 2; round <= 3; round++)
 				{
-					run.Go("LandingScreen.Back", "HomeScreen");
+					run.Go("LandingScreen/navBar/back", "HomeScreen");
 					run.WaitFor("WaitingSlot(Clone)");
 					run.Go("WaitingSlot(Clone)", "LandingScreen");
 					PlayRound(run, round, true, true, true);
@@ -94,8 +94,20 @@ namespace Game.Tests
 				Assert.Equal(0, Sum(shown, @"rounds\d/themScore/Text ""(\d+)"""));
 				run.Tap("shareBtn");
 				var share = FB.StandIn.Shares.Last();
-				Assert.EndsWith("/" + Quiz.instance.playerID + "/movies/" + Quiz.instance.selectedCategoryLanguage + "/result", (string)share["content_url"]);
+				string url = (string)share["content_url"];
+				Assert.EndsWith("/" + Quiz.instance.playerID + "/movies/" + Quiz.instance.selectedCategoryLanguage + "/result", url);
 				Assert.Contains(Quiz.instance.rivalName, (string)share["description"]);
+				// A friend opens the shared link: the server's page answers it, and the game challenges the player who shared it.
+				using (var http = new System.Net.Http.HttpClient()) Assert.Contains("Quiz result", http.GetStringAsync(url).Result);
+				EngineLoop.Reset();
+				using (var friend = new GameRun(null, run.Server))
+				{
+					FB.StandIn.UserId = "100000000000002";
+					FB.StandIn.AppLinkUrl = url;
+					friend.WaitFor("LOG IN WITH FACEBOOK");
+					friend.Tap("LOG IN WITH FACEBOOK");
+					friend.WaitFor("rivalName/Text \"Local Player\"");
+				}
 			}
 		}
 

@@ -1,7 +1,7 @@
 // The host stands in for the Unity player: this builds a scene the way Unity would load it, from host/settings.json
 // (root objects, their components and inspector values, per-type shapes, resources), and links every serialized
 // object field the settings leave empty the way a scene would: a child named after the field carrying the component,
-// or an inactive prefab template when the code instantiates the field.
+// or an inactive prefab template when the code instantiates the field. A field the settings set to null stays unset.
 using System;
 using System.Collections;
 using System.Collections.Generic;

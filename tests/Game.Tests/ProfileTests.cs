@@ -177,8 +177,8 @@ namespace Game.Tests
 				run.Tap("topTenBtn");
 				Assert.Contains(Daily + "[0]/Name/Text \"Lee Bot\"", run.Show());
 				run.Tap("allTimeBtn");
-				Settled(run, "monthlyBtn/Button \"monthlyBtn\"\n");
-				Assert.Contains(Daily + "[0]/Name/Text \"Lee Bot\"", run.Show());
+				Assert.Contains("monthlyBtn/Button \"monthlyBtn\"\n", run.Show());
+				Settled(run, Daily + "[0]/Name/Text \"Lee Bot\"");
 				run.Player.Key("Escape");
 				Settled(run, "screen: MainMenu");
 				run.Tap("MainMenu.PlayDaily");

@@ -67,7 +67,7 @@ namespace Game.Tests
 				// The badge search: its button opens the field, and what is typed there filters the badges by name.
 				run.Tap("ProfileScreen/searchButton");
 				run.Player.Type("ProfileScreen/searchText", "music");
-				Assert.DoesNotContain("Movies Fans", run.Show());
+				Assert.DoesNotMatch("searchButton|Movies Fans", run.Show());
 				run.Player.Type("ProfileScreen/searchText", "MOV");
 				Assert.Contains("Movies Fans", run.Show());
 			}
@@ -174,8 +174,9 @@ namespace Game.Tests
 				Assert.Contains(Daily + "[1]/Score/Text \"80\"", run.Show());
 				run.Tap("myRankBtn");
 				Assert.Contains(Daily + "[1]/Name/Text \"Local Player\"", run.Show());
+				Assert.Contains("myRankBtn/Button \"myRankBtn\" (disabled)", run.Show());
 				run.Tap("topTenBtn");
-				Assert.Contains(Daily + "[0]/Name/Text \"Lee Bot\"", run.Show());
+				Assert.Contains("topTenBtn/Button \"topTenBtn\" (disabled)", run.Show());
 				run.Tap("allTimeBtn");
 				Assert.Contains("monthlyBtn/Button \"monthlyBtn\"\n", run.Show());
 				Settled(run, Daily + "[0]/Name/Text \"Lee Bot\"");

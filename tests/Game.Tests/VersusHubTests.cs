@@ -38,6 +38,7 @@ namespace Game.Tests
 					"activeSlot/Text \"1\"", "You have 2 active matches" })
 					Assert.Contains(row, shown);
 				Assert.DoesNotContain("WaitingSlot(Clone)[0]/playPanel", shown);
+				run.Go("HomeScreen/profile/back", "MainMenu");
 			}
 		}
 	}

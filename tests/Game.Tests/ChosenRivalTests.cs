@@ -18,7 +18,7 @@ namespace Game.Tests
 				run.PlayTurn(rival, rejected, 10);
 				run.Api("rejectMatchUrl/" + me + "/" + rejected);
 				run.LoginWithFacebook();
-				run.Tap("MainMenu.PlayMultiplayer");
+				run.Tap("MainMenu/versusButton");
 				run.WaitFor("screen: HomeScreen");
 				run.Wait(1);
 				run.Tap("emptySlot");
@@ -56,7 +56,7 @@ namespace Game.Tests
 					run.Tap("LandingScreen/navBar/back/Button");
 					run.WaitFor("HistorySlot(Clone)[0]/themNameField/Text \"Player 0002\"");
 					run.Wait(1);
-					run.Tap("HistorySlot.OnPlayerProfile");
+					run.Tap("HistorySlot(Clone)[0]/rivalImage");
 					foreach (var tap in button.Split('|'))
 					{
 						run.WaitFor(tap);

@@ -14,7 +14,7 @@ namespace Game.Tests
 				run.LoginWithFacebook();
 				string me = Quiz.instance.playerID;
 				foreach (var bot in new[] { "9001", "9002", "9003" }) run.Api("createMatchUrl/" + me + "/" + bot + "/movies/en");
-				run.Tap("MainMenu.PlayMultiplayer");
+				run.Tap("MainMenu/versusButton");
 				run.WaitFor("activeSlot/Text \"0\"");
 				run.Wait(1);
 				run.Tap("emptySlot");

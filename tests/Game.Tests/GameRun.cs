@@ -63,7 +63,7 @@ namespace Game.Tests
 		{
 			LoginWithFacebook();
 			if (Player.RunUntil(() => Show().Contains("DailyRewardSlot"), 3)) Tap("dailyReward/closeButton"); // it would hold back every other popup
-			Go("MainMenu.PlayMultiplayer", "HomeScreen");
+			Go("MainMenu/versusButton", "HomeScreen");
 			WaitFor("HomeScreen/emptySlot");
 			Go("HomeScreen/emptySlot", "CategoryScreen");
 			WaitFor("CategorySlot(Clone)[0]");

@@ -23,7 +23,7 @@ namespace Game.Tests
 			using (var run = new GameRun())
 			{
 				run.LoginAsGuest();
-				run.Tap("MainMenu.PlaySinglePlayer");
+				run.Tap("MainMenu/soloButton");
 				run.WaitFor("Log in with Facebook to use this feature.");
 				run.Tap("LOG IN");
 				run.WaitFor("screen: SoloPackageScreen");

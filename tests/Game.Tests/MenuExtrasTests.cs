@@ -96,7 +96,7 @@ namespace Game.Tests
 				run.Wait(0.5);
 				Assert.DoesNotContain("Please rate us!", run.Show());
 				run.Tap("Canvas/Quiz/MainMenu/submitQuestion");
-				run.Go("MainMenu.PlayMultiplayer", "HomeScreen");
+				run.Go("MainMenu/versusButton", "HomeScreen");
 				run.Tap("Canvas/Quiz/HomeScreen/submitQuestion");
 				Assert.Equal(new[] { "https://play.google.com/store/apps/details?id=com.welrorix.iamsuperfan", "http://superfan.welrorix.com/", "http://superfan.welrorix.com/" }, Application.OpenedUrls);
 			}

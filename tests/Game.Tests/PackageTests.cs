@@ -75,7 +75,7 @@ namespace Game.Tests
 		{
 			using (var run = LoggedIn(Server(d => { d["settings"]["start_coin"] = 150; d["daily"][1]["coin"] = 100; Keep(d["daily"][0], 1); Keep(d["daily"][2], 2); })))
 			{
-				run.Tap("MainMenu.PlayDaily");
+				run.Tap("MainMenu/dailyButton");
 				run.WaitFor("Music Legends");
 				run.Wait(1.5);
 				var left = DateTime.UtcNow.Date.AddDays(1).AddMinutes(2) - DateTime.UtcNow;
@@ -183,7 +183,7 @@ namespace Game.Tests
 					}, Assert.Fail);
 					Assert.True(run.Player.RunUntil(() => done));
 				}
-				run.Tap("MainMenu.PlayDaily");
+				run.Tap("MainMenu/dailyButton");
 				run.WaitFor("finishedPanel/finishedNumber \"11\"");
 				run.Tap("finishedPanel/finishedButton");
 				run.WaitFor("finishedGroup/Pack 10");
@@ -214,7 +214,7 @@ namespace Game.Tests
 		{
 			using (var run = LoggedIn(Server(d => Keep(d["solo"][0]["contents"][0], 2))))
 			{
-				run.Tap("MainMenu.PlaySinglePlayer");
+				run.Tap("MainMenu/soloButton");
 				Open(run, "Heroes", "World Tour");
 				Open(run, "Landmarks", "Landmarks");
 				Assert.DoesNotContain("Heroes", run.Show());
@@ -259,7 +259,7 @@ namespace Game.Tests
 		{
 			using (var run = LoggedIn(Server(d => { d["settings"]["start_coin"] = 0; Keep(d["daily"][0], 1); })))
 			{
-				run.Tap("MainMenu.PlayDaily");
+				run.Tap("MainMenu/dailyButton");
 				run.WaitFor("packageGroup/Movie Night");
 				int coin = int.Parse(Text(run, "navBar/coinButton"));
 				run.Wait(0.5);

@@ -55,7 +55,7 @@ namespace Game.Tests
 			{
 				run.LoginAsGuest();
 				Versus(run, Quiz.instance.playerID, "9003", 3);
-				run.Tap("MainMenu.OpenProfile");
+				run.Tap("MainMenu/profileButton");
 				run.WaitFor("Movies Fans");
 				var shown = run.Show();
 				Assert.Contains("myNameText/Text \"" + Quiz.instance.playerData.Name + "\"", shown);
@@ -81,7 +81,7 @@ namespace Game.Tests
 				run.LoginAsGuest();
 				Versus(run, "9002", "9003", 1);
 				DailyScore(run, "9002", 50);
-				run.Tap("MainMenu.OpenLeaderboard");
+				run.Tap("MainMenu/leaderboardButton");
 				Settled(run, "Sari Bot");
 				run.Tap(Daily + "[0]/picture");
 				run.WaitFor("Movies Fans");
@@ -90,6 +90,8 @@ namespace Game.Tests
 				Assert.Contains("locationText/Text \"Indonesia, Jawa Barat\"", shown);
 				Assert.Contains("myAgeText/Text \"" + (DateTime.Now.Year - 1993) + "\"", shown);
 				Assert.DoesNotContain("editProfileButton", shown);
+				run.Tap("ProfileScreen/addFriend");
+				Assert.Contains("fb://profile?app_scoped_user_id=100000000000902", UnityEngine.Application.OpenedUrls);
 			}
 		}
 
@@ -99,7 +101,7 @@ namespace Game.Tests
 			using (var run = new GameRun())
 			{
 				run.LoginAsGuest();
-				run.Tap("MainMenu.OpenProfile");
+				run.Tap("MainMenu/profileButton");
 				Settled(run, "editProfileButton");
 				run.Tap("editProfileButton");
 				run.Tap("FEMALE");
@@ -128,7 +130,7 @@ namespace Game.Tests
 				run.LoginAsGuest();
 				Versus(run, "9001", "9003", 1);
 				Versus(run, Quiz.instance.playerID, "9002", 1);
-				run.Tap("MainMenu.OpenProfile");
+				run.Tap("MainMenu/profileButton");
 				Settled(run, "leaderBtn");
 				run.Tap(Fandom + "leaderBtn/Button");
 				run.WaitFor("Complete your profile");
@@ -167,7 +169,7 @@ namespace Game.Tests
 				DailyScore(run, "9003", 30);
 				DailyScore(run, Quiz.instance.playerID, 20);
 				run.Tap("dailyReward/closeButton");
-				run.Tap("MainMenu.OpenLeaderboard");
+				run.Tap("MainMenu/leaderboardButton");
 				run.WaitFor("GLOBAL LEADERBOARD");
 				Settled(run, Daily + "[2]/Name/Text \"Budi Bot\"");
 				Assert.Contains(Daily + "[0]/Name/Text \"Lee Bot\"", run.Show());
@@ -182,11 +184,11 @@ namespace Game.Tests
 				Settled(run, Daily + "[0]/Name/Text \"Lee Bot\"");
 				run.Player.Key("Escape");
 				Settled(run, "screen: MainMenu");
-				run.Tap("MainMenu.PlayDaily");
+				run.Tap("MainMenu/dailyButton");
 				Settled(run, "screen: PackageScreen");
 				run.Tap("PackageScreen/indonesia");
 				run.Wait(1);
-				run.Tap("PackageScreen.OpenLeaderboard");
+				run.Tap("PackageScreen/leaderboardButton");
 				run.WaitFor("INDONESIAN LEADERBOARD");
 				run.WaitFor(Daily + "[0]/Name/Text \"Local Player\"");
 				Assert.DoesNotContain("Lee Bot", run.Show());

@@ -12,7 +12,7 @@ namespace Game.Tests
 			using (var run = new GameRun())
 			{
 				run.LoginWithFacebook();
-				run.Tap("MainMenu.PlayMultiplayer");
+				run.Tap("MainMenu/versusButton");
 				run.WaitFor("screen: HomeScreen");
 				run.Wait(1);
 				run.Tap("emptySlot");

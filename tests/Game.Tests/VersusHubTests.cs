@@ -27,7 +27,7 @@ namespace Game.Tests
 				match(me, "9001");
 				run.PlayTurn(me, match(me, rival), 5);
 
-				run.Tap("MainMenu.PlayMultiplayer");
+				run.Tap("MainMenu/versusButton");
 				run.WaitFor("screen: HomeScreen");
 				run.WaitFor("HistorySlot(Clone)[4]");
 				var shown = run.Show();
@@ -38,6 +38,8 @@ namespace Game.Tests
 					"activeSlot/Text \"1\"", "You have 2 active matches" })
 					Assert.Contains(row, shown);
 				Assert.DoesNotContain("WaitingSlot(Clone)[0]/playPanel", shown);
+				run.Tap("WaitingSlot(Clone)[0]/facebookPage");
+				Assert.Contains("http://facebook.com/app_scoped_user_id/100000000000002", Application.OpenedUrls);
 				run.Go("HomeScreen/profile/back", "MainMenu");
 			}
 		}

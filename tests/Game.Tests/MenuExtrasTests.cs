@@ -47,7 +47,7 @@ namespace Game.Tests
 				Assert.True(run.Player.RunUntil(() => UnityEngine.PlayerPrefs.HasKey("PushInbox"), 15));
 				run.Tap("Canvas/Quiz/MainMenu/inboxButton");
 				run.WaitFor("InboxSlot(Clone)/title/Text \"Welcome gift\"");
-				Assert.Contains("InboxSlot(Clone)/expiryDate/Text \"Expires in 06d 23h\"", run.Show());
+				Assert.Matches("InboxSlot\\(Clone\\)/expiryDate/Text \"Expires in (06d 23h|07d 00h)\"", run.Show()); // times go in whole seconds
 				int coins = Quiz.instance.playerData.Coin;
 				run.Tap("Canvas/Quiz/inbox/inboxList/InboxSlot(Clone)/claimBtn/Button");
 				run.WaitFor(Nav("coinButton", coins + 100));

@@ -52,6 +52,8 @@ namespace GameServer
 			// graph.facebook.com comes here too (the host's `redirects` setting): "<user id>/picture" is the image above, and a
 			// numeric id is an app request, kept for every install on this machine.
 			s.app.MapMethods("/img/{id:long}", new[] { "GET", "POST", "DELETE" }, s.AppRequest);
+			// The page a shared result links to (ConnectionManager.shareLandingPage); the game opens the same link by its path.
+			s.app.MapGet("/share/index/{**rest}", () => Results.Content("<!DOCTYPE html><title>Quiz result</title><p>Open this link on your phone to play this category.</p>", "text/html"));
 			s.app.Map("/" + ApiPrefix + "{field}/{**rest}", s.Handle);
 			s.app.StartAsync().GetAwaiter().GetResult();
 			var addr = s.app.Services.GetRequiredService<IServer>().Features.Get<IServerAddressesFeature>().Addresses.First();

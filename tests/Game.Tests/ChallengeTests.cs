@@ -19,7 +19,7 @@ namespace Game.Tests
 			string rival = Quiz.instance.playerID;
 			Func<string> challenge = () => { var m = (string)rivals.Api("createMatchUrl/" + rival + "/" + me + "/movies/en")["match_id"]; rivals.PlayTurn(rival, m, 5); return m; };
 			string poked = challenge();
-			rivals.Go("MainMenu.PlayMultiplayer", "HomeScreen");
+			rivals.Go("MainMenu/versusButton", "HomeScreen");
 			rivals.WaitFor("WaitingSlot(Clone)/waitingBar/pokeBtn");
 			rivals.Tap("WaitingSlot(Clone)/waitingBar/pokeBtn");
 			var request = (string)FB.StandIn.AppRequests.Single()["request"];

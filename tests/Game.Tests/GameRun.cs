@@ -63,13 +63,14 @@ namespace Game.Tests
 		{
 			LoginWithFacebook();
 			WaitFor("DAY 1"); // a new player's daily reward; it would hold back every other popup
-			Tap("DailyLogin.Close");
-			Go("MainMenu.PlayMultiplayer", "HomeScreen");
-			Go("HomeScreen.StartGame", "CategoryScreen");
+			Tap("dailyReward/closeButton");
+			Go("MainMenu/versusButton", "HomeScreen");
+			WaitFor("HomeScreen/emptySlot");
+			Go("HomeScreen/emptySlot", "CategoryScreen");
 			WaitFor("CategorySlot(Clone)[0]");
 			Player.RunFrame(); // a slot's tap is wired in its Start, the frame after it shows
 			Go("CategorySlot(Clone)[0]", "PrepScreen");
-			Go("PrepScreen.RandomRival", "LandingScreen");
+			Go("PrepScreen/general/randomRival", "LandingScreen");
 			WaitFor("/playBtn \"playBtn\"\n", 30);
 		}
 

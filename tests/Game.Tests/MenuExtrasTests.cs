@@ -15,7 +15,7 @@ namespace Game.Tests
 		{
 			run.LoginWithFacebook();
 			run.WaitFor("DAY 1");
-			run.Tap("DailyLogin.Close");
+			run.Tap("dailyReward/closeButton");
 			return run;
 		}
 
@@ -54,7 +54,7 @@ namespace Game.Tests
 				Assert.True(run.Player.RunUntil(() => UnityEngine.PlayerPrefs.HasKey("PushInbox"), 15));
 				run.Tap("Canvas/Quiz/MainMenu/inboxButton");
 				run.WaitFor("InboxSlot(Clone)/title/Text \"Welcome gift\"");
-				Assert.Contains("InboxSlot(Clone)/expiryDate/Text \"Expires in 06d 23h\"", run.Show());
+				Assert.Matches("InboxSlot\\(Clone\\)/expiryDate/Text \"Expires in (06d 23h|07d 00h)\"", run.Show()); // times go in whole seconds
 				int coins = Quiz.instance.playerData.Coin;
 				run.Tap("Canvas/Quiz/inbox/inboxList/InboxSlot(Clone)/claimBtn/Button");
 				run.WaitFor(Nav("coinButton", coins + 100));
@@ -73,8 +73,9 @@ namespace Game.Tests
 			using (var run = FacebookOnMenu(new GameRun(null, server)))
 			{
 				Assert.Contains("refCodeSubmitBtn/Button \"SUBMIT CODE\" (disabled)", run.Show());
-				run.Player.Type("Canvas/Quiz/MainMenu/refCode/InputField", "ZZZZZ9");
+				run.Player.Type("Canvas/Quiz/MainMenu/refCode/InputField", "zzzzz9");
 				run.Wait(0.1);
+				Assert.Contains("refCode/InputField \"ZZZZZ9\"", run.Show());
 				run.Tap("Canvas/Quiz/MainMenu/refCodeSubmitBtn/Button");
 				run.WaitFor("This referral code does not exist");
 				run.Tap(Dialog + "rightButton");
@@ -102,7 +103,9 @@ namespace Game.Tests
 				run.Wait(0.5);
 				Assert.DoesNotContain("Please rate us!", run.Show());
 				run.Tap("Canvas/Quiz/MainMenu/submitQuestion");
-				Assert.Equal(new[] { "https://play.google.com/store/apps/details?id=com.welrorix.iamsuperfan", "http://superfan.welrorix.com/" }, Application.OpenedUrls);
+				run.Go("MainMenu/versusButton", "HomeScreen");
+				run.Tap("Canvas/Quiz/HomeScreen/submitQuestion");
+				Assert.Equal(new[] { "https://play.google.com/store/apps/details?id=com.welrorix.iamsuperfan", "http://superfan.welrorix.com/", "http://superfan.welrorix.com/" }, Application.OpenedUrls);
 			}
 		}
 

@@ -57,7 +57,7 @@ namespace Game.Tests
 			{
 				run.LoginAsGuest();
 				Versus(run, Quiz.instance.playerID, "9003", 3);
-				run.Tap("MainMenu.OpenProfile");
+				run.Tap("MainMenu/profileButton");
 				run.WaitFor("Movies Fans");
 				var shown = run.Show();
 				Assert.Contains("myNameText/Text \"" + Quiz.instance.playerData.Name + "\"", shown);
@@ -66,11 +66,17 @@ namespace Game.Tests
 				Assert.Contains("xpText/Text \"900/", shown);
 				Assert.Contains("myAgeText/Text \"Classified\"", shown);
 				Assert.Contains("editProfileButton", shown);
+				// The badge search: its button opens the field, and what is typed there filters the badges by name.
+				run.Tap("ProfileScreen/searchButton");
+				run.Player.Type("ProfileScreen/searchText", "music");
+				Assert.DoesNotMatch("searchButton|Movies Fans", run.Show());
+				run.Player.Type("ProfileScreen/searchText", "MOV");
+				Assert.Contains("Movies Fans", run.Show());
 				// A round in another category: the menu counts its badge and the profile lists it.
 				Versus(run, Quiz.instance.playerID, "9002", 1, "music");
 				run.Go("ProfileScreen/navBar/back/Button", "MainMenu");
 				run.WaitFor("\"2 BADGES\"");
-				run.Tap("MainMenu.OpenProfile");
+				run.Tap("MainMenu/profileButton");
 				run.WaitFor("Music Fans");
 			}
 		}
@@ -83,7 +89,7 @@ namespace Game.Tests
 				run.LoginAsGuest();
 				Versus(run, "9002", "9003", 1);
 				DailyScore(run, "9002", 50);
-				run.Tap("MainMenu.OpenLeaderboard");
+				run.Tap("MainMenu/leaderboardButton");
 				Settled(run, "Sari Bot");
 				run.Tap(Daily + "[0]/picture");
 				run.WaitFor("Movies Fans");
@@ -92,6 +98,8 @@ namespace Game.Tests
 				Assert.Contains("locationText/Text \"Indonesia, Jawa Barat\"", shown);
 				Assert.Contains("myAgeText/Text \"" + (DateTime.Now.Year - 1993) + "\"", shown);
 				Assert.DoesNotContain("editProfileButton", shown);
+				run.Tap("ProfileScreen/addFriend");
+				Assert.Contains("fb://profile?app_scoped_user_id=100000000000902", UnityEngine.Application.OpenedUrls);
 			}
 		}
 
@@ -101,9 +109,9 @@ namespace Game.Tests
 			using (var run = new GameRun())
 			{
 				run.LoginAsGuest();
-				run.Tap("MainMenu.OpenProfile");
+				run.Tap("MainMenu/profileButton");
 				Settled(run, "editProfileButton");
-				run.Tap("ProfileScreen.EditProfile");
+				run.Tap("editProfileButton");
 				run.Tap("FEMALE");
 				// Day 31, then February of 1999: the day is cut to 28.
 				foreach (var pick in new[] { "dateMenu|30", "monthMenu|1", "yearMenu|13", "countryMenu|2", "regionMenu|1" })
@@ -120,7 +128,7 @@ namespace Game.Tests
 				var core = run.Api("getNumber/2048/" + Quiz.instance.playerID)["core_player_data"];
 				Assert.Equal("1999-2-28|female|sg|2002", (string)core["birthday"] + "|" + core["gender"] + "|" + core["country_code"] + "|" + core["region_code"]);
 				// Only the country changed: the region the editor then shows is the one sent.
-				run.Tap("ProfileScreen.EditProfile");
+				run.Tap("editProfileButton");
 				run.Tap(Edit + "countryMenu");
 				run.Wait(0.5);
 				run.Tap(Edit + "countryMenu/pullDownList/pullDownScroll/PulldownSlot(Clone)[1]");
@@ -139,7 +147,7 @@ namespace Game.Tests
 				run.LoginAsGuest();
 				Versus(run, "9001", "9003", 1);
 				Versus(run, Quiz.instance.playerID, "9002", 1);
-				run.Tap("MainMenu.OpenProfile");
+				run.Tap("MainMenu/profileButton");
 				Settled(run, "leaderBtn");
 				run.Tap(Fandom + "leaderBtn/Button");
 				run.WaitFor("Complete your profile");
@@ -154,9 +162,17 @@ namespace Game.Tests
 				Assert.Contains("Name/Text \"" + Quiz.instance.playerData.Name + "\"", shown);
 				Assert.Contains("[" + (mine - 1) + "]/Rank/Text \"" + mine + "\"", shown);
 				Assert.Contains("Lee Bot", shown);
-				run.Tap("LeaderBoardScreen.ShowGlobalGroup");
+				run.Tap("grupBtn");
 				run.WaitFor("Name/Text \"Singapore\"");
-				Assert.Contains("Name/Text \"Indonesia\"", run.Show());
+				shown = run.Show();
+				Assert.Contains("Name/Text \"Indonesia\"", shown);
+				// An area row shows its name, rank and points: no level, last login or challenge of a player row.
+				Assert.DoesNotMatch("/(Level|LastLogin|battle)/", shown);
+				run.Tap("localIndiBtn");
+				run.WaitFor("Name/Text \"DKI Jakarta\"");
+				run.Tap("indiBtn");
+				run.WaitFor("Budi Bot");
+				Assert.DoesNotContain("Lee Bot", run.Show());
 			}
 		}
 
@@ -174,27 +190,33 @@ namespace Game.Tests
 				DailyScore(run, "9003", 40);
 				DailyScore(run, "9002", 25);
 				DailyScore(run, Quiz.instance.playerID, 20);
-				run.Tap("DailyLogin.Close");
-				run.Tap("MainMenu.OpenLeaderboard");
+				run.Tap("dailyReward/closeButton");
+				run.Tap("MainMenu/leaderboardButton");
 				run.WaitFor("GLOBAL LEADERBOARD");
 				Settled(run, Daily + "[3]/Name/Text \"Local Player\"");
 				Assert.Contains(Daily + "[0]/Name/Text \"Lee Bot\"", run.Show());
 				Assert.Contains(Daily + "[3]/Score/Text \"80\"", run.Show());
 				// The rows near the 4th: the 2nd to the 4th, the player's own once.
-				run.Tap("DailyLeaderBoardScreen.ShowMyRank");
+				run.Tap("myRankBtn");
 				Assert.Contains(Daily + "[2]/Name/Text \"Local Player\"", run.Show());
 				Assert.DoesNotContain(Daily + "[3]", run.Show());
+				Assert.Contains("myRankBtn/Button \"myRankBtn\" (disabled)", run.Show());
+				run.Tap("topTenBtn");
+				Assert.Contains("topTenBtn/Button \"topTenBtn\" (disabled)", run.Show());
+				run.Tap("allTimeBtn");
+				Assert.Contains("monthlyBtn/Button \"monthlyBtn\"\n", run.Show());
+				Settled(run, Daily + "[0]/Name/Text \"Lee Bot\"");
 				run.Player.Key("Escape");
 				Settled(run, "screen: MainMenu");
-				run.Tap("MainMenu.PlayDaily");
+				run.Tap("MainMenu/dailyButton");
 				Settled(run, "screen: PackageScreen");
-				run.Tap("PackageScreen.OnToggleId");
+				run.Tap("PackageScreen/indonesia");
 				run.Wait(1);
-				run.Tap("PackageScreen.OpenLeaderboard");
+				run.Tap("PackageScreen/leaderboardButton");
 				run.WaitFor("INDONESIAN LEADERBOARD");
 				Settled(run, Daily + "[2]/Name/Text \"Local Player\"");
 				Assert.DoesNotContain("Lee Bot", run.Show());
-				run.Tap("DailyLeaderBoardScreen.ShowTop10");
+				run.Tap("topTenBtn");
 				Assert.Contains(Daily + "[0]/Name/Text \"Budi Bot\"", run.Show());
 				// J12: a row's battle challenges its player; the board has no category, so the server picks one.
 				run.Tap(Daily + "[0]/battle/Button");

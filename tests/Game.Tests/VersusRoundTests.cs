@@ -95,7 +95,7 @@ namespace Game.Tests
 				for (int round = 2; round <= 3; round++)
 				{
 					// The bot plays a short while after the round; its push refreshes the hub, where it is my turn again.
-					run.Go("LandingScreen.Back", "HomeScreen");
+					run.Go("LandingScreen/navBar/back", "HomeScreen");
 					run.WaitFor("WaitingSlot(Clone)/playPanel/playBtn", 30);
 					run.Player.RunFrame(); // a new slot's tap is wired in its Start, the frame after it shows
 					run.Go("WaitingSlot(Clone)", "LandingScreen");
@@ -105,7 +105,7 @@ namespace Game.Tests
 				// The bot's last turn is still to come: no result yet.
 				Assert.Contains("LandingScreen/waitBtn", run.Show());
 				Assert.DoesNotContain("YOU WIN", run.Show());
-				run.Go("LandingScreen.Back", "HomeScreen");
+				run.Go("LandingScreen/navBar/back", "HomeScreen");
 				run.WaitFor("HistorySlot(Clone)", 30);
 				run.Player.RunFrame();
 				run.Go("HistorySlot(Clone)", "LandingScreen");
@@ -116,10 +116,22 @@ namespace Game.Tests
 				Assert.NotEqual("0", totals[1]);
 				run.Tap("shareBtn");
 				var share = FB.StandIn.Shares.Last();
-				Assert.EndsWith("/" + Quiz.instance.playerID + "/movies/" + Quiz.instance.selectedCategoryLanguage + "/result", (string)share["content_url"]);
+				string url = (string)share["content_url"];
+				Assert.EndsWith("/" + Quiz.instance.playerID + "/movies/" + Quiz.instance.selectedCategoryLanguage + "/result", url);
 				Assert.Contains(Quiz.instance.rivalName, (string)share["description"]);
 				Assert.Contains(totals[0], (string)share["description"]);
 				Assert.Contains(totals[1], (string)share["description"]);
+				// A friend opens the shared link: the server's page answers it, and the game challenges the player who shared it.
+				using (var http = new System.Net.Http.HttpClient()) Assert.Contains("Quiz result", http.GetStringAsync(url).Result);
+				EngineLoop.Reset();
+				using (var friend = new GameRun(null, run.Server))
+				{
+					FB.StandIn.UserId = "100000000000002";
+					FB.StandIn.AppLinkUrl = url;
+					friend.WaitFor("LOG IN WITH FACEBOOK");
+					friend.Tap("LOG IN WITH FACEBOOK");
+					friend.WaitFor("rivalName/Text \"Local Player\"");
+				}
 			}
 		}
 

@@ -216,6 +216,8 @@ namespace Game.Tests
 				run.WaitFor("INDONESIAN LEADERBOARD");
 				Settled(run, Daily + "[2]/Name/Text \"Local Player\"");
 				Assert.DoesNotContain("Lee Bot", run.Show());
+				run.Tap("myRankBtn");
+				Assert.Contains("Local Player", run.Show());
 				run.Tap("topTenBtn");
 				Assert.Contains(Daily + "[0]/Name/Text \"Budi Bot\"", run.Show());
 				// J12: a row's battle challenges its player; the board has no category, so the server picks one.

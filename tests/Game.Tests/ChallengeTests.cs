@@ -13,7 +13,7 @@ namespace Game.Tests
 		{
 			// The rival's install pokes me from its hub; my install (another data folder and Facebook user) opens the poke.
 			var rivals = new GameRun();
-			string me = rivals.OtherPlayer(FB.StandIn.UserId);
+			string me = rivals.WelcomeGiftClaimed(); // no push of it closes the give-up dialog
 			FB.StandIn.UserId = "100000000000002";
 			rivals.LoginWithFacebook();
 			string rival = Quiz.instance.playerID;

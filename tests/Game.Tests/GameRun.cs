@@ -100,6 +100,17 @@ namespace Game.Tests
 			return (string)Api("loginUrl/0", new { facebookID = fbId, access_token = "token-" + fbId, device = new { device_id = "device-" + fbId } })["id"];
 		}
 
+		// Signs in a Facebook player (this install's by default) over HTTP, as OtherPlayer does, and claims its welcome gift
+		// there; returns its id. No push of the gift then comes after this install signs in as that player: the game's claim
+		// of it closes whatever dialog is open, so a test that waits for a dialog would race it.
+		public string WelcomeGiftClaimed(string fbId = null)
+		{
+			fbId = fbId ?? Facebook.Unity.FB.StandIn.UserId;
+			string id = OtherPlayer(fbId);
+			Api("createTemplate/" + fbId + "-device-" + fbId, new { data = new { code = "WELCOME" } });
+			return id;
+		}
+
 		// Plays a player's turn in a match: all three answers right, `score` points each.
 		public JsonNode PlayTurn(string playerId, string matchId, int score)
 		{

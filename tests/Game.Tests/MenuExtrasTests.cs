@@ -11,8 +11,10 @@ namespace Game.Tests
 	{
 		const string Dialog = "Canvas/Quiz/PopUp/screenButton/dialog/", News = "Canvas/Quiz/news/newsList/NewsSlot(Clone)";
 
-		static GameRun FacebookOnMenu(GameRun run)
+		// The welcome gift is claimed on the server first unless the test wants it: see GameRun.WelcomeGiftClaimed.
+		static GameRun FacebookOnMenu(GameRun run, bool welcomeGift = false)
 		{
+			if (!welcomeGift) run.WelcomeGiftClaimed();
 			run.LoginWithFacebook();
 			run.WaitFor("DAY 1");
 			run.Tap("dailyReward/closeButton");
@@ -26,12 +28,9 @@ namespace Game.Tests
 		{
 			using (var run = new GameRun())
 			{
-				// The welcome gift is claimed on another install first: its push, when it came before this sign-in ended,
-				// was claimed by the menu, whose refresh opened the news before the daily reward closed; the close then
+				// FacebookOnMenu claims the welcome gift first: its push, when it came before this sign-in ended, was
+				// claimed by the menu, whose refresh opened the news before the daily reward closed; the close then
 				// loaded the news again, seen.
-				const string fb = "100000000000001";
-				run.OtherPlayer(fb);
-				run.Api("createTemplate/" + fb + "-device-" + fb, new { data = new { code = "WELCOME" } });
 				FacebookOnMenu(run);
 				run.WaitFor(News + "[1]/text/Text \"Challenge your friends in three rounds.\"");
 				Assert.Contains(News + "[0]/title/Text \"New daily packages\"", run.Show());
@@ -48,7 +47,7 @@ namespace Game.Tests
 		[Fact]
 		public void InboxShowsTheGiftWithItsExpiryAndClaimingAddsItsCoins()
 		{
-			using (var run = FacebookOnMenu(new GameRun()))
+			using (var run = FacebookOnMenu(new GameRun(), true))
 			{
 				// The welcome gift comes by push; the game has claimed it once it clears PushInbox.
 				Assert.True(run.Player.RunUntil(() => UnityEngine.PlayerPrefs.HasKey("PushInbox"), 15));

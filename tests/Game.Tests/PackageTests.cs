@@ -32,6 +32,7 @@ namespace Game.Tests
 		static GameRun LoggedIn(GameServer.Server server)
 		{
 			var run = new GameRun(server: server);
+			run.WelcomeGiftClaimed(); // no later push of it closes a package's price dialog
 			run.LoginWithFacebook();
 			run.WaitFor("dailyReward/closeButton");
 			run.Tap("dailyReward/closeButton");

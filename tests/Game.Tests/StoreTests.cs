@@ -10,10 +10,11 @@ namespace Game.Tests
 
 		static int Count(GameRun run, string button) => int.Parse(Regex.Match(run.Show(), "button " + Regex.Escape(button) + " \"(\\d+)\"").Groups[1].Value);
 
-		// Logs in with Facebook, closes the daily reward and opens the store from the navbar's coin counter.
+		// Logs in with Facebook (its welcome gift claimed first), closes the daily reward and opens the store from the navbar's coin counter.
 		static GameRun OpenStore()
 		{
 			var run = new GameRun();
+			run.WelcomeGiftClaimed();
 			run.LoginWithFacebook();
 			run.WaitFor("dailyReward/closeButton");
 			run.Tap("dailyReward/closeButton");

@@ -140,6 +140,7 @@ namespace Game.Tests
 		{
 			using (var run = new GameRun())
 			{
+				run.WelcomeGiftClaimed(); // no push of it closes the give-up dialog
 				run.StartRandomMatch();
 				run.Tap("giveUpBtn");
 				run.WaitFor(Lean.LeanLocalization.GetTranslationText("rejectYesNo"));

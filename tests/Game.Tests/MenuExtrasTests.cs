@@ -26,12 +26,10 @@ namespace Game.Tests
 		[Fact]
 		public void UnreadNewsOpensByItselfAndSeenNewsCollapsesExceptTheLatest()
 		{
-			using (var run = new GameRun())
+			// FacebookOnMenu claims the welcome gift first: its push, when it came before this sign-in ended, was claimed by
+			// the menu, whose refresh opened the news before the daily reward closed; the close then loaded the news again, seen.
+			using (var run = FacebookOnMenu(new GameRun()))
 			{
-				// FacebookOnMenu claims the welcome gift first: its push, when it came before this sign-in ended, was
-				// claimed by the menu, whose refresh opened the news before the daily reward closed; the close then
-				// loaded the news again, seen.
-				FacebookOnMenu(run);
 				run.WaitFor(News + "[1]/text/Text \"Challenge your friends in three rounds.\"");
 				Assert.Contains(News + "[0]/title/Text \"New daily packages\"", run.Show());
 				run.Tap("Canvas/Quiz/news/close");

@@ -68,6 +68,7 @@ namespace Game.Tests
 			using (var run = new GameRun())
 			{
 				run.LoginWithFacebook();
+				run.WaitFor("dailyReward/closeButton");
 				run.Tap("dailyReward/closeButton");
 				Assert.Contains("coinButton \"520\"", run.Show());
 				Assert.Contains("gemsButton \"20\"", run.Show());
@@ -137,6 +138,7 @@ namespace Game.Tests
 			using (var run = new GameRun())
 			{
 				run.LoginWithFacebook();
+				run.WaitFor("dailyReward/closeButton");
 				run.Tap("dailyReward/closeButton");
 				run.Tap("MainMenu/navBar/settings");
 				run.WaitFor("LOG OUT");

@@ -121,6 +121,7 @@ namespace Game.Tests
 				run.WaitFor("versusNotif/versusNumber \"1\"");
 				// The gift comes by push; the game claims it into the inbox before the inbox can list it.
 				Assert.True(run.Player.RunUntil(() => run.Api("getInbox/" + ConnectionManager.instance.deviceID).ToJsonString().Contains("A free package"), 15));
+				run.WaitFor("Canvas/Quiz/news/close"); // unread news opens by itself after the daily reward
 				run.Tap("Canvas/Quiz/news/close");
 				run.Tap("Canvas/Quiz/MainMenu/inboxButton");
 				run.WaitFor("InboxSlot(Clone)[0]/title/Text \"A free package\"");

@@ -190,6 +190,7 @@ namespace Game.Tests
 				DailyScore(run, "9003", 40);
 				DailyScore(run, "9002", 25);
 				DailyScore(run, Quiz.instance.playerID, 20);
+				run.WaitFor("dailyReward/closeButton");
 				run.Tap("dailyReward/closeButton");
 				run.Tap("MainMenu/leaderboardButton");
 				run.WaitFor("GLOBAL LEADERBOARD");

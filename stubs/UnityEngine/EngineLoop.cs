@@ -95,8 +95,10 @@ namespace UnityEngine
 				if (go.activeInHierarchy && !go.destroyed) go.SendMessage(method, arg, SendMessageOptions.DontRequireReceiver);
 		}
 
+		// A new start in the same process: the closing game gets OnApplicationQuit first, as Unity sends it when a game closes.
 		public static void Reset()
 		{
+			if (!quitBroadcast) Broadcast("OnApplicationQuit", null);
 			foreach (var g in RootObjects) DestroyNow(g);
 			all.Clear();
 			behaviours.Clear();

@@ -35,6 +35,8 @@ namespace GameServer
 		readonly Dictionary<string, Dictionary<string, object>> appRequests = new Dictionary<string, Dictionary<string, object>>();
 		public readonly List<string> Logs = new List<string>();
 		public string Url { get; private set; }
+		// A test's own switch: requests to these endpoint fields answer 503, as a dropped connection would.
+		public readonly HashSet<string> Down = new HashSet<string>();
 
 		public static Server Start(int port, string dataFile = null)
 		{
@@ -110,6 +112,7 @@ namespace GameServer
 			var field = (string)ctx.Request.RouteValues["field"];
 			Func<Req, object> h;
 			if (!api.TryGetValue(field, out h)) { ctx.Response.StatusCode = 404; return; }
+			if (Down.Contains(field)) { ctx.Response.StatusCode = 503; return; }
 			var req = new Req { Seg = ((string)ctx.Request.RouteValues["rest"] ?? "").Split('/', StringSplitOptions.RemoveEmptyEntries).Select(Uri.UnescapeDataString).ToArray() };
 			object reply = null;
 			try

@@ -353,8 +353,7 @@ public class ConnectionManager : MonoBehaviour
             {
                 if (status == 0)
                     onError.SafeInvoke((obj as Dictionary<string, object>).Field<string>("description"));
-
-                if (status == 402 || status == 409)
+                else if (status == 402 || status == 409)
                     onSuccess.SafeInvoke(response);
                 else if (status == 666)
                 {
@@ -1175,8 +1174,11 @@ public class ConnectionManager : MonoBehaviour
                             StringCache.Load(
                                 System.IO.Path.Combine(SuperFanAPI.Host, 
                             getMatchInfo.BuildPath(new string[]{ deviceID, tipe})).Replace("\\", "/"))) as Dictionary<string, object>;
-                        data.Add("hittimestamp", timeData.Field<string>("timestamp"));
-                        res = Json.Serialize(data);
+                        if (data != null && timeData != null)
+                        {
+                            data.Add("hittimestamp", timeData.Field<string>("timestamp"));
+                            res = Json.Serialize(data);
+                        }
                         Logger.Log("Get match info after : " + res);
                         ProcessResult(res, onSuccess, onError, notify, true);
                     },

@@ -160,12 +160,11 @@ namespace Utility
                         yield break;
                     }
 
-                    // A response equal to the stale cached data raises no onComplete and leaves
-                    // the cache timestamp unrefreshed.
+                    // A response equal to the stale cached data is still cached with a fresh
+                    // timestamp and passed to onComplete.
                     if (string.Compare(tempData, res) == 0)
                     {
                         Logger.Log("Same Data");
-                        yield break;
                     }
                     
                     this.CacheApi(tag, res);

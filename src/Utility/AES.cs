@@ -103,6 +103,11 @@ namespace Utility
 						using (var streamReader = new StreamReader (cryptoStream)) {
 							output = streamReader.ReadToEnd ();
 						}
+						// Strips the padding characters added by Encrypt, each holding the padding count.
+						var padding = output.Length > 0 ? output [output.Length - 1] : 0;
+						if (padding > 0 && padding <= aes.BlockSize / 8 && padding <= output.Length) {
+							output = output.Substring (0, output.Length - padding);
+						}
 					}
 				}
 

@@ -69,9 +69,8 @@ namespace Utility
             var lowerOther = other.ToLower();
             if (lowerInput.StartsWith(lowerOther) || lowerInput.EndsWith(lowerOther))
                 return true;
-            // Builds one word per character, "True" or "False", from char.IsUpper. This does not
-            // produce the initials, so the initials comparison here acts on those words.
-            var camelCase = (input.Select(char.IsUpper).Aggregate(string.Empty, (a, b) => a + b)).ToLower();
+            // The initials: the first character and every upper case one after it.
+            var camelCase = (input.Where((c, i) => i == 0 || char.IsUpper(c)).Aggregate(string.Empty, (a, b) => a + b)).ToLower();
             return camelCase.StartsWith(lowerOther);
         }
 

@@ -32,6 +32,21 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void DecryptGivesBackWhatEncryptSealed()
+		{
+			foreach (var text in new[] { "{\"a\":1}", "0123456789abcdef", "Rp 59.000 é" })
+				Assert.Equal(text, AES.Decrypt(AES.Encrypt(text, Config.SUPERFUN_KEY), Config.SUPERFUN_KEY));
+		}
+
+		[Fact]
+		public void SimilarToMatchesCamelCaseInitials()
+		{
+			Assert.True("categoryScreen".SimilarTo("cs"));
+			Assert.True("DailyPackageScreen".SimilarTo("dps"));
+			Assert.False("DailyPackageScreen".SimilarTo("dx"));
+		}
+
+		[Fact]
 		public void OnlyEntriesWithACodeAreValidPackages()
 		{
 			Assert.True(new PackageList(new Dictionary<string, object> { { "code", "D1" }, { "coin", "5" } }).isValid);

@@ -154,6 +154,7 @@ public class AdsManager : MonoBehaviour
                 switch (state)
                 {
                     case "loaded":
+                        bannerLoaded = true;
                         // The banner stays hidden on the landing, in-game and result screens.
                         if (new BaseScreen[] { Quiz.instance.landingScreen, Quiz.instance.ingameScreen, Quiz.instance.resultScreen }.Contains(Quiz.instance.currScreen)) HideAd();
                         else ShowAd();
@@ -173,12 +174,13 @@ public class AdsManager : MonoBehaviour
 
     public void WatchVideoAds(Action _onWatch = null, string _reward = "FreeSlot")
     {
-        // Shows the ad left cached after an earlier cancelled or failed lazy load. onWatch and
-        // reward are not reassigned on this path, so the completion callback from the earlier call
-        // is used.
+        // Shows the ad left cached after an earlier cancelled or failed lazy load, with this
+        // call's completion callback and reward.
         if (saveForLater && vMaxVideoReady)
         {
             Logger.Log("Video Ready");
+            onWatch = _onWatch;
+            reward = _reward;
             ConnectionManager.instance.ShowPopUp(LeanLocalization.GetTranslationText("LoadVideoAds"), null, null, null, () => {
                 Logger.Log("Close popup load");
                 ConnectionManager.instance.ClosePopUp();
@@ -257,8 +259,11 @@ public class AdsManager : MonoBehaviour
     void OnApplicationQuit()
     {
         Logger.Log("QUIT");
-        vMaxBanner.onDestroy();
-        vMaxVideo.onDestroy();
+        if (isInitialized)
+        {
+            vMaxBanner.onDestroy();
+            vMaxVideo.onDestroy();
+        }
         PlayerPrefs.SetInt("videoAdCached", 0);
     }
 

@@ -193,8 +193,8 @@ public class AndroidVMAXUnitySampleApp : MonoBehaviour
                     break;
                 case 2:
                     vmaxPlugin.setUxType(VMAXPlugin.UX_FRAME);
-                    // The frame case sets only the UX type and does not call LoadAd.
                     Debug.Log("adTypeSelected == 2 UX_FRAME");
+                    LoadAd();
                     break;
                 case 3:
                     LoadNativeAd();
@@ -216,6 +216,10 @@ public class AndroidVMAXUnitySampleApp : MonoBehaviour
             else if (adTypeSelected == 1)
             {
                 vmaxPlugin.setUxType(VMAXPlugin.UX_INTERSTITIAL);
+            }
+            else if (adTypeSelected == 3)
+            {
+                vmaxPlugin.setUxType(VMAXPlugin.UX_NATIVE);
             }
             else {
                 vmaxPlugin.setUxType(VMAXPlugin.UX_BANNER);
@@ -369,8 +373,9 @@ public class AndroidVMAXUnitySampleApp : MonoBehaviour
             if (jsonObject["requestCode"].AsInt == 3)
             {
                 Debug.Log("Native adViewDidCacheAd== " + requestCode);
-                // Handlers are attached on every native cache with code 3 and never removed, so
-                // repeat caches add more handlers.
+                // Handlers are detached first, so repeat caches keep one of each.
+                vmaxPlugin.NativeAdComponent.AdViewDidCacheAd -= HandleAdViewDidCacheAd;
+                vmaxPlugin.NativeAdComponent.AdViewDidFailedToCacheAd -= HandleAdViewDidFailedToCacheAd;
                 vmaxPlugin.NativeAdComponent.AdViewDidCacheAd += HandleAdViewDidCacheAd;
                 vmaxPlugin.NativeAdComponent.AdViewDidFailedToCacheAd += HandleAdViewDidFailedToCacheAd;
                 vmaxPlugin.NativeAdComponent.OnAdCached(vmaxPlugin, requestCode);

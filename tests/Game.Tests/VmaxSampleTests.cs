@@ -30,6 +30,20 @@ namespace Game.Tests
 				p.RunFor(0.2);
 				Assert.Contains("Full screen ad cached called requestCode : 1", log);
 				Assert.Contains("willDismissOverlay", log);
+				p.Tap("0 2");
+				p.RunFor(0.1);
+				p.Tap("Load Ad");
+				p.RunFor(0.2);
+				Assert.Contains("adViewDidLoadAd requestCode : 1", log);
+				p.Tap("0 3");
+				p.RunFor(0.1);
+				p.Type("1", "zone-3");
+				p.RunFor(0.1);
+				p.Tap("Cache Ad");
+				p.RunFor(0.2);
+				Assert.Contains("adViewDidCacheAd requestCode = {\"requestCode\":1}", log);
+				p.Tap("0 1");
+				p.RunFor(0.1);
 
 				p.Tap("Get Total Virtual Currency");
 				p.RunFor(0.2);

@@ -1,7 +1,7 @@
 using UnityEngine;
 
 
-public class Offerwall : MonoBehaviour
+public class Offerwall
 {
     private AndroidJavaObject aObj;
 

@@ -87,9 +87,8 @@ public class CountDown : MonoBehaviour
 
             if (countDownText.IsActive())
             {
-                // Hours only, with days dropped; timeLeft stays under a day plus two minutes
-                // because of the midnight truncation.
-                countDownText.text = "{0}:{1}:{2}".With(timeLeft.Hours.ToString("00"), timeLeft.Minutes.ToString("00"), timeLeft.Seconds.ToString("00"));
+                // Total hours, so a wait over a day (up to a day plus two minutes) keeps its days.
+                countDownText.text = "{0}:{1}:{2}".With(((int)timeLeft.TotalHours).ToString("00"), timeLeft.Minutes.ToString("00"), timeLeft.Seconds.ToString("00"));
             }
         }
 

@@ -61,10 +61,10 @@ public class Tips : MonoBehaviour {
 		targetPost = currentPost;
 		rT.localPosition = Vector3.zero;
 		lerpTimer = 0;
-		RandomizeNextText();
 
 		currentTips = Mathf.FloorToInt((UnityEngine.Random.value * tipsCount) +1);
 		currentText.text = LeanLocalization.GetTranslationText("Tip" + currentTips);
+		RandomizeNextText();
 		changeTextTimer = timeBeforeTextChange;
 	}
 

@@ -17,6 +17,7 @@ namespace Utility
             {
                 return DateTime.Now;
             }
+            Socket socket = null;
             try
             {
                 const string ntpServer = "pool.ntp.org";
@@ -34,7 +35,7 @@ namespace Utility
                 var ipEndPoint = new IPEndPoint(addresses[0], 123);
 
                 //NTP uses UDP
-                var socket = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
+                socket = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
 
                 // The 500ms limits bound this blocking call, which runs on the caller's thread.
                 socket.SendTimeout   = 500;
@@ -57,6 +58,7 @@ namespace Utility
             catch(Exception e)
             {
                 Logger.Log(e.Message);
+                if (socket != null) socket.Close();
                 return DateTime.Now;
             }
         }

@@ -222,6 +222,7 @@ namespace Utility
             {
                 Logger.Log("Image not Cached");
                 queue[cacheName] = new List<Action<Texture2D>>();
+                queue[cacheName].SafeAdd(onResult);
                 coRoutinePipe.StartCoroutine(coRoutinePipe.LoadTextureFromURL(url, cacheName, cachePath, (texture) =>
                 {
                     // This lambda reads the shared queue when the download ends, so callbacks
@@ -234,9 +235,9 @@ namespace Utility
                     queue.Remove(cacheName);
                 }));
             }
-            // This runs after the coroutine starts. That works because the coroutine always yields
-            // at least one frame before calling back. A null onResult is not added.
-            queue[cacheName].SafeAdd(onResult);
+            // The first request's callback is added before the coroutine starts, which may call
+            // back at once. A null onResult is not added.
+            else queue[cacheName].SafeAdd(onResult);
         }
 
         /// <summary>

@@ -165,7 +165,7 @@ namespace GameServer
 			return ParseJson(AES.Decrypt(Base64.Decode(base64), Config.SUPERFUN_KEY));
 		}
 
-		// AES.Decrypt keeps the padding characters; they are cut before parsing.
+		// Trailing whitespace and control characters are cut before parsing.
 		static JsonNode ParseJson(string s)
 		{
 			int n = s.Length;

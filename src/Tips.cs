@@ -42,7 +42,8 @@ public class Tips : MonoBehaviour {
 	void Start () {
 		// Random.value lies in [0,1], so this picks Tip1 to Tip30, or Tip31 in the rare case of
 		// exactly 1.
-		currentText.text = LeanLocalization.GetTranslationText("Tip" + Mathf.FloorToInt((UnityEngine.Random.value * tipsCount) +1));
+		currentTips = Mathf.FloorToInt((UnityEngine.Random.value * tipsCount) +1);
+		currentText.text = LeanLocalization.GetTranslationText("Tip" + currentTips);
 		RandomizeNextText();
 	}
 

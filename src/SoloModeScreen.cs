@@ -816,6 +816,7 @@ public class SoloModeScreen : BaseScreen {
 		
 		questionString = CurrentQuestion.Field<string> ("quest_answer").ToUpper();
 		
+#if UNITY_EDITOR
 		if(Input.GetKey(KeyCode.Alpha1))
 		{
 			questionString = "DUDE, WHERE'S MY CAR";
@@ -828,9 +829,9 @@ public class SoloModeScreen : BaseScreen {
 		{
 			questionString = "BATTLE OF SURABAYA";
 		}
+#endif
 
-		// Words longer than maxAnswerWidth get "- " inserted near the middle of the whole answer.
-		// The insert position is shifted left by the length of the words before it.
+		// Words longer than maxAnswerWidth get "- " inserted near their own middle.
 		if (questionString.Length > maxAnswerWidth) {
 			string[] words = questionString.Split (' ');
 			for (int i = 0; i < words.Length; ++i) {
@@ -839,7 +840,7 @@ public class SoloModeScreen : BaseScreen {
 					for (int j = 0; j < i; ++j) {
 						set += words [j] + " ";
 					}
-					words [i] = words [i].Insert (Mathf.FloorToInt ((float)(questionString.Length / 2)) - set.Length, "- ");
+					words [i] = words [i].Insert (Mathf.FloorToInt ((float)(words [i].Length / 2)), "- ");
 				}
 			}
 

@@ -81,7 +81,7 @@ public class SoloPackageScreen : BaseScreen
 
                 UnityEngine.Debug.Log(result);
 
-				OnGetPackageListSuccess (result);
+				OnGetPackageListSuccess (result, true);
 
 				onComplete.SafeInvoke ();
 			}, delegate(string error) {
@@ -100,6 +100,7 @@ public class SoloPackageScreen : BaseScreen
 
 				onComplete.SafeInvoke ();
 			}, delegate(string error) {
+                btnOverlay.SetActive(false);
 				loadingIcon.SetActive (false);
 
 				if (string.IsNullOrEmpty (error)) {
@@ -215,7 +216,7 @@ public class SoloPackageScreen : BaseScreen
 	/// Ignores responses that arrive after the screen was hidden, so a hidden screen is never
 	/// refilled.
 	/// </summary>
-	public void OnGetPackageListSuccess (string result)
+	public void OnGetPackageListSuccess (string result, bool isOldAPI = false)
 	{
 		if (!gameObject.activeInHierarchy) {
 			return;
@@ -243,9 +244,9 @@ public class SoloPackageScreen : BaseScreen
 		// "multiplier".
 		var packages = data.Select (pair => new PackageList(pair.Value as Dictionary<string, object>)).ToList();
 
-		// Exactly one entry makes the screen switch to the flat old list and refetch. usingOldAPI
-		// stays true from then on.
-		if (packages.Count == 1) {
+		// Exactly one entry from the tree list makes the screen switch to the flat old list and
+		// refetch. usingOldAPI stays true from then on.
+		if (packages.Count == 1 && !isOldAPI) {
 			usingOldAPI = true;
 			GetPackageList(isOldAPI: true);
 			return;
@@ -390,7 +391,8 @@ public class SoloPackageScreen : BaseScreen
 				}, delegate(string error) {
                     Debug.Log(error);
 					ConnectionManager.instance.ShowPopUp (error, null, delegate {
-						GetPackageList();
+						AddDepth (parent);
+						Back ();
 					}, LeanLocalization.GetTranslationText("RetryButton"), ConnectionManager.instance.ClosePopUp, LeanLocalization.GetTranslationText("CloseButton"));
 				});
 			} else {

@@ -176,7 +176,7 @@ public class SubSoloPackageScreen : BaseScreen
 
 			if (!string.IsNullOrEmpty (lastMatch)) {
 				Logger.Log ("Continue");
-				OnCreateMatch (lastMatch);
+				OnCreateMatch (lastMatch, false);
 			} else {
 				ConnectionManager.instance.ShowPopUp ();
 				ConnectionManager.instance.CreateSoloMatch (pkgCode, OnCreateMatch, OnCreateMatchFailed);

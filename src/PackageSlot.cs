@@ -94,7 +94,7 @@ public class PackageSlot : MonoBehaviour
             // "online" shows the locked icon too, so an online package still counts as locked when
             // clicked and takes the purchase path if it has a price.
             lockedIcon.SetActive(value == "locked" || value == "online");
-            unLockedIcon.SetActive(!lockedIcon.activeInHierarchy);
+            unLockedIcon.SetActive(!lockedIcon.activeSelf);
             endedIcon.SetActive(value == "end");
             // Exactly one of claim, coin price or gem price shows for an online package; with both
             // prices above zero none of the three appears.
@@ -195,10 +195,11 @@ public class PackageSlot : MonoBehaviour
                 LoadingIndicator.Create(image.transform);
             else
                 image.GetComponentInChildren<Rotator>().gameObject.SetActive(true);
-            // The callback hides the spinner and swaps the text for the sprite; if the link is set
-            // again before it returns, both callbacks still run.
+            // The callback hides the spinner and swaps the text for the sprite; a callback for a
+            // link that has since been replaced is ignored.
             Utility.SpriteCache.GetSprite(_imgLink, delegate (Sprite sprite)
             {
+                if (_imgLink != value) return;
                 if (image.GetComponentInChildren<Rotator>() != null)
                     image.GetComponentInChildren<Rotator>().gameObject.SetActive(false);
 

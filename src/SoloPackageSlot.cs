@@ -109,7 +109,7 @@ public class SoloPackageSlot : MonoBehaviour
             if (lockedIcon != null)
                 lockedIcon.SetActive (value == "locked" || value == "online");
             if (unLockedIcon != null)
-                unLockedIcon.SetActive (!lockedIcon.activeInHierarchy);
+                unLockedIcon.SetActive (!lockedIcon.activeSelf);
             if (endedIcon != null)
                 endedIcon.SetActive (value == "end");
             if (claimLabel != null)
@@ -136,7 +136,7 @@ public class SoloPackageSlot : MonoBehaviour
     public bool isEnded {
         get
         {
-            return lockedIcon.activeInHierarchy;
+            return endedIcon.activeInHierarchy;
         }
         set
         {
@@ -236,10 +236,10 @@ public class SoloPackageSlot : MonoBehaviour
                     categoryImage.GetComponentInChildren<Rotator> ().gameObject.SetActive (true);
                 }
 
-                // The callback runs whenever the sprite arrives and does not check whether
-                // _imgLink has changed since. Each call still hides the spinner and shows the
-                // image.
+                // A callback for a link that has since been replaced is ignored; the current
+                // one hides the spinner and shows the image.
                 Utility.SpriteCache.GetSprite(_imgLink, (sprite) => {
+                    if (_imgLink != value) return;
                     this.categoryImage.overrideSprite = sprite;
                     if (categoryImage.GetComponentInChildren<Rotator>() != null)
                     {
@@ -270,6 +270,7 @@ public class SoloPackageSlot : MonoBehaviour
                     image.GetComponentInChildren<Rotator> ().gameObject.SetActive (true);
                 }
                 Utility.SpriteCache.GetSprite (_imgLink, (sprite) => {
+                    if (_imgLink != value) return;
                     this.image.overrideSprite = sprite;
                     if (image.GetComponentInChildren<Rotator>() != null)
                     {

@@ -226,6 +226,15 @@ namespace Game.Tests
 		{
 			using (var run = LoggedIn(Server(d => Keep(d["solo"][0]["contents"][0], 2))))
 			{
+				// A failed list request leaves the screen usable once its popup is closed.
+				run.Server.Down.Add("getSoloTreePackageList");
+				run.Tap("MainMenu/soloButton");
+				run.WaitFor("RETRY");
+				run.Tap("CLOSE");
+				var overlay = (GameObject)typeof(SoloPackageScreen).GetField("btnOverlay", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Quiz.instance.soloPackageScreen);
+				Assert.False(overlay.activeSelf);
+				run.Server.Down.Remove("getSoloTreePackageList");
+				run.Go("SoloPackageScreen/navBar/back/Button", "MainMenu");
 				run.Tap("MainMenu/soloButton");
 				Open(run, "Heroes", "World Tour");
 				Open(run, "Landmarks", "Landmarks");
@@ -255,6 +264,7 @@ namespace Game.Tests
 				run.Wait(1);
 				Spell(run, "TOKYO");
 				run.WaitFor("nextButton");
+				Assert.Equal("+1", Text(run, "result1/currentScoreText")); // resumed: its clock ran out when it was left
 				run.Tap("nextButton");
 				run.WaitFor("soloEnd/close");
 				Assert.Equal("10", Text(run, "soloEnd/soloCoinPrizeText"));
@@ -264,6 +274,23 @@ namespace Game.Tests
 				OpenLandmarks(run, "2/2");
 				run.WaitFor("VerticalLayoutGroup/World Tour");
 				run.Go("SoloPackageScreen/navBar/back/Button", "MainMenu");
+			}
+		}
+
+		[Fact]
+		public void LongWordLateInTheAnswerIsSplitInItsMiddle()
+		{
+			using (var run = LoggedIn(Server(d => { Keep(d["daily"][0], 1); d["daily"][0]["questions"][0]["answer"]["en"] = "BATTLE OF SURABAYA"; })))
+			{
+				run.Tap("MainMenu/dailyButton");
+				run.WaitFor("packageGroup/Movie Night");
+				run.Wait(0.5);
+				run.Tap("packageGroup/Movie Night");
+				run.WaitFor("A lion cub");
+				run.WaitFor("LetterSlot");
+				Assert.Equal("-", Text(run, "answerLine1/AnswerSlot(Clone)[7]"));
+				Spell(run, "BATTLE OF SURABAYA");
+				run.WaitFor("nextButton");
 			}
 		}
 

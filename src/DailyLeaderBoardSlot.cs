@@ -246,8 +246,8 @@ public class DailyLeaderBoardSlot : MonoBehaviour
 
     void OnGetBadgeFail(string err)
     {
-        // Retry reruns the success handler with null rather than re-fetching details.
-        ConnectionManager.instance.ShowPopUp(Lean.LeanLocalization.GetTranslationText("CannotOpenDetail"), null, () => OnPlayerDetailSuccess(null), Lean.LeanLocalization.GetTranslationText("RetryButton"), ConnectionManager.instance.ClosePopUp, Lean.LeanLocalization.GetTranslationText("CloseButton"));
+        // Retry repeats the badge request for the same player.
+        ConnectionManager.instance.ShowPopUp(Lean.LeanLocalization.GetTranslationText("CannotOpenDetail"), null, () => ConnectionManager.instance.GetOpponentBadges(OnGetBadge, OnGetBadgeFail, code), Lean.LeanLocalization.GetTranslationText("RetryButton"), ConnectionManager.instance.ClosePopUp, Lean.LeanLocalization.GetTranslationText("CloseButton"));
     }
 
     void Start()

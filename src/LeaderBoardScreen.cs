@@ -88,7 +88,9 @@ public class LeaderBoardScreen : BaseScreen
 
     void GetIndividualLeaderBoard(Action onComplete = null, string region = "all")
     {
-        ClearLeaderBoardList();
+        // The preload call (with onComplete) only fills the cache, so it leaves the drawn board.
+        if (onComplete == null)
+            ClearLeaderBoardList();
         if (!cachedIndiData.ContainsKey(region))
         {
             string type = "player";
@@ -102,9 +104,13 @@ public class LeaderBoardScreen : BaseScreen
                     // newly chosen category is never served stale data.
                     cachedIndiData[region] = data;
                     // A non-null onComplete means the preload path, which only fills the cache.
-                    // The board is drawn by the ShowIndiGroup call made before this request.
-                    if (onComplete == null)
+                    // The board is drawn by the ShowIndiGroup call made before this request. A reply
+                    // for a tab or scope no longer selected is only cached.
+                    if (onComplete == null && !indiBtn.interactable && region == (IsLocal ? Quiz.instance.playerData.Country.Code : "all"))
+                    {
+                        ClearLeaderBoardList();
                         BuildIndividualLeaderBoard(data);
+                    }
                     onComplete.SafeInvoke();
                 },
                 (error) =>
@@ -113,8 +119,10 @@ public class LeaderBoardScreen : BaseScreen
                     ConnectionManager.instance.ShowPopUp(error, null, () => { GetIndividualLeaderBoard(onComplete, region); }, Lean.LeanLocalization.GetTranslationText("RetryButton"), ConnectionManager.instance.ClosePopUp, Lean.LeanLocalization.GetTranslationText("CloseButton"), false);                 
                 });
         }
-        else
+        else if (onComplete == null)
             BuildIndividualLeaderBoard(cachedIndiData[region]);  
+        else
+            onComplete();
     }
 
     void GetGroupLeaderBoard(Action onComplete = null, string region = "all")
@@ -130,9 +138,14 @@ public class LeaderBoardScreen : BaseScreen
                     Dictionary<string, object> _json = Json.Deserialize(result) as Dictionary<string, object>;
                     Data.Leaderboard.AreaBoard data = new Data.Leaderboard.AreaBoard(_json);
                     // The group cache is keyed only by region; "region" and "country" types share
-                    // a key only when the region string matches.
+                    // a key only when the region string matches. A reply for a tab or scope no
+                    // longer selected is only cached.
                     cachedGroupData[region] = data;
-                    BuildAreaLeaderBoard(data);
+                    if (indiBtn.interactable && region == (IsLocal ? Quiz.instance.playerData.Country.Code : "all"))
+                    {
+                        ClearLeaderBoardList();
+                        BuildAreaLeaderBoard(data);
+                    }
                     onComplete.SafeInvoke();
                 },
                 (error) =>

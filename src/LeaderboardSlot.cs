@@ -300,8 +300,8 @@ public class LeaderBoardSlot : MonoBehaviour
 
     private void OnGetBadgeFail(string err)
     {
-        // Retry passes null, so profile parsing runs with no data.
-        ConnectionManager.instance.ShowPopUp(LeanLocalization.GetTranslationText("CannotOpenDetail"), null, () => OnPlayerDetailSuccess(null),
+        // Retry repeats the badge request for the same player.
+        ConnectionManager.instance.ShowPopUp(LeanLocalization.GetTranslationText("CannotOpenDetail"), null, () => ConnectionManager.instance.GetOpponentBadges(OnGetBadge, OnGetBadgeFail, code),
                     LeanLocalization.GetTranslationText("RetryButton"), ConnectionManager.instance.ClosePopUp,
                     LeanLocalization.GetTranslationText("CloseButton"), false);
     }

@@ -91,7 +91,12 @@ namespace Game.Tests
 				DailyScore(run, "9002", 50);
 				run.Tap("MainMenu/leaderboardButton");
 				Settled(run, "Sari Bot");
+				// The badges fail once: the popup's retry asks for them again and the profile opens.
+				run.Server.Down.Add("getBadgesUrl");
 				run.Tap(Daily + "[0]/picture");
+				run.WaitFor("Could not load this player's details.");
+				run.Server.Down.Remove("getBadgesUrl");
+				run.Tap("RETRY");
 				run.WaitFor("Movies Fans");
 				var shown = run.Show();
 				Assert.Contains("myNameText/Text \"Sari Bot\"", shown);
@@ -162,6 +167,13 @@ namespace Game.Tests
 				Assert.Contains("Name/Text \"" + Quiz.instance.playerData.Name + "\"", shown);
 				Assert.Contains("[" + (mine - 1) + "]/Rank/Text \"" + mine + "\"", shown);
 				Assert.Contains("Lee Bot", shown);
+				// Scope and tab switched back before the replies arrive: the late replies add no rows to the board shown.
+				run.Player.Tap("localIndiBtn");
+				run.Player.Tap("globalIndiBtn");
+				run.Player.Tap("grupBtn");
+				run.Player.Tap("indiBtn");
+				run.Wait(1);
+				Assert.Equal(shown.Split("/Name/Text").Length, run.Show().Split("/Name/Text").Length);
 				run.Tap("grupBtn");
 				run.WaitFor("Name/Text \"Singapore\"");
 				shown = run.Show();
@@ -173,6 +185,13 @@ namespace Game.Tests
 				run.Tap("indiBtn");
 				run.WaitFor("Budi Bot");
 				Assert.DoesNotContain("Lee Bot", run.Show());
+				// The badges fail once: the popup's retry asks for them again and the row's profile opens.
+				run.Server.Down.Add("getBadgesUrl");
+				run.Tap(Board + "[0]/picture");
+				run.WaitFor("Could not load this player's details.");
+				run.Server.Down.Remove("getBadgesUrl");
+				run.Tap("RETRY");
+				run.WaitFor("Movies Fans");
 			}
 		}
 

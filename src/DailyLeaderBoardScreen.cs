@@ -98,7 +98,8 @@ public class DailyLeaderBoardScreen : BaseScreen
             (String result) =>
             {
                 this.cachedMonthlyData[region] = new DailyPersonalBoard(Json.Deserialize(result) as Dictionary<String, object>, "list");
-                if (!loadDataOnly)
+                // A reply that arrives after the all-time view was chosen is only cached.
+                if (!loadDataOnly && !this.monthlyBtn.interactable)
                 {
                     this.ClearLeaderBoardList();
                     this.BuildLeaderBoard(this.cachedMonthlyData[region]);
@@ -147,10 +148,11 @@ public class DailyLeaderBoardScreen : BaseScreen
             (String result) =>
             {
                 this.cachedAllTimeData[region] = new DailyPersonalBoard(Json.Deserialize(result) as Dictionary<String, object>, "list");
-                if (!loadDataOnly)
+                // A reply that arrives after the monthly view was chosen is only cached; otherwise
+                // the list is cleared again, as on the monthly path.
+                if (!loadDataOnly && this.monthlyBtn.interactable)
                 {
-                    // Unlike the monthly path, the list is not cleared again here, so rows built
-                    // between the request and its reply stay on screen.
+                    this.ClearLeaderBoardList();
                     this.BuildLeaderBoard(this.cachedAllTimeData[region]);
                 }
                 SafeInvoke(onComplete);

@@ -223,6 +223,12 @@ namespace Game.Tests
 				Assert.Contains("myRankBtn/Button \"myRankBtn\" (disabled)", run.Show());
 				run.Tap("topTenBtn");
 				Assert.Contains("topTenBtn/Button \"topTenBtn\" (disabled)", run.Show());
+				// Back to monthly before the all-time reply arrives: that reply adds no rows to the monthly board.
+				run.Player.Tap("allTimeBtn");
+				run.Player.Tap("monthlyBtn");
+				run.Wait(1);
+				Assert.Contains(Daily + "[3]/Name/Text \"Local Player\"", run.Show());
+				Assert.DoesNotContain(Daily + "[4]", run.Show());
 				run.Tap("allTimeBtn");
 				Assert.Contains("monthlyBtn/Button \"monthlyBtn\"\n", run.Show());
 				Settled(run, Daily + "[0]/Name/Text \"Lee Bot\"");

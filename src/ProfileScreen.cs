@@ -131,7 +131,7 @@ public class ProfileScreen : BaseScreen
 
             if (string.IsNullOrEmpty(fbID))
             {
-                myImage.sprite = defaultProfPic;
+                myImage.overrideSprite = defaultProfPic;
             }
             else
             {
@@ -176,7 +176,7 @@ public class ProfileScreen : BaseScreen
         currentName = data.Name;
 
         if (myAgeText != null)
-            myAgeText.text = data.Birthday == new DateTime() ? "Classified" : (DateTime.Now.Year - data.Birthday.Year).ToString();
+            myAgeText.text = data.Birthday == new DateTime() ? "Classified" : (DateTime.Now.Year - data.Birthday.Year - (DateTime.Now < data.Birthday.AddYears(DateTime.Now.Year - data.Birthday.Year) ? 1 : 0)).ToString();
 
         if (locationText != null)
         {

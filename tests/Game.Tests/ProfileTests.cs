@@ -89,6 +89,9 @@ namespace Game.Tests
 				run.LoginAsGuest();
 				Versus(run, "9002", "9003", 1);
 				DailyScore(run, "9002", 50);
+				// A birthday still to come this year (tomorrow, unless today is the last day of the year).
+				var next = DateTime.Now.AddDays(1);
+				run.Api("profileUpdateUrl/9002", new { data = new { birthday = "1992-" + next.Month + "-" + next.Day, gender = "female", country = "id", region = "1665" } });
 				run.Tap("MainMenu/leaderboardButton");
 				Settled(run, "Sari Bot");
 				// The badges fail once: the popup's retry asks for them again and the profile opens.
@@ -101,10 +104,19 @@ namespace Game.Tests
 				var shown = run.Show();
 				Assert.Contains("myNameText/Text \"Sari Bot\"", shown);
 				Assert.Contains("locationText/Text \"Indonesia, Jawa Barat\"", shown);
-				Assert.Contains("myAgeText/Text \"" + (DateTime.Now.Year - 1993) + "\"", shown);
+				Assert.Contains("myAgeText/Text \"" + (DateTime.Now.Year - 1992 - (next.Year == DateTime.Now.Year ? 1 : 0)) + "\"", shown);
 				Assert.DoesNotContain("editProfileButton", shown);
 				run.Tap("ProfileScreen/addFriend");
 				Assert.Contains("fb://profile?app_scoped_user_id=100000000000902", UnityEngine.Application.OpenedUrls);
+				// Then the guest's own profile, which has no Facebook picture: the bot's picture is not kept.
+				var pic = (UnityEngine.UI.Image)typeof(ProfileScreen).GetField("myImage", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(Quiz.instance.profileScreen);
+				run.Player.RunUntil(() => pic.enabled, 5);
+				var sari = pic.overrideSprite;
+				run.Go("ProfileScreen/navBar/back/Button", "DailyLeaderBoardScreen");
+				run.Go("DailyLeaderBoardScreen/navBar/back/Button", "MainMenu");
+				run.Tap("MainMenu/profileButton");
+				run.WaitFor("myNameText/Text \"" + Quiz.instance.playerData.Name + "\"");
+				Assert.NotSame(sari, pic.overrideSprite);
 			}
 		}
 
@@ -129,7 +141,7 @@ namespace Game.Tests
 				Assert.Contains("dateMenu/selectedLabel/Text \"28\"", run.Show());
 				run.Tap("SAVE");
 				run.WaitFor("locationText/Text \"Singapore, East\"");
-				Assert.Contains("myAgeText/Text \"" + (DateTime.Now.Year - 1999) + "\"", run.Show());
+				Assert.Contains("myAgeText/Text \"" + (DateTime.Now.Year - 1999 - (DateTime.Now < new DateTime(DateTime.Now.Year, 2, 28) ? 1 : 0)) + "\"", run.Show());
 				var core = run.Api("getNumber/2048/" + Quiz.instance.playerID)["core_player_data"];
 				Assert.Equal("1999-2-28|female|sg|2002", (string)core["birthday"] + "|" + core["gender"] + "|" + core["country_code"] + "|" + core["region_code"]);
 				// Only the country changed: the region the editor then shows is the one sent.

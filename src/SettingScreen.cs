@@ -55,6 +55,8 @@ public class SettingScreen : BaseScreen {
     public override void OnPreEnterCamera () {
         base.OnPreEnterCamera();
         SoundToggle.gameObject.GetComponent<Image>().sprite = SoundManager.instance.muted ?soundOffImg:soundOnImg;
+        soundOnText.color = SoundManager.instance.muted ? new Color(53/255.0f,53/255.0f,53/255.0f) : Color.white;
+        soundOffText.color = SoundManager.instance.muted ? Color.white : new Color(53/255.0f,53/255.0f,53/255.0f);
 
         // Anything other than "en", including a key that was never set, falls back to Indonesian
         // and writes "id" back, so ToggleLanguage always finds one of the two codes.

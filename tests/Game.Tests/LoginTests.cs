@@ -129,6 +129,17 @@ namespace Game.Tests
 					run.Tap("screenButton/dialog/rightButton");
 				}
 				Assert.Equal(new[] { "http://superfan.welrorix.com/", "http://superfan.welrorix.com/" }, Application.OpenedUrls);
+				// Muted, then the next start: the screen opens with the OFF label lit, as its toggle shows.
+				run.Tap("MainMenu/navBar/settings");
+				run.WaitFor("BAHASA INDONESIA");
+				run.Tap("SOUND");
+				run.Restart();
+				run.WaitFor("MainMenu/navBar/settings");
+				run.Tap("MainMenu/navBar/settings");
+				run.WaitFor("BAHASA INDONESIA");
+				var labels = typeof(SettingScreen).GetFields(System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+				Assert.True(((UnityEngine.UI.Text)labels.First(f => f.Name == "soundOffText").GetValue(Quiz.instance.settingScreen)).color == Color.white);
+				Assert.False(((UnityEngine.UI.Text)labels.First(f => f.Name == "soundOnText").GetValue(Quiz.instance.settingScreen)).color == Color.white);
 			}
 		}
 

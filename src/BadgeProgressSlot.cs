@@ -74,10 +74,10 @@ public class BadgeProgressSlot : MonoBehaviour {
 
         iconImage.enabled = false;
 
-        if (iconImage.GetComponentInChildren<Rotator>() == null)
+        if (iconImage.GetComponentInChildren<Rotator>(true) == null)
             LoadingIndicator.Create(iconImage.transform);
         else
-            iconImage.GetComponentInChildren<Rotator>().gameObject.SetActive(true);
+            iconImage.GetComponentInChildren<Rotator>(true).gameObject.SetActive(true);
 
         if(!string.IsNullOrEmpty(iconUrl))
             Utility.SpriteCache.GetSprite(iconUrl, sprite => {

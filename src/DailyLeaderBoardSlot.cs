@@ -58,6 +58,7 @@ public class DailyLeaderBoardSlot : MonoBehaviour
 
             else
             {
+                (image.transform.parent.parent).gameObject.SetActive(true);
                 // The image stays hidden while the download runs and the spinner shows instead;
                 // both flip back in the callback.
                 image.enabled = false;
@@ -65,19 +66,22 @@ public class DailyLeaderBoardSlot : MonoBehaviour
                 string url = "https://graph.facebook.com/{0}/picture?width=50&height=50".With(_imgLink);
                 // The spinner is created once per image and reused on later sets, so re-filling a
                 // pooled row does not stack spinners.
-                if (image.GetComponentInChildren<Rotator>() == null)
+                if (image.GetComponentInChildren<Rotator>(true) == null)
                 {
                     LoadingIndicator.Create(image.transform);
                 }
                 else
                 {
-                    image.GetComponentInChildren<Rotator>().gameObject.SetActive(true);
+                    image.GetComponentInChildren<Rotator>(true).gameObject.SetActive(true);
                 }
 
                 // The callback runs whenever the sprite arrives, possibly after the row was
-                // refilled with another player, so the last finished download wins.
+                // refilled with another player; a download for a link the row no longer shows is
+                // dropped.
                 SpriteCache.GetSprite(url, (sprite) =>
                 {
+                    if (_imgLink != value)
+                        return;
 
                     if (image.GetComponentInChildren<Rotator>() != null)
                     {

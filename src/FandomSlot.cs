@@ -127,13 +127,13 @@ public class FandomSlot : MonoBehaviour
 
         iconImage.enabled = false;
 
-        if (iconImage.GetComponentInChildren<Rotator>() == null)
+        if (iconImage.GetComponentInChildren<Rotator>(true) == null)
         {
             LoadingIndicator.Create(iconImage.transform);
         }
         else
         {
-            iconImage.GetComponentInChildren<Rotator>().gameObject.SetActive(true);
+            iconImage.GetComponentInChildren<Rotator>(true).gameObject.SetActive(true);
         }
 
         // With no URL the spinner keeps showing and the icon stays hidden.

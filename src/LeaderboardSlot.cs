@@ -84,10 +84,10 @@ public class LeaderBoardSlot : MonoBehaviour
             _imgLink = value;
 			image.enabled = false;
             // A loading indicator is created once and reused on later assignments.
-            if (image.GetComponentInChildren<Rotator>() == null) {
+            if (image.GetComponentInChildren<Rotator>(true) == null) {
             	LoadingIndicator.Create(image.transform);
             } else {
-            	image.GetComponentInChildren<Rotator>().gameObject.SetActive(true);
+            	image.GetComponentInChildren<Rotator>(true).gameObject.SetActive(true);
             }
 
 			// The picture is requested from the Facebook Graph API by id at 50 by 50 pixels.
@@ -95,6 +95,9 @@ public class LeaderBoardSlot : MonoBehaviour
 
             SpriteCache.GetSprite(url, (sprite) =>
             {
+                // A download for a link the row no longer shows is dropped.
+                if (_imgLink != value)
+                    return;
                 image.enabled = true;
                 image.overrideSprite = sprite;
                 if (image.GetComponentInChildren<Rotator>() != null) {

@@ -92,8 +92,12 @@ namespace Game.Tests
 				// A birthday still to come this year (tomorrow, unless today is the last day of the year).
 				var next = DateTime.Now.AddDays(1);
 				run.Api("profileUpdateUrl/9002", new { data = new { birthday = "1992-" + next.Month + "-" + next.Day, gender = "female", country = "id", region = "1665" } });
+				DailyScore(run, Quiz.instance.playerID, 10);
 				run.Tap("MainMenu/leaderboardButton");
 				Settled(run, "Sari Bot");
+				// The guest's row has no picture; the all-time board reuses its row for Sari Bot's, which shows hers again.
+				run.Tap("allTimeBtn");
+				run.Wait(1);
 				// The badges fail once: the popup's retry asks for them again and the profile opens.
 				run.Server.Down.Add("getBadgesUrl");
 				run.Tap(Daily + "[0]/picture");

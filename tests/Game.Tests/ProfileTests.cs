@@ -89,17 +89,38 @@ namespace Game.Tests
 				run.LoginAsGuest();
 				Versus(run, "9002", "9003", 1);
 				DailyScore(run, "9002", 50);
+				// A birthday still to come this year (tomorrow, unless today is the last day of the year).
+				var next = DateTime.Now.AddDays(1);
+				run.Api("profileUpdateUrl/9002", new { data = new { birthday = "1992-" + next.Month + "-" + next.Day, gender = "female", country = "id", region = "1665" } });
+				DailyScore(run, Quiz.instance.playerID, 10);
 				run.Tap("MainMenu/leaderboardButton");
 				Settled(run, "Sari Bot");
+				// The guest's row has no picture; the all-time board reuses its row for Sari Bot's, which shows hers again.
+				run.Tap("allTimeBtn");
+				run.Wait(1);
+				// The badges fail once: the popup's retry asks for them again and the profile opens.
+				run.Server.Down.Add("getBadgesUrl");
 				run.Tap(Daily + "[0]/picture");
+				run.WaitFor("Could not load this player's details.");
+				run.Server.Down.Remove("getBadgesUrl");
+				run.Tap("RETRY");
 				run.WaitFor("Movies Fans");
 				var shown = run.Show();
 				Assert.Contains("myNameText/Text \"Sari Bot\"", shown);
 				Assert.Contains("locationText/Text \"Indonesia, Jawa Barat\"", shown);
-				Assert.Contains("myAgeText/Text \"" + (DateTime.Now.Year - 1993) + "\"", shown);
+				Assert.Contains("myAgeText/Text \"" + (DateTime.Now.Year - 1992 - (next.Year == DateTime.Now.Year ? 1 : 0)) + "\"", shown);
 				Assert.DoesNotContain("editProfileButton", shown);
 				run.Tap("ProfileScreen/addFriend");
 				Assert.Contains("fb://profile?app_scoped_user_id=100000000000902", UnityEngine.Application.OpenedUrls);
+				// Then the guest's own profile, which has no Facebook picture: the bot's picture is not kept.
+				var pic = (UnityEngine.UI.Image)typeof(ProfileScreen).GetField("myImage", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(Quiz.instance.profileScreen);
+				run.Player.RunUntil(() => pic.enabled, 5);
+				var sari = pic.overrideSprite;
+				run.Go("ProfileScreen/navBar/back/Button", "DailyLeaderBoardScreen");
+				run.Go("DailyLeaderBoardScreen/navBar/back/Button", "MainMenu");
+				run.Tap("MainMenu/profileButton");
+				run.WaitFor("myNameText/Text \"" + Quiz.instance.playerData.Name + "\"");
+				Assert.NotSame(sari, pic.overrideSprite);
 			}
 		}
 
@@ -124,7 +145,7 @@ namespace Game.Tests
 				Assert.Contains("dateMenu/selectedLabel/Text \"28\"", run.Show());
 				run.Tap("SAVE");
 				run.WaitFor("locationText/Text \"Singapore, East\"");
-				Assert.Contains("myAgeText/Text \"" + (DateTime.Now.Year - 1999) + "\"", run.Show());
+				Assert.Contains("myAgeText/Text \"" + (DateTime.Now.Year - 1999 - (DateTime.Now < new DateTime(DateTime.Now.Year, 2, 28) ? 1 : 0)) + "\"", run.Show());
 				var core = run.Api("getNumber/2048/" + Quiz.instance.playerID)["core_player_data"];
 				Assert.Equal("1999-2-28|female|sg|2002", (string)core["birthday"] + "|" + core["gender"] + "|" + core["country_code"] + "|" + core["region_code"]);
 				// Only the country changed: the region the editor then shows is the one sent.
@@ -162,6 +183,13 @@ namespace Game.Tests
 				Assert.Contains("Name/Text \"" + Quiz.instance.playerData.Name + "\"", shown);
 				Assert.Contains("[" + (mine - 1) + "]/Rank/Text \"" + mine + "\"", shown);
 				Assert.Contains("Lee Bot", shown);
+				// Scope and tab switched back before the replies arrive: the late replies add no rows to the board shown.
+				run.Player.Tap("localIndiBtn");
+				run.Player.Tap("globalIndiBtn");
+				run.Player.Tap("grupBtn");
+				run.Player.Tap("indiBtn");
+				run.Wait(1);
+				Assert.Equal(shown.Split("/Name/Text").Length, run.Show().Split("/Name/Text").Length);
 				run.Tap("grupBtn");
 				run.WaitFor("Name/Text \"Singapore\"");
 				shown = run.Show();
@@ -173,6 +201,13 @@ namespace Game.Tests
 				run.Tap("indiBtn");
 				run.WaitFor("Budi Bot");
 				Assert.DoesNotContain("Lee Bot", run.Show());
+				// The badges fail once: the popup's retry asks for them again and the row's profile opens.
+				run.Server.Down.Add("getBadgesUrl");
+				run.Tap(Board + "[0]/picture");
+				run.WaitFor("Could not load this player's details.");
+				run.Server.Down.Remove("getBadgesUrl");
+				run.Tap("RETRY");
+				run.WaitFor("Movies Fans");
 			}
 		}
 
@@ -204,6 +239,12 @@ namespace Game.Tests
 				Assert.Contains("myRankBtn/Button \"myRankBtn\" (disabled)", run.Show());
 				run.Tap("topTenBtn");
 				Assert.Contains("topTenBtn/Button \"topTenBtn\" (disabled)", run.Show());
+				// Back to monthly before the all-time reply arrives: that reply adds no rows to the monthly board.
+				run.Player.Tap("allTimeBtn");
+				run.Player.Tap("monthlyBtn");
+				run.Wait(1);
+				Assert.Contains(Daily + "[3]/Name/Text \"Local Player\"", run.Show());
+				Assert.DoesNotContain(Daily + "[4]", run.Show());
 				run.Tap("allTimeBtn");
 				Assert.Contains("monthlyBtn/Button \"monthlyBtn\"\n", run.Show());
 				Settled(run, Daily + "[0]/Name/Text \"Lee Bot\"");

@@ -125,9 +125,8 @@ public class ChallengeSlot : MonoBehaviour
 
     private void OnGetBadgeFail(string err)
     {
-        // Retry repeats the badge request by re-running the success path with null, since the
-        // profile data is not needed again.
-        ConnectionManager.instance.ShowPopUp(Lean.LeanLocalization.GetTranslationText("CannotOpenDetail"), null, () => { OnPlayerDetailSuccess(null); },
+        // Retry repeats only the badge request, since the profile data is already shown.
+        ConnectionManager.instance.ShowPopUp(Lean.LeanLocalization.GetTranslationText("CannotOpenDetail"), null, () => { ConnectionManager.instance.GetOpponentBadges(OnGetBadge, OnGetBadgeFail, themID); },
                        Lean.LeanLocalization.GetTranslationText("RetryButton"), ConnectionManager.instance.ClosePopUp, Lean.LeanLocalization.GetTranslationText("CloseButton"));
     }
 

@@ -156,7 +156,7 @@ public class HistorySlot : MonoBehaviour
 
     void OnGetBadgeFail(string err)
     {
-        ConnectionManager.instance.ShowPopUp(Lean.LeanLocalization.GetTranslationText("CannotOpenDetail"), null, () => OnPlayerDetailSuccess(null), Lean.LeanLocalization.GetTranslationText("RetryButton"), ConnectionManager.instance.ClosePopUp, Lean.LeanLocalization.GetTranslationText("CloseButton"));
+        ConnectionManager.instance.ShowPopUp(Lean.LeanLocalization.GetTranslationText("CannotOpenDetail"), null, () => ConnectionManager.instance.GetOpponentBadges(OnGetBadge, OnGetBadgeFail, themID), Lean.LeanLocalization.GetTranslationText("RetryButton"), ConnectionManager.instance.ClosePopUp, Lean.LeanLocalization.GetTranslationText("CloseButton"));
     }
 
     void Refresh()

@@ -107,7 +107,7 @@ public class WaitingSlot : MonoBehaviour
 		ConnectionManager.instance.ShowPopUp (
 			LeanLocalization.GetTranslationText ("CannotOpenDetail"),
 			null,
-			() => OnPlayerDetailSuccess(null), LeanLocalization.GetTranslationText ("RetryButton"),
+			() => ConnectionManager.instance.GetOpponentBadges (OnGetBadge, OnGetBadgeFail, themID), LeanLocalization.GetTranslationText ("RetryButton"),
 			ConnectionManager.instance.ClosePopUp, LeanLocalization.GetTranslationText ("CloseButton"), false
 		);
 	}

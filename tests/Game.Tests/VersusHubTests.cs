@@ -40,6 +40,19 @@ namespace Game.Tests
 				Assert.DoesNotContain("WaitingSlot(Clone)[0]/playPanel", shown);
 				run.Tap("WaitingSlot(Clone)[0]/facebookPage");
 				Assert.Contains("http://facebook.com/app_scoped_user_id/100000000000002", Application.OpenedUrls);
+				// A failed badge request's Retry asks for the badges again and opens the rival's profile.
+				run.WaitFor("DAY 1");
+				run.Tap("dailyReward/closeButton");
+				foreach (var slot in new[] { "ChallengeSlot(Clone)", "WaitingSlot(Clone)[0]", "HistorySlot(Clone)[0]" })
+				{
+					run.Server.Down.Add("getBadgesUrl");
+					run.Tap(slot + "/rivalImage");
+					run.WaitFor(Lean.LeanLocalization.GetTranslationText("CannotOpenDetail"));
+					run.Server.Down.Remove("getBadgesUrl");
+					run.Tap("rightButton");
+					run.WaitFor("screen: ProfileScreen");
+					run.Go("ProfileScreen/navBar/back", "HomeScreen");
+				}
 				run.Go("HomeScreen/profile/back", "MainMenu");
 			}
 		}

@@ -280,7 +280,8 @@ public class LandingScreen : BaseScreen
 		selectedCategory.text = Quiz.instance.selectedCategoryName;
 
 
-		rivalImageReady = false;
+		// With no rival Facebook id no rival picture is requested, so there is none to wait for.
+		rivalImageReady = string.IsNullOrEmpty(Quiz.instance.rivalFBID);
 		playerImageReady = false;
 
 		string profilePicURL = "https://graph.facebook.com/{0}/picture?width=130&height=130".With(Quiz.instance.playerFBID);
@@ -422,13 +423,9 @@ public class LandingScreen : BaseScreen
 			switch (result)
 			{
 				case "end":
-					// For "end" the outcome is read from the win objects. Those are only shown for
-					// "win" or "lose" statuses, so under "end" this always resolves to DRAW and
-					// plays the draw sound here. The DRAW branch below then plays it a second
-					// time.
-					result = playerWin.activeInHierarchy ? "WIN" : opponentWin.activeInHierarchy ? "LOSE" : "DRAW";
-					if (!playerWin.activeInHierarchy)
-						SoundManager.instance.playSound(opponentWin.activeInHierarchy ? SoundManager.instance.lose : SoundManager.instance.draw);
+					// For "end" the outcome is read from the two totals; its sound is played once
+					// below.
+					result = Quiz.instance.myLastScore > Quiz.instance.rivalLastScore ? "WIN" : Quiz.instance.myLastScore < Quiz.instance.rivalLastScore ? "LOSE" : "DRAW";
 					break;
 
 				default:
@@ -445,9 +442,9 @@ public class LandingScreen : BaseScreen
 			else if (result == "DRAW")
 				SoundManager.instance.playSound(SoundManager.instance.draw);
 			
-			// The elapsed value is lastTime minus now, so it is negative. For example, starting at
-			// 100 s and ending at 160 s gives -60.
-			Quiz.GAV4LogEvent("RESULT", result, Quiz.instance.selectedCategoryCode, Quiz.lastTime - Time.realtimeSinceStartup, true); // GAV4
+			// The elapsed value is now minus lastTime. For example, starting at 100 s and ending at
+			// 160 s gives 60.
+			Quiz.GAV4LogEvent("RESULT", result, Quiz.instance.selectedCategoryCode, Time.realtimeSinceStartup - Quiz.lastTime, true); // GAV4
 
 			SoundManager.instance.PlayBGM(SoundManager.BGMType.MAIN_MENU);
 		}
@@ -777,9 +774,8 @@ public class LandingScreen : BaseScreen
 			}
 		}
 		
-		// Play stays disabled until both profile pictures have loaded in this visit. The rival
-		// flag is only set when a rival Facebook id exists, so with no rival id Play never becomes
-		// interactable.
+		// Play stays disabled until both profile pictures have loaded in this visit; a rival with
+		// no Facebook id has no picture to wait for.
 		playBtn.GetComponent<Button>().interactable = playerImageReady & rivalImageReady;
 	}
 }

@@ -33,5 +33,24 @@ namespace Game.Tests
 				Assert.Contains("selectedCategory/Text \"Film\"", run.Show());
 			}
 		}
+
+		[Fact]
+		public void AMatchAgainstARivalWithoutFacebookCanBePlayed()
+		{
+			using (var run = new GameRun())
+			{
+				string guest = (string)run.Api("subLoginUrl/0/0", new { access_token = "", device = new { device_id = "device-guest" } })["id"];
+				string me = run.OtherPlayer(Facebook.Unity.FB.StandIn.UserId);
+				run.Api("createMatchUrl/" + me + "/" + guest + "/movies/en");
+				run.LoginWithFacebook();
+				run.Go("MainMenu/versusButton", "HomeScreen");
+				run.WaitFor("WaitingSlot(Clone)/playPanel/playBtn");
+				run.Player.RunFrame(); // a slot's tap is wired in its Start, the frame after it shows
+				run.Go("WaitingSlot(Clone)", "LandingScreen");
+				run.WaitFor("rivalName/Text \"Guest ");
+				run.Wait(1);
+				run.Go("playBtn", "InGameScreen");
+			}
+		}
 	}
 }

@@ -139,8 +139,8 @@ public class PrepScreen : BaseScreen
                     });
                 }
 
-                // Slots are added, never replaced, so the grid must already be emptied, as
-                // OnLeaveCameraEnd does.
+                // The grid is emptied first, so a reply that lands after the player left does not
+                // add to what the next visit renders.
                 RenderFriendsFromCache(friendCache, FBFriendsGroup);
 
                 onComplete.SafeInvoke();
@@ -310,6 +310,8 @@ public class PrepScreen : BaseScreen
     private void RenderFriendsFromCache(FriendDataCache cache,
         GridLayoutGroup group)
     {
+        ClearSlots(typeof(RivalSlot), group, rivalSlotPool);
+
         foreach (var data in cache.cache)
         {
             var slot = rivalSlotPool.Get<RivalSlot>();
@@ -340,13 +342,13 @@ public class PrepScreen : BaseScreen
     }
 
     /// <summary>
-    /// Empties the lists but leaves the timestamps, so within the period the screen renders empty
-    /// grids without refetching.
+    /// Empties the lists and expires them, so the next visit fetches them again.
     /// </summary>
     public void ClearCache()
     {
         friendCache.cache.Clear();
         challengeCache.cache.Clear();
+        friendCache.timeStamp = new DateTime(1970, 1, 1);
     }
 
     #region Matching Management

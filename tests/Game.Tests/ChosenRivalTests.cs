@@ -1,5 +1,7 @@
 using System;
 using System.Linq;
+using System.Reflection;
+using System.Threading;
 using UnityEngine;
 using Xunit;
 
@@ -66,6 +68,34 @@ namespace Game.Tests
 					run.WaitFor("selectedCategory/Text \"Music\"");
 				}
 				Assert.Equal(new[] { "Player 0002", "Player 0002" }, run.Api("waitingListUrl/" + me)["match"].AsArray().Select(m => (string)m["match_opponent_name"]));
+			}
+		}
+
+		[Fact]
+		public void FriendsThatArriveAfterThePlayerLeftAreShownOnceOnReturn()
+		{
+			using (var run = new GameRun())
+			{
+				run.OtherPlayer("100000000000002");
+				run.LoginWithFacebook();
+				run.Go("MainMenu/versusButton", "HomeScreen");
+				run.WaitFor("HomeScreen/emptySlot");
+				run.Go("HomeScreen/emptySlot", "CategoryScreen");
+				run.WaitFor("CategorySlot(Clone)[0]");
+				run.Player.RunFrame(); // a slot's tap is wired in its Start, the frame after it shows
+				// A slow connection: the server answers nothing until the player has left the prep screen again.
+				var gate = typeof(GameServer.Server).GetField("gate", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(run.Server);
+				Monitor.Enter(gate);
+				try
+				{
+					run.Go("CategorySlot(Clone)[0]", "PrepScreen");
+					run.Go("PrepScreen/navBar/back", "CategoryScreen");
+				}
+				finally { Monitor.Exit(gate); }
+				run.Wait(2);
+				run.Go("CategorySlot(Clone)[0]", "PrepScreen");
+				run.WaitFor("FBFriendsGroup/GridLayoutGroup/RivalSlot(Clone)");
+				Assert.DoesNotContain("FBFriendsGroup/GridLayoutGroup/RivalSlot(Clone)[1]", run.Show());
 			}
 		}
 	}

@@ -111,8 +111,9 @@ public class HistorySlot : MonoBehaviour
 
     void ChangeActiveState(GameObject target, bool active)
     {
-        // Skips SetActive when the state already matches.
-        if (target.activeInHierarchy == active)
+        // Skips SetActive when the object's own state already matches, even under an inactive
+        // parent.
+        if (target.activeSelf == active)
             return;
 
         target.SetActive(active);
@@ -200,7 +201,7 @@ public class HistorySlot : MonoBehaviour
                 ChangeActiveState(wuzz, !is1P);
                 // The status is rewritten to the displayed outcome, which the landing screen later
                 // receives.
-                status = chickenOut.activeInHierarchy ? "chicken" : "wuzz";
+                status = chickenOut.activeSelf ? "chicken" : "wuzz";
                 break;
             case "giveup":
             case "expired":
@@ -209,22 +210,22 @@ public class HistorySlot : MonoBehaviour
                 var isChickenOut = !(is1P == (historyData.Field<int>("match_turn") == 1));
                 ChangeActiveState(chickenOut, isChickenOut);
                 ChangeActiveState(wuzz, !isChickenOut);
-                status = chickenOut.activeInHierarchy ? "chicken" : "wuzz";
+                status = chickenOut.activeSelf ? "chicken" : "wuzz";
                 break;
             default:
                 // Normal matches compare scores; exactly one of win, lose or draw is shown.
                 ChangeActiveState(win, myLastScore > themLastScore);
                 ChangeActiveState(lose, myLastScore < themLastScore);
                 ChangeActiveState(draw, myLastScore == themLastScore);
-                if (win.activeInHierarchy)
+                if (win.activeSelf)
                 {
                     status = "win";
                 }
-                else if (lose.activeInHierarchy)
+                else if (lose.activeSelf)
                 {
                     status = "lose";
                 }
-                else if (draw.activeInHierarchy)
+                else if (draw.activeSelf)
                 {
                     status = "draw";
                 }

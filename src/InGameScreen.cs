@@ -369,9 +369,9 @@ public class InGameScreen : BaseScreen {
 		}
 
 		float roundScoreMultiplier = Quiz.instance.roundScoreMultiplier;
-		// Half a point per millisecond left. Example: 7 whole seconds plus timer 0.4 gives (7000 +
-		// 0.4) / 500 = 14.0008, rounded to 14.
-		int timeBonus = Mathf.RoundToInt((TimeLeft * 1000 + timer) / 500);
+		// One point per 500 milliseconds left. Example: 7 whole seconds plus timer 0.4 gives (7000 +
+		// 400) / 500 = 14.8, rounded to 15.
+		int timeBonus = Mathf.RoundToInt((TimeLeft * 1000 + timer * 1000) / 500);
 		int actualScore = rightAnswerIndex == index ? (int)Mathf.Max(0, timeBonus * roundScoreMultiplier) : 0;
 		
 		Quiz.instance.myLastScore += actualScore;
@@ -379,7 +379,7 @@ public class InGameScreen : BaseScreen {
         var answerData = new Dictionary<string, object> {
             { "id", CurrentQuestion.Field<string>("quest_id") },
             { "answer", index >= 0 ? answerOptions[index].Field<string> ("label") : "-" },
-            { "duration", Mathf.FloorToInt(TimeLeft * 1000 + timer) },
+            { "duration", Mathf.FloorToInt(TimeLeft * 1000 + timer * 1000) },
             { "timeLeft", TimeLeft },
             { "result", LeanLocalization.GetTranslationText(rightAnswerIndex == index ? "correct" : "wrong") },
             { "color", rightAnswerIndex == index ? "green" : "red" },
@@ -455,14 +455,20 @@ public class InGameScreen : BaseScreen {
 
     public void Switch()
     {
+        // Like an answer, a switch is ignored while another answer or switch is still leaving.
+        if (ConnectionManager.instance.busy)
+            return;
+
         Quiz.GAV4LogEvent("POWERUP", "USE_POWER_UP_SWITCH", (Quiz.instance.questions[questionCounter] as Dictionary<string, object>)["quest_code"].ToString(), 0f, true);
         powerUpUsed[questionCounter] = 2;
 
         switchBtn.gameObject.SetActive(false);
 
-        // Uses questions[3] as the replacement question, so the round needs at least four
-        // questions; the image list is not updated for it.
+        // Uses questions[3] and its image as the replacement question, so the round needs at least
+        // four questions. Answers are ignored until NextQuestion shows it.
         Quiz.instance.questions[questionCounter] = Quiz.instance.questions[3];
+        quizImages[questionCounter] = quizImages[3];
+        ConnectionManager.instance.busy = true;
         PlayLeaveAnimation(NextQuestion);
     }
 

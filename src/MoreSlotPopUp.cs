@@ -100,7 +100,7 @@ public class MoreSlotPopUp : MonoBehaviour {
     void OnBuySuccess(string res)
     {
 
-        Quiz.GAV4LogEvent("SLOT", "UNLOCK_SLOT_BUY", string.Empty, Quiz.lastTime - Time.realtimeSinceStartup, true);
+        Quiz.GAV4LogEvent("SLOT", "UNLOCK_SLOT_BUY", string.Empty, Time.realtimeSinceStartup - Quiz.lastTime, true);
 
         // A server error payload is shown to the player and stops here, so onBuy and the refresh
         // are skipped. The coin balance comes from the server instead of being counted down

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -23,6 +24,10 @@ namespace Game.Tests
 				run.WaitFor("screen: CategoryScreen");
 				run.WaitFor("coinButton \"470\"");
 				Assert.Equal(470, (int)run.Api("getNumber/3/" + me)["coin"]);
+				// The purchase's event carries the time it took, a positive number of seconds.
+				var buy = Facebook.Unity.FB.StandIn.AppEvents.Last(e => (string)e["event"] == "SLOT");
+				Assert.Equal("UNLOCK_SLOT_BUY", ((System.Collections.Generic.Dictionary<string, object>)buy["parameters"])["Action"]);
+				Assert.True((float)buy["value"] > 0, "elapsed " + buy["value"]);
 
 				run.Api("createMatchUrl/" + me + "/9001/music/en");
 				run.Wait(1);

@@ -2,6 +2,7 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Text.Json.Nodes;
 using System.Text.RegularExpressions;
 using Facebook.Unity;
@@ -64,11 +65,12 @@ namespace Game.Tests
 			return result;
 		}
 
-		// A copy of the server's content whose bots always answer right.
-		static GameServer.Server RightBots()
+		// A copy of the server's content whose bots always answer right (or whose questions each have their own image).
+		static GameServer.Server RightBots(bool images = false)
 		{
 			var data = JsonNode.Parse(File.ReadAllText(Path.Combine(Path.GetDirectoryName(typeof(GameServer.Server).Assembly.Location), "serverdata.json")));
 			foreach (var b in data["bots"].AsArray()) b["skill"] = 1;
+			if (images) foreach (var c in data["categories"].AsArray()) foreach (var q in c["questions"].AsArray()) q["image"] = "q" + q["id"] + ".png";
 			var file = Path.GetTempFileName();
 			File.WriteAllText(file, data.ToJsonString());
 			return GameServer.Server.Start(0, file);
@@ -132,6 +134,37 @@ namespace Game.Tests
 					friend.Tap("LOG IN WITH FACEBOOK");
 					friend.WaitFor("rivalName/Text \"Local Player\"");
 				}
+			}
+		}
+
+		[Fact]
+		public void ASwitchedQuestionComesWithItsOwnImageAndAnswersCountTheTimeLeftToTheMillisecond()
+		{
+			using (var run = new GameRun(server: RightBots(true)))
+			{
+				run.StartRandomMatch();
+				run.Go("playBtn", "InGameScreen");
+				Ready(run);
+				var spare = Q(3);
+				run.Tap("switchBtn");
+				run.Player.Tap("answers0"); // while the switched question is still leaving: not an answer to it
+				Assert.Empty(Quiz.instance.answersToSubmit);
+				run.WaitFor("quizImageText/Text \"" + spare["quest_text"] + "\"");
+				Sprite image = null;
+				Utility.SpriteCache.GetSprite((string)spare["quest_image"], s => image = s);
+				Assert.Same(image, ((UnityEngine.UI.Image)typeof(InGameScreen).GetField("quizImage", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Quiz.instance.ingameScreen)).overrideSprite);
+				for (int i = 0; i < 3; i++)
+				{
+					var shown = Ready(run);
+					var q = Quiz.instance.questions.Cast<Dictionary<string, object>>().First(x => shown.Contains("quizImageText/Text \"" + x["quest_text"] + "\""));
+					var text = ((Dictionary<string, object>)q["quest_options"])[(string)q["quest_answer"]];
+					run.Wait(0.3); // answered partway through a second
+					run.Tap("answers" + Enumerable.Range(0, 4).First(k => shown.Contains("answers" + k + " \"" + text + "\"")));
+				}
+				// The part of a second left counts too: the times left are not all whole seconds.
+				var answers = Quiz.instance.answersToSubmit.Cast<Dictionary<string, object>>().ToList();
+				Assert.Equal(3, answers.Count);
+				Assert.Contains(answers, a => (int)a["duration"] % 1000 > 1);
 			}
 		}
 

@@ -711,16 +711,16 @@ public class LandingScreen : BaseScreen
 			if (isPlayer)
 			{
 				_score = int.Parse((myAnswers[(i + 1).ToString()] as Dictionary<string, object>).Field<string>("point"));
-				// Time left assumes a 20-second limit and a duration in milliseconds. For example,
-				// a duration of 7500 gives 20 - 7 = 13 after integer division.
-				_timeLeft = 20 - (int.Parse((myAnswers[(i + 1).ToString()] as Dictionary<string, object>).Field<string>("duration")) / 1000);
+				// The duration is the time left in milliseconds. For example, a duration of 7500
+				// gives 7 after integer division.
+				_timeLeft = int.Parse((myAnswers[(i + 1).ToString()] as Dictionary<string, object>).Field<string>("duration")) / 1000;
 				_id = (myAnswers[(i + 1).ToString()] as Dictionary<string, object>).Field<string>("id");
 			}
 
 			else
 			{
 				_score = int.Parse((rivalAnswers[(i + 1).ToString()] as Dictionary<string, object>).Field<string>("point"));
-				_timeLeft = 20 - (int.Parse((rivalAnswers[(i + 1).ToString()] as Dictionary<string, object>).Field<string>("duration")) / 1000);
+				_timeLeft = int.Parse((rivalAnswers[(i + 1).ToString()] as Dictionary<string, object>).Field<string>("duration")) / 1000;
 				_id = (rivalAnswers[(i + 1).ToString()] as Dictionary<string, object>).Field<string>("id");
 			}
 

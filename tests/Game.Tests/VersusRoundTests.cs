@@ -208,6 +208,9 @@ namespace Game.Tests
 				var review = run.Show();
 				foreach (var line in Regex.Matches(result, "feedbackSlots\\d/(questionText|scoreText|yourAnswerText)/Text .*").Select(m => m.Value))
 					Assert.Contains(line, review);
+				// Each answer's time left is the one the round showed (its duration is the time left, in milliseconds).
+				foreach (Match m in Regex.Matches(result, @"feedbackSlots(\d)/timeText/Text ""(\d+)"""))
+					Assert.InRange(int.Parse(Regex.Match(review, "feedbackSlots" + m.Groups[1].Value + @"/timeText/Text ""(\d+)""").Groups[1].Value), int.Parse(m.Groups[2].Value), int.Parse(m.Groups[2].Value) + 1);
 				Assert.DoesNotContain("rivalName", review);
 				run.Tap("feedbackSlots0/likeButton");
 				run.Tap("feedbackSlots0/dislikeButton");

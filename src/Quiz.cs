@@ -647,6 +647,13 @@ public class Quiz : MonoBehaviour
 					if (FB.IsInitialized)
 					{
 						FB.ActivateApp();
+
+						//Move to the next step
+						if (sequence.Count > 0)
+						{
+							sequence.Dequeue();
+							StartCoroutine(DoLoadingSequence(onComplete, sequence));
+						}
 					}
 					else
 					{

@@ -22,6 +22,16 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void StartEndsWhenTheFacebookSdkIsAlreadyInitialized()
+		{
+			using (var run = new GameRun())
+			{
+				Facebook.Unity.FB.Init();
+				run.WaitFor("LOG IN WITH FACEBOOK");
+			}
+		}
+
+		[Fact]
 		public void BackButtonOnTheTitleScreenAsksToQuitAndQuits()
 		{
 			using (var run = new GameRun())

@@ -239,6 +239,7 @@ public class FBHelper : MonoBehaviour
                     );
 
                     FB.LogOut();
+                    ConnectionManager.instance.ClosePopUp();
                 }
                 , LeanLocalization.GetTranslationText("CloseButton"), false);
             }
@@ -262,8 +263,8 @@ public class FBHelper : MonoBehaviour
         ConnectionManager.instance.deviceID = Utility.StringExtension.With("{0}-{1}", Quiz.instance.playerFBID, ConnectionManager.instance.realDeviceID);
         Logger.Log(ConnectionManager.instance.deviceID);
         PlayerPrefs.SetString("guestID", ConnectionManager.instance.deviceID);
-        // Elapsed time is passed as lastTime minus now, which is a negative number of seconds.
-        Quiz.GAV4LogEvent("PLAYER", "LOGIN", string.Empty, Quiz.lastTime - Time.realtimeSinceStartup);
+        // Elapsed time is passed as now minus lastTime, in seconds.
+        Quiz.GAV4LogEvent("PLAYER", "LOGIN", string.Empty, Time.realtimeSinceStartup - Quiz.lastTime);
         PlayerPrefs.SetInt("LoginGuest", 0);
         PlayerPrefs.DeleteKey("guestCode");
 
@@ -424,7 +425,7 @@ public class FBHelper : MonoBehaviour
 
     void OnCreateMatch(string res)
     {
-        Quiz.GAV4LogEvent("PLAY", "PLAY_CATEGORY_FRIEND", Quiz.instance.selectedCategoryCode, Quiz.lastTime - Time.realtimeSinceStartup);
+        Quiz.GAV4LogEvent("PLAY", "PLAY_CATEGORY_FRIEND", Quiz.instance.selectedCategoryCode, Time.realtimeSinceStartup - Quiz.lastTime);
         var dic = Json.Deserialize(res) as Dictionary<string, object>;
         Quiz.instance.matchStatus = null;
         Quiz.instance.myTurn = true;

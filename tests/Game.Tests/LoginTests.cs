@@ -43,6 +43,23 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void FailedProfileRequestClosesOnCloseAndLeavesTheLoginButtons()
+		{
+			using (var run = new GameRun())
+			{
+				run.WaitFor("LOG IN WITH FACEBOOK");
+				run.Player.RunUntil(() => !Quiz.busy, 5);
+				run.Player.Tap("LOG IN WITH FACEBOOK");
+				Facebook.Unity.FB.LogOut(); // the session ends before the profile request: it fails
+				run.WaitFor("An active access token must be used");
+				run.Tap("screenButton/dialog/leftButton");
+				run.Wait(0.5);
+				Assert.DoesNotContain("An active access token must be used", run.Show());
+				Assert.Contains("LOG IN WITH FACEBOOK", run.Show());
+			}
+		}
+
+		[Fact]
 		public void GuestAndFacebookLoginsResumeOnTheNextStart()
 		{
 			using (var run = new GameRun())

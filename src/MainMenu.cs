@@ -294,7 +294,9 @@ public class MainMenu : BaseScreen
                     onRefresh.SafeInvoke();
                 }, (error) =>
                 {
-
+                    // Without the update the cached record is applied as it is.
+                    GetPlayerDetailSuccess(cachedData, false);
+                    onRefresh.SafeInvoke();
                 }, -1, false);
             }
         }
@@ -465,11 +467,15 @@ public class MainMenu : BaseScreen
         Quiz.instance.playerData = new PlayerData(dict);
 
         // A pending callback replaces the normal UI refresh and daily login check, and is cleared
-        // so it runs only once.
+        // so it runs only once. A cached record leaves it to its caller, which runs it once the
+        // server balances are applied.
         if (onRefresh != null)
         {
-            onRefresh();
-            onRefresh = null;
+            if (isFromServer)
+            {
+                onRefresh();
+                onRefresh = null;
+            }
         }
         else
         {

@@ -103,6 +103,17 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void MainMenuGoesOnFromTheCachedDataWhenTheUpdateFails()
+		{
+			using (var run = new GameRun())
+			{
+				run.Server.Down.Add("getNumber");
+				run.LoginWithFacebook();
+				run.WaitFor("day/Text \"DAY 7\"");
+			}
+		}
+
+		[Fact]
 		public void DailyRewardPopupShowsOncePerDayAndCloses()
 		{
 			using (var run = new GameRun())

@@ -127,6 +127,7 @@ public class PopUp : MonoBehaviour {
  
             gameObject.SetActive(false);
         }
+        co = null;
     }
 
     /// <summary>
@@ -176,6 +177,7 @@ public class PopUp : MonoBehaviour {
             tips.SetActive(isTips && progressList == null);
             dialog.SetActive(!isTips && progressList == null);
             referalCodeInfo.SetActive(false);
+            codeInfoIsShowing = false;
             message.text = text;
 
             // All listeners are cleared so callbacks from an earlier pop-up can't fire. Buttons
@@ -238,9 +240,12 @@ public class PopUp : MonoBehaviour {
         codeInfoIsShowing = true;
 
         gameObject.SetActive(true);
-        // The handle is dropped without stopping the coroutine, so a pending close can still hide
-        // this info.
-        co = null;
+        // A pending close is stopped, so it cannot hide this info.
+        if (co != null)
+        {
+            StopCoroutine(co);
+            co = null;
+        }
     }
 
     public void ShowWatchVideo(System.Action onWatch, System.Action onPay)

@@ -88,6 +88,40 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void EarlierClosesUpsetNeitherTheDailyRewardNorTheReferralInfoNorTheNextDialog()
+		{
+			const string Info = "Give your code to a friend";
+			using (var run = new GameRun())
+			{
+				run.WelcomeGiftClaimed();
+				run.LoginWithFacebook();
+				run.WaitFor("DAY 1");
+				// A normal close leaves the daily reward open; its own close then still closes it.
+				ConnectionManager.instance.ClosePopUp();
+				run.Wait(0.3);
+				Assert.Contains("DAY 1", run.Show());
+				run.Player.Tap("PopUp.ClosePopUp true");
+				run.Wait(0.3);
+				Assert.DoesNotContain("DAY 1", run.Show());
+				// The referral info, opened just as a dialog closes, stays open.
+				run.Player.Key("Escape");
+				run.WaitFor("Quit the game?");
+				run.Player.Tap(Dialog + "rightButton");
+				run.Player.Tap("Canvas/Quiz/MainMenu/codeInfo");
+				run.Wait(0.5);
+				Assert.Contains(Info, run.Show());
+				// Closed with its OK, it leaves no close behind for the next dialog's Escape.
+				run.Tap("infoCodeOkBtn");
+				run.Wait(0.3);
+				Assert.DoesNotContain(Info, run.Show());
+				ConnectionManager.instance.ShowPopUp("First", null, () => ConnectionManager.instance.ShowPopUp("Second", null, ConnectionManager.instance.ClosePopUp, "OK"), "NEXT");
+				run.Player.Key("Escape");
+				run.Wait(0.5);
+				Assert.Contains("Second", run.Show());
+			}
+		}
+
+		[Fact]
 		public void RateNowOpensTheStoreAndClosesThePromptAndSubmitQuestionOpensTheWebsite()
 		{
 			var data = Path.Combine(Path.GetTempPath(), "quiz-test-" + System.Guid.NewGuid().ToString("N"));

@@ -138,6 +138,7 @@ public class InboxSlot : MonoBehaviour {
 	    // With no expiry, a positive span of 999 s makes the sprite choice below pick the normal
 	    // art.
 	    ts = TimeSpan.FromSeconds(999);
+	    expiryTime = _expiryTime;
 	    claimBtn.gameObject.SetActive(status==1);
 	    expired.gameObject.SetActive(false);
 	    expiryDate.text = " ";
@@ -269,8 +270,10 @@ public class InboxSlot : MonoBehaviour {
         {
           ConnectionManager.instance.ShowPopUp(error, null, () =>
               {
-                // On failure the countdown restarts, since Claim stopped it.
-                updateTime = StartCoroutine(UpdateTime());
+                // On failure the countdown restarts, since Claim stopped it; a message without an
+                // expiry date has none.
+                if (expiryTime != DateTime.MinValue)
+                  updateTime = StartCoroutine(UpdateTime());
                 loadingImage.gameObject.SetActive(false);
                 claimBtn.gameObject.SetActive(ts.TotalSeconds > 0);
                 ConnectionManager.instance.ClosePopUp();

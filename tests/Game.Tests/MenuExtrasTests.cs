@@ -61,6 +61,29 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void AFailedClaimOfAGiftWithoutExpiryKeepsItsClaimButton()
+		{
+			using (var run = FacebookOnMenu(new GameRun()))
+			{
+				// The inbox answers the list the server holds, without expiry dates.
+				var inbox = run.Api("getInbox/" + ConnectionManager.instance.deviceID);
+				foreach (var entry in inbox.AsObject().Where(e => e.Value is System.Text.Json.Nodes.JsonObject).ToList())
+					entry.Value.AsObject().Remove("expiration_date");
+				run.Server.Down.Add("getInbox");
+				run.Tap("Canvas/Quiz/MainMenu/inboxButton");
+				Quiz.instance.mainMenu.GetInboxSuccess(inbox.ToJsonString());
+				run.WaitFor("InboxSlot(Clone)/title/Text \"Welcome gift\"");
+				run.Server.Down.Add("setReadInbox");
+				run.Tap("Canvas/Quiz/inbox/inboxList/InboxSlot(Clone)/claimBtn/Button");
+				run.WaitFor(Dialog + "rightButton");
+				run.Tap(Dialog + "rightButton");
+				run.Wait(1.5);
+				Assert.Contains("InboxSlot(Clone)/claimBtn", run.Show());
+				Assert.DoesNotContain("InboxSlot(Clone)/expired", run.Show());
+			}
+		}
+
+		[Fact]
 		public void ReferralCodeNeedsTextRefusesAnUnknownCodeAndRewardsAnotherPlayersCode()
 		{
 			var server = GameServer.Server.Start(0);

@@ -12,11 +12,11 @@ public class NavBar : MonoBehaviour {
 	public Button back, settings;
 
 	/// <summary>
-	/// Counters start at "0" until RefreshInfo fills them. Old listeners on the counter buttons are
-	/// removed so a second call does not open the store twice. back and settings get no such
-	/// removal.
+	/// Counters start at "0" until RefreshInfo fills them. Old listeners on the buttons are removed
+	/// so a second call does not run their actions twice.
 	/// </summary>
 	public void Initiate () {
+		back.onClick.RemoveAllListeners();
 		back.onClick.AddListener(GotoPrevScreen);
 		if (userCoin != null) 
             userCoin.text = "0";
@@ -37,7 +37,10 @@ public class NavBar : MonoBehaviour {
             userGems.transform.parent.GetComponent<Button>().onClick.AddListener(OpenStore);
         }
 		if (settings)
+		{
+			settings.onClick.RemoveAllListeners();
 			settings.onClick.AddListener(OpenSettings);
+		}
 	}
 
 	public void GotoPrevScreen(){

@@ -20,15 +20,14 @@ public class Profile : MonoBehaviour {
     private GameObject loading;
 
     /// <summary>
-    /// The guest state is read before the null check on Quiz.instance, so a null instance throws
-    /// here when bg or loginBtn is set.
+    /// Nothing is shown while Quiz.instance is not set yet.
     /// </summary>
     public void RefreshInfo() {
+        if (Quiz.instance == null) return;
         if (bg)
             bg.SetActive(!Quiz.instance.isGuest);
         if (loginBtn)
             loginBtn.SetActive(Quiz.instance.isGuest);
-        if (Quiz.instance == null) return;
         if (Quiz.instance.playerData == null) return;
 
         if (myImage)

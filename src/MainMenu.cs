@@ -39,6 +39,7 @@ public class MainMenu : BaseScreen
     [SerializeField]
     private GameObject newsNotif;
     WaitForSeconds wait30Seconds = new WaitForSeconds(30);
+    Coroutine retryGetNews;
     bool gotReferer = true;
 
     public int versusCount;
@@ -59,14 +60,15 @@ public class MainMenu : BaseScreen
         Logger.Log("GETTING NEWS");
         // Stopping here keeps repeated failures from piling up parallel retry loops that each poll
         // again after 30 seconds.
-        StopCoroutine(RetryGetNews());
+        if (retryGetNews != null)
+            StopCoroutine(retryGetNews);
         ConnectionManager.instance.GetNews((result) =>
         {
             GetNewsSuccess(result);
         }, (error) =>
         {
             // A failed request waits 30 seconds and tries again, repeating until one succeeds.
-            StartCoroutine(RetryGetNews());
+            retryGetNews = StartCoroutine(RetryGetNews());
 
         }, false);
 

@@ -84,6 +84,35 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void NewsFetchedAgainWhileARetryWaitsKeepsOneRetryLoop()
+		{
+			using (var run = new GameRun())
+			{
+				run.WelcomeGiftClaimed();
+				run.Server.Down.Add("getNews");
+				run.LoginWithFacebook();
+				run.WaitFor("DAY 1");
+				// Retries wait 1 s here instead of 30.
+				typeof(MainMenu).GetField("wait30Seconds", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+					.SetValue(Quiz.instance.mainMenu, new WaitForSeconds(1));
+				// Closing the daily reward, and each return to the app, refreshes the menu, which fetches the news.
+				run.Tap("dailyReward/closeButton");
+				run.Wait(0.5);
+				EngineLoop.Broadcast("OnApplicationPause", false);
+				run.Wait(0.5);
+				EngineLoop.Broadcast("OnApplicationPause", false);
+				run.Wait(0.5);
+				int fetches = 0;
+				Application.LogCallback count = (text, trace, type) => { if (text == "GETTING NEWS") fetches++; };
+				Application.logMessageReceived += count;
+				Logger.enable = true;
+				try { run.Wait(4.2); }
+				finally { Logger.enable = false; Application.logMessageReceived -= count; }
+				Assert.InRange(fetches, 1, 6); // one loop: about one a second
+			}
+		}
+
+		[Fact]
 		public void ReferralCodeNeedsTextRefusesAnUnknownCodeAndRewardsAnotherPlayersCode()
 		{
 			var server = GameServer.Server.Start(0);

@@ -488,9 +488,9 @@ public class Quiz : MonoBehaviour
 			}, (err) =>
 			{
 				Logger.Log("Claim Error : " + err);
-				// On failure the claim is retried with no limit. The retry uses the default
-				// isFromMainMenu of false, so its success does not refresh the main menu.
-				ClaimInbox(templateCode);
+				// On failure the code is kept under "PushInbox", so the main menu claims it again
+				// the next time it opens.
+				PlayerPrefs.SetString("PushInbox", templateCode);
 			});
 		}
 		else

@@ -113,6 +113,32 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void AGiftWhoseClaimFailsIsClaimedOnceAndAgainWhenTheMenuOpens()
+		{
+			using (var run = FacebookOnMenu(new GameRun()))
+			{
+				int claims = 0;
+				Application.LogCallback count = (text, trace, type) => { if (text.StartsWith("Claim Inbox : ")) claims++; };
+				Application.logMessageReceived += count;
+				Logger.enable = true;
+				try
+				{
+					run.Server.Down.Add("createTemplate");
+					run.Server.SendGift(Quiz.instance.playerID, "REFERRAL");
+					Assert.True(run.Player.RunUntil(() => claims > 0, 15));
+					run.Wait(1);
+				}
+				finally { Logger.enable = false; Application.logMessageReceived -= count; }
+				Assert.Equal(1, claims);
+				Assert.False(Quiz.busy);
+				run.Server.Down.Remove("createTemplate");
+				run.Go("MainMenu/versusButton", "HomeScreen");
+				run.Go("HomeScreen/navBar/back/Button", "MainMenu");
+				run.WaitFor("inboxNumber/Text \"2\""); // with the welcome gift
+			}
+		}
+
+		[Fact]
 		public void ReferralCodeNeedsTextRefusesAnUnknownCodeAndRewardsAnotherPlayersCode()
 		{
 			var server = GameServer.Server.Start(0);

@@ -39,6 +39,7 @@ public class MainMenu : BaseScreen
     [SerializeField]
     private GameObject newsNotif;
     WaitForSeconds wait30Seconds = new WaitForSeconds(30);
+    Coroutine retryGetNews;
     bool gotReferer = true;
 
     public int versusCount;
@@ -59,14 +60,15 @@ public class MainMenu : BaseScreen
         Logger.Log("GETTING NEWS");
         // Stopping here keeps repeated failures from piling up parallel retry loops that each poll
         // again after 30 seconds.
-        StopCoroutine(RetryGetNews());
+        if (retryGetNews != null)
+            StopCoroutine(retryGetNews);
         ConnectionManager.instance.GetNews((result) =>
         {
             GetNewsSuccess(result);
         }, (error) =>
         {
             // A failed request waits 30 seconds and tries again, repeating until one succeeds.
-            StartCoroutine(RetryGetNews());
+            retryGetNews = StartCoroutine(RetryGetNews());
 
         }, false);
 
@@ -294,7 +296,9 @@ public class MainMenu : BaseScreen
                     onRefresh.SafeInvoke();
                 }, (error) =>
                 {
-
+                    // Without the update the cached record is applied as it is.
+                    GetPlayerDetailSuccess(cachedData, false);
+                    onRefresh.SafeInvoke();
                 }, -1, false);
             }
         }
@@ -465,11 +469,15 @@ public class MainMenu : BaseScreen
         Quiz.instance.playerData = new PlayerData(dict);
 
         // A pending callback replaces the normal UI refresh and daily login check, and is cleared
-        // so it runs only once.
+        // so it runs only once. A cached record leaves it to its caller, which runs it once the
+        // server balances are applied.
         if (onRefresh != null)
         {
-            onRefresh();
-            onRefresh = null;
+            if (isFromServer)
+            {
+                onRefresh();
+                onRefresh = null;
+            }
         }
         else
         {

@@ -61,6 +61,84 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void AFailedClaimOfAGiftWithoutExpiryKeepsItsClaimButton()
+		{
+			using (var run = FacebookOnMenu(new GameRun()))
+			{
+				// The inbox answers the list the server holds, without expiry dates.
+				var inbox = run.Api("getInbox/" + ConnectionManager.instance.deviceID);
+				foreach (var entry in inbox.AsObject().Where(e => e.Value is System.Text.Json.Nodes.JsonObject).ToList())
+					entry.Value.AsObject().Remove("expiration_date");
+				run.Server.Down.Add("getInbox");
+				run.Tap("Canvas/Quiz/MainMenu/inboxButton");
+				Quiz.instance.mainMenu.GetInboxSuccess(inbox.ToJsonString());
+				run.WaitFor("InboxSlot(Clone)/title/Text \"Welcome gift\"");
+				run.Server.Down.Add("setReadInbox");
+				run.Tap("Canvas/Quiz/inbox/inboxList/InboxSlot(Clone)/claimBtn/Button");
+				run.WaitFor(Dialog + "rightButton");
+				run.Tap(Dialog + "rightButton");
+				run.Wait(1.5);
+				Assert.Contains("InboxSlot(Clone)/claimBtn", run.Show());
+				Assert.DoesNotContain("InboxSlot(Clone)/expired", run.Show());
+			}
+		}
+
+		[Fact]
+		public void NewsFetchedAgainWhileARetryWaitsKeepsOneRetryLoop()
+		{
+			using (var run = new GameRun())
+			{
+				run.WelcomeGiftClaimed();
+				run.Server.Down.Add("getNews");
+				run.LoginWithFacebook();
+				run.WaitFor("DAY 1");
+				// Retries wait 1 s here instead of 30.
+				typeof(MainMenu).GetField("wait30Seconds", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+					.SetValue(Quiz.instance.mainMenu, new WaitForSeconds(1));
+				// Closing the daily reward, and each return to the app, refreshes the menu, which fetches the news.
+				run.Tap("dailyReward/closeButton");
+				run.Wait(0.5);
+				EngineLoop.Broadcast("OnApplicationPause", false);
+				run.Wait(0.5);
+				EngineLoop.Broadcast("OnApplicationPause", false);
+				run.Wait(0.5);
+				int fetches = 0;
+				Application.LogCallback count = (text, trace, type) => { if (text == "GETTING NEWS") fetches++; };
+				Application.logMessageReceived += count;
+				Logger.enable = true;
+				try { run.Wait(4.2); }
+				finally { Logger.enable = false; Application.logMessageReceived -= count; }
+				Assert.InRange(fetches, 1, 6); // one loop: about one a second
+			}
+		}
+
+		[Fact]
+		public void AGiftWhoseClaimFailsIsClaimedOnceAndAgainWhenTheMenuOpens()
+		{
+			using (var run = FacebookOnMenu(new GameRun()))
+			{
+				int claims = 0;
+				Application.LogCallback count = (text, trace, type) => { if (text.StartsWith("Claim Inbox : ")) claims++; };
+				Application.logMessageReceived += count;
+				Logger.enable = true;
+				try
+				{
+					run.Server.Down.Add("createTemplate");
+					run.Server.SendGift(Quiz.instance.playerID, "REFERRAL");
+					Assert.True(run.Player.RunUntil(() => claims > 0, 15));
+					run.Wait(1);
+				}
+				finally { Logger.enable = false; Application.logMessageReceived -= count; }
+				Assert.Equal(1, claims);
+				Assert.False(Quiz.busy);
+				run.Server.Down.Remove("createTemplate");
+				run.Go("MainMenu/versusButton", "HomeScreen");
+				run.Go("HomeScreen/navBar/back/Button", "MainMenu");
+				run.WaitFor("inboxNumber/Text \"2\""); // with the welcome gift
+			}
+		}
+
+		[Fact]
 		public void ReferralCodeNeedsTextRefusesAnUnknownCodeAndRewardsAnotherPlayersCode()
 		{
 			var server = GameServer.Server.Start(0);
@@ -84,6 +162,40 @@ namespace Game.Tests
 				run.Tap(Dialog + "rightButton");
 				run.WaitFor(Nav("coinButton", coins + 100));
 				Assert.Contains(Nav("gemsButton", gems + 5), run.Show());
+			}
+		}
+
+		[Fact]
+		public void EarlierClosesUpsetNeitherTheDailyRewardNorTheReferralInfoNorTheNextDialog()
+		{
+			const string Info = "Give your code to a friend";
+			using (var run = new GameRun())
+			{
+				run.WelcomeGiftClaimed();
+				run.LoginWithFacebook();
+				run.WaitFor("DAY 1");
+				// A normal close leaves the daily reward open; its own close then still closes it.
+				ConnectionManager.instance.ClosePopUp();
+				run.Wait(0.3);
+				Assert.Contains("DAY 1", run.Show());
+				run.Player.Tap("PopUp.ClosePopUp true");
+				run.Wait(0.3);
+				Assert.DoesNotContain("DAY 1", run.Show());
+				// The referral info, opened just as a dialog closes, stays open.
+				run.Player.Key("Escape");
+				run.WaitFor("Quit the game?");
+				run.Player.Tap(Dialog + "rightButton");
+				run.Player.Tap("Canvas/Quiz/MainMenu/codeInfo");
+				run.Wait(0.5);
+				Assert.Contains(Info, run.Show());
+				// Closed with its OK, it leaves no close behind for the next dialog's Escape.
+				run.Tap("infoCodeOkBtn");
+				run.Wait(0.3);
+				Assert.DoesNotContain(Info, run.Show());
+				ConnectionManager.instance.ShowPopUp("First", null, () => ConnectionManager.instance.ShowPopUp("Second", null, ConnectionManager.instance.ClosePopUp, "OK"), "NEXT");
+				run.Player.Key("Escape");
+				run.Wait(0.5);
+				Assert.Contains("Second", run.Show());
 			}
 		}
 

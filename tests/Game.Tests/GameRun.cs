@@ -74,6 +74,16 @@ namespace Game.Tests
 			WaitFor("/playBtn \"playBtn\"\n", 30);
 		}
 
+		// Taps what opens another player's profile while the badge request fails, then the error's Retry once it answers again.
+		public void TapWhileBadgesFail(string what)
+		{
+			Server.Down.Add("getBadgesUrl");
+			Tap(what);
+			WaitFor(Lean.LeanLocalization.GetTranslationText("CannotOpenDetail"));
+			Server.Down.Remove("getBadgesUrl");
+			Tap("RETRY");
+		}
+
 		// Logs in from the title screen's buttons; returns once the main menu shows (its screen change ended).
 		public void LoginAsGuest() { Login("PLAY AS GUEST"); }
 		public void LoginWithFacebook() { Login("LOG IN WITH FACEBOOK"); }

@@ -99,11 +99,7 @@ namespace Game.Tests
 				run.Tap("allTimeBtn");
 				run.Wait(1);
 				// The badges fail once: the popup's retry asks for them again and the profile opens.
-				run.Server.Down.Add("getBadgesUrl");
-				run.Tap(Daily + "[0]/picture");
-				run.WaitFor("Could not load this player's details.");
-				run.Server.Down.Remove("getBadgesUrl");
-				run.Tap("RETRY");
+				run.TapWhileBadgesFail(Daily + "[0]/picture");
 				run.WaitFor("Movies Fans");
 				var shown = run.Show();
 				Assert.Contains("myNameText/Text \"Sari Bot\"", shown);
@@ -202,11 +198,7 @@ namespace Game.Tests
 				run.WaitFor("Budi Bot");
 				Assert.DoesNotContain("Lee Bot", run.Show());
 				// The badges fail once: the popup's retry asks for them again and the row's profile opens.
-				run.Server.Down.Add("getBadgesUrl");
-				run.Tap(Board + "[0]/picture");
-				run.WaitFor("Could not load this player's details.");
-				run.Server.Down.Remove("getBadgesUrl");
-				run.Tap("RETRY");
+				run.TapWhileBadgesFail(Board + "[0]/picture");
 				run.WaitFor("Movies Fans");
 			}
 		}

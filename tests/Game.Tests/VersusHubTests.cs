@@ -45,11 +45,7 @@ namespace Game.Tests
 				run.Tap("dailyReward/closeButton");
 				foreach (var slot in new[] { "ChallengeSlot(Clone)", "WaitingSlot(Clone)[0]", "HistorySlot(Clone)[0]" })
 				{
-					run.Server.Down.Add("getBadgesUrl");
-					run.Tap(slot + "/rivalImage");
-					run.WaitFor(Lean.LeanLocalization.GetTranslationText("CannotOpenDetail"));
-					run.Server.Down.Remove("getBadgesUrl");
-					run.Tap("rightButton");
+					run.TapWhileBadgesFail(slot + "/rivalImage");
 					run.WaitFor("screen: ProfileScreen");
 					run.Go("ProfileScreen/navBar/back", "HomeScreen");
 				}

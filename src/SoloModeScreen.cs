@@ -178,7 +178,7 @@ public class SoloModeScreen : BaseScreen {
 		// Letter tiles are created once and spread round-robin over the rows, then reused for
 		// every question.
 		for (int i = 0; i < maxLetterCount; ++i) {
-			LetterSlot instance = Instantiate (letterSlot) as LetterSlot;
+			LetterSlot instance = Instantiate (letterSlot);
 			letterSlots.Add (instance);
 			instance.transform.SetParent (line [i % line.Length].transform);
 			instance.rectTransform.offsetMax = Vector3.zero;
@@ -955,7 +955,7 @@ public class SoloModeScreen : BaseScreen {
 
 		for (int i = 0; i < questionString.Length; ++i) {			
 
-			AnswerSlot instance = answerSlotPool.Get<AnswerSlot>(null) as AnswerSlot;
+			AnswerSlot instance = answerSlotPool.Get<AnswerSlot>(null);
 			instance.transform.SetParent (answerLine [i < splitIndex ? 0 : 1].transform);
 			instance.rectTransform.offsetMax = Vector3.zero;
 			instance.rectTransform.offsetMin = Vector3.zero;

@@ -242,10 +242,10 @@ public class SoloModeScreen : BaseScreen {
 			// 15000 ms span.
 			float ms = 60000 - float.Parse(tempAnswers[i].ToString());
 
-			DateTime start = DateTime.Now + TimeSpan.FromMilliseconds(ms);
+			DateTime end = DateTime.Now + TimeSpan.FromMilliseconds(ms);
 
 			sub.Add(DateTime.Now);
-			sub.Add(start);
+			sub.Add(end);
 			tempTime.Add(sub);
 		}
 		SetTimeStamp (tempTime, _isNewMatch);

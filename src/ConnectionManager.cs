@@ -666,7 +666,7 @@ public class ConnectionManager : MonoBehaviour
             }, (err) =>
             {
                 ProcessError(err, onError);
-            }, notify, null, 1800);
+            }, notify, null, SuperFanAPI.MEDIUM_EXPIRE);
     }
 
     public void GetLeaderBoard(string level, string categoryCode, string language, string region, System.Action<string> onSuccess, System.Action<string> onError)

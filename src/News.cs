@@ -100,12 +100,12 @@ public class News : MonoBehaviour
             newsSlot.transform.localScale = Vector3.one;
             var isOld = oldNewsList.Contains(item.Field<int>("id"));
             // Already-seen items collapse, except the first (latest) one shown.
-            var isLatest = isOld && sorted.IndexOf(item) > 0;
+            var minimize = isOld && sorted.IndexOf(item) > 0;
             newsSlot.Show(
                 item.Field<string>("title"),
                 item.Field<string>("image"),
                 item.Field<string>("description"),
-                isLatest);
+                minimize);
             if (!isOld)
             {
                 oldNewsList.Add(item.Field<int>("id"));

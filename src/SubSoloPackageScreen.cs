@@ -110,10 +110,10 @@ public class SubSoloPackageScreen : BaseScreen
 
 			var cache = StringCache.Load (packages.Code);
 
-			var cacheSplit = cache.jsonDecode ();
+			var parsedResult = cache.jsonDecode ();
 
-			packages.Progress = cacheSplit == null ? null : (cacheSplit.Field<List<object>> ("result") ?? cacheSplit.Field<List<object>> ("timeStamps"));
-			packages.Questions = cacheSplit == null ? null : cacheSplit.Field<List<object>> ("questions");
+			packages.Progress = parsedResult == null ? null : (parsedResult.Field<List<object>> ("result") ?? parsedResult.Field<List<object>> ("timeStamps"));
+			packages.Questions = parsedResult == null ? null : parsedResult.Field<List<object>> ("questions");
 
 			string progress = (packages.Progress == null ? "0" : packages.Progress.Count.ToString ()) + "/";
 

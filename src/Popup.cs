@@ -133,10 +133,10 @@ public class PopUp : MonoBehaviour {
     /// <summary>
     /// This bypasses the daily-reward guard and sets that guard on.
     /// </summary>
-    public void ShowDailyReward(List<object> List)
+    public void ShowDailyReward(List<object> list)
     {
         dailyRewardIsShowing = true;
-        dailyReward.GetComponent<DailyLogin>().content = List;
+        dailyReward.GetComponent<DailyLogin>().content = list;
         tips.SetActive(false);
         progress.SetActive(false);
         referalCodeInfo.SetActive(false);

@@ -63,11 +63,11 @@ public class AndroidVMAXUnitySampleApp : MonoBehaviour
     public int ro = -1;
 
     /// <summary>
-    /// Method for initialize veltavel ad with adspot id and ux type.
+    /// Method for initialize vmax ad with adspot id and ux type.
     /// </summary>
     /// <param name="adSpotId">Ad spot identifier.</param>
     /// <param name="type">Type.</param>
-    private void InitializeVeltavelAd(string adSpotId, int type)
+    private void InitializeVmaxAd(string adSpotId, int type)
     {
         vmaxPlugin.setAdSpotId(adSpotId);
         vmaxPlugin.setUxType(type);
@@ -176,7 +176,7 @@ public class AndroidVMAXUnitySampleApp : MonoBehaviour
         {
             // The spot id and type are sent to the SDK first, then each case sets its own type
             // again.
-            InitializeVeltavelAd(adSpotId, adType);
+            InitializeVmaxAd(adSpotId, adType);
             switch (adTypeSelected)
             {
                 case 0:
@@ -206,7 +206,7 @@ public class AndroidVMAXUnitySampleApp : MonoBehaviour
 
         if (GUI.Button(new Rect(10, 230, Screen.width - 20, 50), "Cache Ad", myButtonStyle))
         {
-            InitializeVeltavelAd(adSpotId, adType);
+            InitializeVmaxAd(adSpotId, adType);
 
             vmaxPlugin.setRefresh(false);
             if (adTypeSelected == 2)
@@ -251,7 +251,7 @@ public class AndroidVMAXUnitySampleApp : MonoBehaviour
             // The current ad is cancelled first, then a new plugin built on the billboard zone
             // replaces it, and rewarded video uses that new plugin.
             vmaxPlugin.cancelAd();
-            InitializeVeltavelAd(adSpotId, adType);
+            InitializeVmaxAd(adSpotId, adType);
             RewardVideo rewardObj = new RewardVideo(walletElementName);
             rewardObj.setDelegate();
             rewardObj.setCallbackHandlerName(gameObject.name);
@@ -267,7 +267,7 @@ public class AndroidVMAXUnitySampleApp : MonoBehaviour
         if (GUI.Button(new Rect(10, 400, Screen.width - 20, 50), "Offerwall", myButtonStyle))
         {
             vmaxPlugin.cancelAd();
-            InitializeVeltavelAd(adSpotId, adType);
+            InitializeVmaxAd(adSpotId, adType);
             Offerwall offerwallObj = new Offerwall(walletElementName);
             // The third argument is true here, where the other constructors pass false. Request
             // code 2 tells this flow apart from codes 1 and 3.

@@ -115,11 +115,11 @@ public class ChallengeSlot : MonoBehaviour
 
     private void OnGetBadge(string res)
     {
-        var badways = (MiniJSON.Json.Deserialize(res) as Json).Field<List<object>>("badges")
+        var badges = (MiniJSON.Json.Deserialize(res) as Json).Field<List<object>>("badges")
                                                      .Select(data => new Badge(data as Json))
                                                      .ToList();
 
-        Quiz.instance.profileScreen.RebuildFandomList(badways, false);
+        Quiz.instance.profileScreen.RebuildFandomList(badges, false);
         Quiz.instance.ChangeScreen(Quiz.instance.profileScreen);
     }
 

@@ -39,7 +39,7 @@ namespace Utility
             // long, e.g. byte 10 gives "0a". Null input throws.
             return 
                 MD5.ComputeHash(Encoding.UTF8.GetBytes(input))
-                .Aggregate(string.Empty, (a, b) => a + ((byte)b).ToString("x2"));
+                .Aggregate(string.Empty, (a, b) => a + b.ToString("x2"));
         }
 
         /// <summary>
@@ -54,7 +54,7 @@ namespace Utility
             // Same scheme as ToMD5, giving 40 lowercase hex characters.
             return
                 SHA1.ComputeHash(Encoding.UTF8.GetBytes(input))
-                .Aggregate(string.Empty, (a, b) => a + ((byte)b).ToString("x2"));
+                .Aggregate(string.Empty, (a, b) => a + b.ToString("x2"));
         }
 
         /// <summary>

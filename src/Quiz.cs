@@ -221,7 +221,7 @@ public class Quiz : MonoBehaviour
 		PlayerPrefs.Save();
 
         Logger.Log("TESTING CACHED PLAYER DETAIL");
-        string cachedPlayerDetailStr = StringCache.Load(("playerData"));
+        string cachedPlayerDetailStr = StringCache.Load("playerData");
         if (!string.IsNullOrEmpty(cachedPlayerDetailStr))
         {
             Dictionary<string, object> playerDetailJson = Json.Deserialize(cachedPlayerDetailStr) as Dictionary<string, object>;
@@ -234,7 +234,7 @@ public class Quiz : MonoBehaviour
                 (playerDetailJson.ContainsKey("core_player_data") && playerDetailJson.Field<Dictionary<string, object>>("core_player_data").ContainsKey("region_code") == false))
             {
                 Logger.Log("Clearing old cache");
-                StringCache.Delete(("playerData"));
+                StringCache.Delete("playerData");
             }
             else
             {
@@ -246,7 +246,7 @@ public class Quiz : MonoBehaviour
                 catch
                 {
                     Logger.Log("Obsolete cache, DELETE");
-                    StringCache.Delete(("playerData"));
+                    StringCache.Delete("playerData");
                 }
             }
         }

@@ -604,19 +604,19 @@ public class LandingScreen : BaseScreen
 			// 1 gives 2, round 2 gives 4.
 			Quiz.instance.roundScoreMultiplier = data.ContainsKey("multiplier") ? float.Parse(data["multiplier"].ToString()) : (int)Mathf.Pow(2f, Quiz.instance.round);
 
-			var mechkResult = data["result"] as Dictionary<string, object>;
+			var matchResult = data["result"] as Dictionary<string, object>;
 
-			if (mechkResult != null)
+			if (matchResult != null)
 			{
-				if (mechkResult.ContainsKey((Quiz.instance.round + 1).ToString()))
+				if (matchResult.ContainsKey((Quiz.instance.round + 1).ToString()))
 				{
-					if ((mechkResult[(Quiz.instance.round + 1).ToString()] as Dictionary<string, object>).ContainsKey(Quiz.instance.rivalID))
+					if ((matchResult[(Quiz.instance.round + 1).ToString()] as Dictionary<string, object>).ContainsKey(Quiz.instance.rivalID))
 					{
 						// The opponent's answers for this round are attached to the first three
 						// questions by index. This assumes at least three questions were returned.
 						for (i = 0; i < 3; i++)
 						{
-							var list = (mechkResult[(Quiz.instance.round + 1).ToString()] as Dictionary<string, object>)[Quiz.instance.rivalID] as Dictionary<string, object>;
+							var list = (matchResult[(Quiz.instance.round + 1).ToString()] as Dictionary<string, object>)[Quiz.instance.rivalID] as Dictionary<string, object>;
 							var answers = list[(i + 1).ToString()] as Dictionary<string, object>;
 							
 							(Quiz.instance.questions[i] as Dictionary<string, object>)["opponent_answer"] = answers;

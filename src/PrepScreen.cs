@@ -259,7 +259,7 @@ public class PrepScreen : BaseScreen
         // Measures from OnPreloadScreen to the end of the camera entry, for the loading-time
         // event.
         var lastTime = Time.realtimeSinceStartup - Quiz.lastTime;
-        Quiz.GAV4LogEvent("LOADING_TIMES", "LIST_FRIEND_LOADING", Quiz.instance.playerData.Name, (float)lastTime, true);
+        Quiz.GAV4LogEvent("LOADING_TIMES", "LIST_FRIEND_LOADING", Quiz.instance.playerData.Name, lastTime, true);
     }
 
     public override void OnPreEnterCamera()

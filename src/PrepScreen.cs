@@ -258,8 +258,8 @@ public class PrepScreen : BaseScreen
 
         // Measures from OnPreloadScreen to the end of the camera entry, for the loading-time
         // event.
-        var lastTime = Time.realtimeSinceStartup - Quiz.lastTime;
-        Quiz.GAV4LogEvent("LOADING_TIMES", "LIST_FRIEND_LOADING", Quiz.instance.playerData.Name, lastTime, true);
+        var delta = Time.realtimeSinceStartup - Quiz.lastTime;
+        Quiz.GAV4LogEvent("LOADING_TIMES", "LIST_FRIEND_LOADING", Quiz.instance.playerData.Name, delta, true);
     }
 
     public override void OnPreEnterCamera()

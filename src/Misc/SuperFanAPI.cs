@@ -27,22 +27,22 @@ namespace Misc
 
 		#region Client Methods
 
-		public static void Get(string path, Action<string> onComplete, Action<string> onError, bool notify = true, string text = null, int span = -1)
+		public static void Get(string path, Action<string> onComplete, Action<string> onError, bool notify = true, string text = null, int span = CACHE_EXPIRE)
 		{
 			Get(path, EMPTY_ARGS, onComplete, onError, notify, text, span);
 		}
 
-		public static void Get(string path, Dictionary<string, object> args, Action<string> onComplete, Action<string> onError, bool notify = true, string text = null, int span = -1)
+		public static void Get(string path, Dictionary<string, object> args, Action<string> onComplete, Action<string> onError, bool notify = true, string text = null, int span = CACHE_EXPIRE)
 		{
 			Call(path, args, onComplete, onError, span, Method.GET, notify, text);
 		}
 
-		public static void Post(string path, Action<string> onComplete, Action<string> onError, bool notify = true, string text = null, int span = -1)
+		public static void Post(string path, Action<string> onComplete, Action<string> onError, bool notify = true, string text = null, int span = CACHE_EXPIRE)
 		{
 			Post(path, EMPTY_ARGS, onComplete, onError, notify, text, false, span);
 		}
 
-		public static void Post(string path, Dictionary<string, object> args, Action<string> onComplete, Action<string> onError, bool notify = true, string text = null, bool isBinary = false, int span = -1)
+		public static void Post(string path, Dictionary<string, object> args, Action<string> onComplete, Action<string> onError, bool notify = true, string text = null, bool isBinary = false, int span = CACHE_EXPIRE)
 		{
 			Call(path, args, onComplete, onError, span, Method.POST, notify, text, isBinary);
 		}

@@ -299,7 +299,7 @@ public class MainMenu : BaseScreen
                     // Without the update the cached record is applied as it is.
                     GetPlayerDetailSuccess(cachedData, false);
                     onRefresh.SafeInvoke();
-                }, -1, false);
+                }, Misc.SuperFanAPI.CACHE_EXPIRE, false);
             }
         }
         else
@@ -329,7 +329,7 @@ public class MainMenu : BaseScreen
             // Failure retries immediately with the same mode and has no limit, so a lasting outage
             // keeps sending requests.
             UpdateVersusCount(seamless);
-        }, -1, false);
+        }, Misc.SuperFanAPI.CACHE_EXPIRE, false);
     }
 
     public void OnRefCodeChange(string s)
@@ -515,7 +515,7 @@ public class MainMenu : BaseScreen
     {
         ConnectionManager.instance.GetUpdatesFromServer(255,
             GetVersusCountSuccess,
-            GetVersusCountFailed, -1, true);
+            GetVersusCountFailed, Misc.SuperFanAPI.CACHE_EXPIRE, true);
     }
 
     public void OpenProfile()

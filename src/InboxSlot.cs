@@ -255,10 +255,7 @@ public class InboxSlot : MonoBehaviour {
   {
     if (updateTime != null)
     {
-      if (updateTime != null)
-      {
-        StopCoroutine(updateTime);
-      }
+      StopCoroutine(updateTime);
     }
     claimBtn.gameObject.SetActive(false);
     loadingImage.gameObject.SetActive(true);

@@ -291,16 +291,16 @@ public class FBHelper : MonoBehaviour
             return;
         }
 
-        var adString = WWW.UnEscapeURL(appLinkResult.TargetUrl);
-        var adString2 = WWW.UnEscapeURL(appLinkResult.Url);
-        Logger.Log("APPLINK - targetUrl: " + adString);
-        Logger.Log("APPLINK - Url: " + adString2);
+        var targetUrl = WWW.UnEscapeURL(appLinkResult.TargetUrl);
+        var url = WWW.UnEscapeURL(appLinkResult.Url);
+        Logger.Log("APPLINK - targetUrl: " + targetUrl);
+        Logger.Log("APPLINK - Url: " + url);
 
-        if (!string.IsNullOrEmpty(adString))
+        if (!string.IsNullOrEmpty(targetUrl))
         {
-            if (adString.Contains("request_ids"))
+            if (targetUrl.Contains("request_ids"))
             {
-                var temp = adString.Split(new char[] { '?' }).Last();
+                var temp = targetUrl.Split(new char[] { '?' }).Last();
                 // Every parameter must contain '=', or v[1] throws. Duplicate keys make
                 // ToDictionary throw.
                 var parameters = temp.Split(new char[] { '&' }).Select(x => x.Split(new char[] { '=' })).ToDictionary(k => k[0], v => v[1]);
@@ -329,12 +329,12 @@ public class FBHelper : MonoBehaviour
             }
             else
             {
-                this.ParseUrl(adString);
+                this.ParseUrl(targetUrl);
             }
         }
-        else if (!string.IsNullOrEmpty(adString2))
+        else if (!string.IsNullOrEmpty(url))
         {
-            this.ParseUrl(adString2);
+            this.ParseUrl(url);
         }
         else
         {

@@ -45,7 +45,7 @@ namespace Utility
         /// <summary>
         /// This methods returns the SHA1 of the input string which is 160 bit long and entire range [0-255] uses small case 'a-f' for alphabets
         /// </summary>
-        /// <returns>a smaller variable length value that is an one way Qtrypted version of the input string.</returns>
+        /// <returns>a smaller variable length value that is an one way hashed version of the input string.</returns>
         /// <param name="input">Input string.</param>
         public static string ToSHA1(this string input)
         {
